@@ -1,0 +1,19 @@
+using UnityEngine;
+using System;
+
+namespace UltimateUtilities
+{
+    /// <summary>
+    /// Changing these values breaks data already written with the old tags.
+    /// </summary>
+    public enum JSONBinaryTag
+    {
+		Array = 1,
+		Class = 2,
+		Value = 3,
+		IntValue = 4,
+		DoubleValue = 5,
+		BoolValue = 6,
+		FloatValue = 7,
+    }
+}

@@ -50,6 +50,7 @@ namespace UnityEngine
             for (int n = 0; Time.fixedDeltaTime > 0f && Time.fixedAccumulator >= Time.fixedDeltaTime - 1e-6 && n < 20; n++)
             {
                 Time.fixedAccumulator -= Time.fixedDeltaTime;
+                if (Math.Abs(Time.fixedAccumulator) < 1e-5) Time.fixedAccumulator = 0;
                 Time.fixedD += Time.fixedDeltaTime;
                 Time.inFixed = true;
                 Broadcast("FixedUpdate");
@@ -62,17 +63,17 @@ namespace UnityEngine
             Broadcast("Update");
             phase = Phase.Coroutines;
             Resume(c => (c.wait == Coroutine.Wait.Frame && c.frame <= Time.frames)
-                || (c.wait == Coroutine.Wait.Seconds && c.frame <= Time.frames && Time.timeD + 1e-9 >= c.until)
+                || (c.wait == Coroutine.Wait.Seconds && c.frame <= Time.frames && Time.timeD + 1e-6 >= c.until)
                 || (c.wait == Coroutine.Wait.Coroutine && c.waitingOn.done));
             phase = Phase.Late;
             Broadcast("LateUpdate");
             phase = Phase.EndOfFrame;
             Resume(c => c.wait == Coroutine.Wait.EndOfFrame && c.frame <= Time.frames);
             phase = Phase.Destroy;
-            for (int guard = 0; guard < 100 && pendingDestroys.Exists(p => p.time <= Time.timeD + 1e-9); guard++)
+            for (int guard = 0; guard < 100 && pendingDestroys.Exists(p => p.time <= Time.timeD + 1e-6); guard++)
             {
-                var due = pendingDestroys.FindAll(p => p.time <= Time.timeD + 1e-9);
-                pendingDestroys.RemoveAll(p => p.time <= Time.timeD + 1e-9);
+                var due = pendingDestroys.FindAll(p => p.time <= Time.timeD + 1e-6);
+                pendingDestroys.RemoveAll(p => p.time <= Time.timeD + 1e-6);
                 foreach (var p in due) DestroyNow(p.obj);
             }
             updaters.RemoveAll(c => c.isDestroyed);

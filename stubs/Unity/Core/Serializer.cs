@@ -32,7 +32,9 @@ namespace UnityEngine
                 bool native = t.Assembly == engine;
                 foreach (FieldInfo f in t.GetFields(flags))
                 {
-                    if (f.IsNotSerialized || (!native && (f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))))) continue;
+#pragma warning disable SYSLIB0050 // [NonSerialized] is what marks a field as not serialized
+                    if ((f.Attributes & FieldAttributes.NotSerialized) != 0 || (!native && (f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))))) continue;
+#pragma warning restore SYSLIB0050
                     if (IsSerializable(f.FieldType, true)) list.Add(f);
                 }
             }

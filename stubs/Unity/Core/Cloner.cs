@@ -71,7 +71,7 @@ namespace UnityEngine
             {
                 rt.SetPositionAndRotation(st.position, st.rotation);
                 Vector3 ws = st.lossyScale, ps = parent is null ? Vector3.one : parent.lossyScale;
-                rt.localScale = new Vector3(ws.x / ps.x, ws.y / ps.y, ws.z / ps.z);
+                rt.localScale = new Vector3(Transform.Div(ws.x, ps.x), Transform.Div(ws.y, ps.y), Transform.Div(ws.z, ps.z));
             }
 
             foreach (GameObject cg in copies)

@@ -52,7 +52,7 @@ namespace UnityEngine
             MarkChanged();
         }
 
-        static float Div(float a, float b) => b == 0f ? 0f : a / b;
+        internal static float Div(float a, float b) => b == 0f ? 0f : a / b;
 
         public bool IsChildOf(Transform p)
         {

@@ -2,7 +2,7 @@ using Unity.Collections;
 using Unity.Jobs;
 using UnityEngine;
 
-namespace UltimateSkin
+namespace UltimateSkin.SkinningLibrary
 {
     /// <summary>
     /// Static entry points that pick a routine or job by skinning method (dual-quaternion or linear

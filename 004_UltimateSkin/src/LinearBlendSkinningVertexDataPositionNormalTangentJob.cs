@@ -68,7 +68,7 @@ namespace UltimateSkin
 						}
 						finalNormal.Normalize();
 						vertexData.normal = finalNormal;
-						vertexData.tangent = startingTangent;
+						vertexData.tangent = startingTangents[i];
 					}
 				}
 				else
@@ -79,7 +79,7 @@ namespace UltimateSkin
 						finalPosition += boneChangeMatrices[boneWeight.boneIndex].MultiplyPoint3x4(startingPosition) * boneWeight.weight;
 					}
 					vertexData.normal = startingNormal;
-					vertexData.tangent = startingTangent;
+					vertexData.tangent = startingTangents[i];
 				}
 
 				vertexData.position = finalPosition;

@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace UltimateSkin
+{
+    /// <summary>
+    /// GPU form of RecalculateNormals: the same passes (face normals with optional corner angles,
+    /// per-vertex sums over the faces around each vertex, then the seam copies of the vertex map)
+    /// run as kernels of the RecalculateNormalsGPU compute shader, in place on the normals of a
+    /// raw 40-byte position/normal/tangent vertex buffer. The topology is uploaded once here.
+    /// Throws when the shader or one of its kernels cannot be found.
+    /// </summary>
+    public class RecalculateNormalsGPU
+    {
+        #region Fields
+
+        protected const int threadGroupSize = 64;
+
+        protected ComputeShader _shader;
+        protected int _quadNormalsKernel;
+        protected int _triangleNormalsKernel;
+        protected int _vertexNormalsKernel;
+        protected int _mapVerticesKernel;
+
+        protected int _quadCount;
+        protected int _triangleCount;
+        protected int _mapCount;
+
+        /// <summary>
+        /// Every buffer made here, so Release frees them all.
+        /// </summary>
+        protected readonly List<ComputeBuffer> _buffers = new List<ComputeBuffer>();
+
+        #endregion
+
+        #region Construction
+
+        /// <summary>
+        /// Takes the same topology arrays as RecalculateNormals. The offset arrays are only
+        /// uploaded when useAngleWeighted is set; the map may be null.
+        /// </summary>
+        public RecalculateNormalsGPU(int[] quads, int[] vertQuads, int[] vertQuadsOffsets, int[] vertQuadsStartIndices, int[] vertQuadCounts,
+            int[] triangles, int[] vertTriangles, int[] vertTrianglesOffsets, int[] vertTrianglesStartIndices, int[] vertTriangleCounts,
+            Structs.VertexMap[] baseToUVVertexMap, bool useAngleWeighted)
+        {
+            _shader = Resources.Load<ComputeShader>("RecalculateNormalsGPU");
+            if (_shader == null)
+            {
+                throw new Exception("RecalculateNormalsGPU compute shader could not be found");
+            }
+
+            string variant = useAngleWeighted ? "AngleWeighted" : "";
+            _quadNormalsKernel = FindKernel("CalculateQuadNormals" + variant);
+            _triangleNormalsKernel = FindKernel("CalculateTriangleNormals" + variant);
+            _vertexNormalsKernel = FindKernel("CalculateVertexNormals" + variant);
+            _mapVerticesKernel = FindKernel("MapVertices");
+
+            _quadCount = quads.Length / Structs.indicesPerQuad;
+            _triangleCount = triangles.Length / Structs.indicesPerTri;
+            _mapCount = baseToUVVertexMap == null ? 0 : baseToUVVertexMap.Length;
+            _shader.SetInt("quadCount", _quadCount);
+            _shader.SetInt("triangleCount", _triangleCount);
+            _shader.SetInt("mapCount", _mapCount);
+
+            // face pass: index buffers in, one normal per face (and one angle per corner) out
+            ComputeBuffer quadsGPU = Upload(quads);
+            ComputeBuffer trianglesGPU = Upload(triangles);
+            ComputeBuffer quadNormalsGPU = Create(_quadCount, 3 * sizeof(float));
+            ComputeBuffer triangleNormalsGPU = Create(_triangleCount, 3 * sizeof(float));
+            Bind(_quadNormalsKernel, "quads", quadsGPU);
+            Bind(_quadNormalsKernel, "quadNormals", quadNormalsGPU);
+            Bind(_triangleNormalsKernel, "triangles", trianglesGPU);
+            Bind(_triangleNormalsKernel, "triangleNormals", triangleNormalsGPU);
+
+            // vertex pass: sums the normals of the faces listed for each vertex
+            Bind(_vertexNormalsKernel, "quadNormals", quadNormalsGPU);
+            Bind(_vertexNormalsKernel, "triangleNormals", triangleNormalsGPU);
+            Bind(_vertexNormalsKernel, "vertQuads", Upload(vertQuads));
+            Bind(_vertexNormalsKernel, "vertQuadsStartIndices", Upload(vertQuadsStartIndices));
+            Bind(_vertexNormalsKernel, "vertQuadCounts", Upload(vertQuadCounts));
+            Bind(_vertexNormalsKernel, "vertTriangles", Upload(vertTriangles));
+            Bind(_vertexNormalsKernel, "vertTrianglesStartIndices", Upload(vertTrianglesStartIndices));
+            Bind(_vertexNormalsKernel, "vertTriangleCounts", Upload(vertTriangleCounts));
+
+            if (useAngleWeighted)
+            {
+                ComputeBuffer quadAnglesGPU = Create(quads.Length, sizeof(float));
+                ComputeBuffer triangleAnglesGPU = Create(triangles.Length, sizeof(float));
+                Bind(_quadNormalsKernel, "quadAngles", quadAnglesGPU);
+                Bind(_triangleNormalsKernel, "triangleAngles", triangleAnglesGPU);
+                Bind(_vertexNormalsKernel, "quadAngles", quadAnglesGPU);
+                Bind(_vertexNormalsKernel, "triangleAngles", triangleAnglesGPU);
+                Bind(_vertexNormalsKernel, "vertQuadsOffsets", Upload(vertQuadsOffsets));
+                Bind(_vertexNormalsKernel, "vertTrianglesOffsets", Upload(vertTrianglesOffsets));
+            }
+
+            if (_mapCount > 0)
+            {
+                ComputeBuffer mapGPU = Create(_mapCount, 2 * sizeof(int));
+                mapGPU.SetData(baseToUVVertexMap);
+                Bind(_mapVerticesKernel, "baseToUVVertexMap", mapGPU);
+            }
+        }
+
+        #endregion
+
+        #region Processing
+
+        /// <summary>
+        /// Recomputes the normals of the vertex buffer from its positions. The passes are
+        /// dispatched in order, so each kernel sees the results of the one before.
+        /// </summary>
+        public void RecalculateNormals(GraphicsBuffer vertexDataBuffer)
+        {
+            int vertexCount = vertexDataBuffer.count;
+            _shader.SetInt("vertexCount", vertexCount);
+
+            if (_quadCount > 0)
+            {
+                _shader.SetBuffer(_quadNormalsKernel, "vertexData", vertexDataBuffer);
+                _shader.Dispatch(_quadNormalsKernel, ThreadGroups(_quadCount), 1, 1);
+            }
+            if (_triangleCount > 0)
+            {
+                _shader.SetBuffer(_triangleNormalsKernel, "vertexData", vertexDataBuffer);
+                _shader.Dispatch(_triangleNormalsKernel, ThreadGroups(_triangleCount), 1, 1);
+            }
+
+            _shader.SetBuffer(_vertexNormalsKernel, "vertexData", vertexDataBuffer);
+            _shader.Dispatch(_vertexNormalsKernel, ThreadGroups(vertexCount), 1, 1);
+
+            // seam copies last, so they take the finished normals
+            if (_mapCount > 0)
+            {
+                _shader.SetBuffer(_mapVerticesKernel, "vertexData", vertexDataBuffer);
+                _shader.Dispatch(_mapVerticesKernel, ThreadGroups(_mapCount), 1, 1);
+            }
+        }
+
+        /// <summary>
+        /// Frees every buffer; the object cannot be used afterwards.
+        /// </summary>
+        public void Release()
+        {
+            foreach (ComputeBuffer buffer in _buffers)
+            {
+                buffer.Release();
+            }
+            _buffers.Clear();
+        }
+
+        #endregion
+
+        #region Helpers
+
+        protected int FindKernel(string name)
+        {
+            int kernel = _shader.FindKernel(name);
+            if (kernel == -1)
+            {
+                throw new Exception(name + " kernel not found in RecalculateNormalsGPU compute shader");
+            }
+            return kernel;
+        }
+
+        protected void Bind(int kernel, string name, ComputeBuffer buffer) => _shader.SetBuffer(kernel, name, buffer);
+
+        /// <summary>
+        /// A buffer of at least one element (a compute buffer cannot be empty).
+        /// </summary>
+        protected ComputeBuffer Create(int count, int stride)
+        {
+            ComputeBuffer buffer = new ComputeBuffer(Math.Max(count, 1), stride);
+            _buffers.Add(buffer);
+            return buffer;
+        }
+
+        protected ComputeBuffer Upload(int[] data)
+        {
+            ComputeBuffer buffer = Create(data.Length, sizeof(int));
+            if (data.Length > 0)
+            {
+                buffer.SetData(data);
+            }
+            return buffer;
+        }
+
+        protected static int ThreadGroups(int count) => (count + threadGroupSize - 1) / threadGroupSize;
+
+        #endregion
+    }
+}

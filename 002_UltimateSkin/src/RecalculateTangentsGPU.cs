@@ -1,0 +1,164 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace UltimateSkin
+{
+    /// <summary>
+    /// GPU form of RecalculateTangents: per-face sdir/tdir from positions and UVs, then per vertex
+    /// the sums over its faces, orthogonalized against the vertex normal, with the handedness in
+    /// w. The kernels of the RecalculateTangentsGPU compute shader work in place on the tangents
+    /// of a raw 40-byte position/normal/tangent vertex buffer. The topology and UVs are uploaded
+    /// once here. Throws when the shader or one of its kernels cannot be found.
+    /// </summary>
+    public class RecalculateTangentsGPU
+    {
+        #region Fields
+
+        protected const int threadGroupSize = 64;
+
+        protected ComputeShader _shader;
+        protected int _quadTangentDirsKernel;
+        protected int _triangleTangentDirsKernel;
+        protected int _vertexTangentsKernel;
+
+        protected int _quadCount;
+        protected int _triangleCount;
+
+        /// <summary>
+        /// Every buffer made here, so Release frees them all.
+        /// </summary>
+        protected readonly List<ComputeBuffer> _buffers = new List<ComputeBuffer>();
+
+        #endregion
+
+        #region Construction
+
+        /// <summary>
+        /// Takes the same topology arrays and UVs as RecalculateTangents.
+        /// </summary>
+        public RecalculateTangentsGPU(int[] quads, int[] vertQuads, int[] vertQuadsStartIndices, int[] vertQuadCounts,
+            int[] triangles, int[] vertTriangles, int[] vertTrianglesStartIndices, int[] vertTriangleCounts, Vector2[] uvs)
+        {
+            _shader = Resources.Load<ComputeShader>("RecalculateTangentsGPU");
+            if (_shader == null)
+            {
+                throw new Exception("RecalculateTangentsGPU compute shader could not be found");
+            }
+
+            _quadTangentDirsKernel = FindKernel("CalculateQuadTangentDirs");
+            _triangleTangentDirsKernel = FindKernel("CalculateTriangleTangentDirs");
+            _vertexTangentsKernel = FindKernel("CalculateVertexTangents");
+
+            _quadCount = quads.Length / Structs.indicesPerQuad;
+            _triangleCount = triangles.Length / Structs.indicesPerTri;
+            _shader.SetInt("quadCount", _quadCount);
+            _shader.SetInt("triangleCount", _triangleCount);
+
+            // face pass: one sdir and one tdir (two float3) per face
+            ComputeBuffer uvsGPU = Create(uvs.Length, 2 * sizeof(float));
+            if (uvs.Length > 0)
+            {
+                uvsGPU.SetData(uvs);
+            }
+            ComputeBuffer quadTangentDirsGPU = Create(_quadCount, 6 * sizeof(float));
+            ComputeBuffer triangleTangentDirsGPU = Create(_triangleCount, 6 * sizeof(float));
+            Bind(_quadTangentDirsKernel, "uvs", uvsGPU);
+            Bind(_quadTangentDirsKernel, "quads", Upload(quads));
+            Bind(_quadTangentDirsKernel, "quadTangentDirs", quadTangentDirsGPU);
+            Bind(_triangleTangentDirsKernel, "uvs", uvsGPU);
+            Bind(_triangleTangentDirsKernel, "triangles", Upload(triangles));
+            Bind(_triangleTangentDirsKernel, "triangleTangentDirs", triangleTangentDirsGPU);
+
+            // vertex pass: sums the directions of the faces listed for each vertex
+            Bind(_vertexTangentsKernel, "quadTangentDirs", quadTangentDirsGPU);
+            Bind(_vertexTangentsKernel, "triangleTangentDirs", triangleTangentDirsGPU);
+            Bind(_vertexTangentsKernel, "vertQuads", Upload(vertQuads));
+            Bind(_vertexTangentsKernel, "vertQuadsStartIndices", Upload(vertQuadsStartIndices));
+            Bind(_vertexTangentsKernel, "vertQuadCounts", Upload(vertQuadCounts));
+            Bind(_vertexTangentsKernel, "vertTriangles", Upload(vertTriangles));
+            Bind(_vertexTangentsKernel, "vertTrianglesStartIndices", Upload(vertTrianglesStartIndices));
+            Bind(_vertexTangentsKernel, "vertTriangleCounts", Upload(vertTriangleCounts));
+        }
+
+        #endregion
+
+        #region Processing
+
+        /// <summary>
+        /// Recomputes the tangents of the vertex buffer from its positions and normals. The
+        /// face passes are dispatched before the vertex pass that reads them.
+        /// </summary>
+        public void RecalculateTangents(GraphicsBuffer vertexDataBuffer)
+        {
+            int vertexCount = vertexDataBuffer.count;
+            _shader.SetInt("vertexCount", vertexCount);
+
+            if (_quadCount > 0)
+            {
+                _shader.SetBuffer(_quadTangentDirsKernel, "vertexData", vertexDataBuffer);
+                _shader.Dispatch(_quadTangentDirsKernel, ThreadGroups(_quadCount), 1, 1);
+            }
+            if (_triangleCount > 0)
+            {
+                _shader.SetBuffer(_triangleTangentDirsKernel, "vertexData", vertexDataBuffer);
+                _shader.Dispatch(_triangleTangentDirsKernel, ThreadGroups(_triangleCount), 1, 1);
+            }
+
+            _shader.SetBuffer(_vertexTangentsKernel, "vertexData", vertexDataBuffer);
+            _shader.Dispatch(_vertexTangentsKernel, ThreadGroups(vertexCount), 1, 1);
+        }
+
+        /// <summary>
+        /// Frees every buffer; the object cannot be used afterwards.
+        /// </summary>
+        public void Release()
+        {
+            foreach (ComputeBuffer buffer in _buffers)
+            {
+                buffer.Release();
+            }
+            _buffers.Clear();
+        }
+
+        #endregion
+
+        #region Helpers
+
+        protected int FindKernel(string name)
+        {
+            int kernel = _shader.FindKernel(name);
+            if (kernel == -1)
+            {
+                throw new Exception(name + " kernel not found in RecalculateTangentsGPU compute shader");
+            }
+            return kernel;
+        }
+
+        protected void Bind(int kernel, string name, ComputeBuffer buffer) => _shader.SetBuffer(kernel, name, buffer);
+
+        /// <summary>
+        /// A buffer of at least one element (a compute buffer cannot be empty).
+        /// </summary>
+        protected ComputeBuffer Create(int count, int stride)
+        {
+            ComputeBuffer buffer = new ComputeBuffer(Math.Max(count, 1), stride);
+            _buffers.Add(buffer);
+            return buffer;
+        }
+
+        protected ComputeBuffer Upload(int[] data)
+        {
+            ComputeBuffer buffer = Create(data.Length, sizeof(int));
+            if (data.Length > 0)
+            {
+                buffer.SetData(data);
+            }
+            return buffer;
+        }
+
+        protected static int ThreadGroups(int count) => (count + threadGroupSize - 1) / threadGroupSize;
+
+        #endregion
+    }
+}

@@ -2,7 +2,7 @@ using System;
 using UltimateUtilities;
 using UnityEngine;
 using UnityEngine.Events;
-using QuaternionUtilities = UltimateUtilities.QuaternionUtilities;
+using QuaternionUtilities = UltimateSkin.QuaternionUtilities;
 using Random = UnityEngine.Random;
 
 namespace UltimateSkin

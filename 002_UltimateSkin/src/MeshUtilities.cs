@@ -4,7 +4,7 @@ using Unity.Jobs;
 using UnityEngine;
 using UnityEngine.Rendering;
 using System.Collections.Generic;
-using Structs;
+using static Structs;
 
 namespace UltimateSkin
 {

@@ -483,7 +483,7 @@ namespace UltimateSkin
 			{
 				SetValue = DefaultValue + controlledBy.SetValue * controlledByBlendShapeFormula.multiplier;
 			}
-			else if (controlledBySecondaryBlendShapeFormula.formulaType == UltimateBlendShapeData.FormulaType.Multiply)
+			else if (controlledBySecondaryBlendShapeFormula.formulaType == UltimateBlendShapeData.SecondaryBlendShapeFormulaType.Multiplicative)
 			{
 				// Multiply mode, example: default 0.1, primary 0.5 with multiplier 2, secondary
 				// 0.4 with multiplier 0.5 gives 0.1 + 0.5·2·0.4·0.5 = 0.3.

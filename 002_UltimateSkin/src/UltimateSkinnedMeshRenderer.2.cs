@@ -6,61 +6,6 @@ namespace UltimateSkin
 {
     public partial class UltimateSkinnedMeshRenderer : MonoBehaviour
     {
-        public bool[] materialsEnabled = null;
-        [SerializeField]
-        protected bool[] materialsShadowCast = null;
-
-
-        [SerializeField]
-        protected Mesh sharedMesh = null;
-        protected Mesh skinnedMesh = null;
-
-        // Bone weights
-        protected BoneWeight[] boneWeightsLegacy = null;
-        protected NativeArray<BoneWeight1> boneWeights;
-        protected NativeArray<byte> bonesPerVertex;
-
-        // Starting Arrays
-        protected Vector3[] startingPositions = null;
-        protected Vector3[] startingNormals = null;
-        protected Vector4[] startingTangents = null;
-
-        // Latest Arrays
-        protected Vector3[] skinnedMeshVertices = null;
-        protected Vector3[] skinnedMeshVerticesLocal = null;
-        protected Vector3[] skinnedMeshNormals = null;
-        protected Vector3[] skinnedMeshNormalsLocal = null;
-        protected Vector4[] skinnedMeshTangents = null;
-        protected Vector4[] skinnedMeshTangentsLocal = null;
-
-        protected Vector3[] skinnedMeshVerticesLast = null;
-        protected Vector3[] skinnedMeshMotionVectors = null;
-        protected Vector3[] skinnedMeshMotionVectorsLocal = null;
-
-        protected Bounds skinnedMeshBounds;
-
-
-
-        #region Inflate Mesh
-        // Inflate Mesh
-        [SerializeField]
-        protected bool _inflateMesh = false;
-        [SerializeField]
-        protected float _inflateMeshDistance = 0.04f;
-
-        protected RecalculateNormals recalculateNormals = null;
-        protected RecalculateTangents recalculateTangents = null;
-        #endregion
-
-        [Tooltip("Enabling this can give better performance")]
-        public bool convertQuadMeshToTriangleMesh = true;
-        [Tooltip("Update bounds (recommended) for accurate lighting when using light probes and also for proper occlusion culling")]
-        public BoundsUpdateOption boundsUpdateOption = BoundsUpdateOption.BoundsRecalculate;
-
-        [SerializeField]
-        protected DrawOptionType _drawOption = DrawOptionType.RenderMesh;
-        [SerializeField]
-        protected bool _computeMotionVectors = false;
         /// <summary>
         /// Motion vectors are only produced while playing and drawing through RenderMesh.
         /// </summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using UltimateUtilitiesBurst;
 using UnityEngine;
 using UnityEngine.Jobs;
 using UnityEngine.Rendering;

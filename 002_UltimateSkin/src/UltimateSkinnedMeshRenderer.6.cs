@@ -4,7 +4,6 @@ using Unity.Collections;
 using Unity.Jobs;
 using UnityEngine;
 using UnityEngine.Jobs;
-using QuaternionUtilities;
 using System;
 using Unity.Burst.Intrinsics;
 using Quaternion = UnityEngine.Quaternion;
@@ -35,13 +34,6 @@ namespace UltimateSkin
         public int innerLoopBatchCount = 32;
         [Tooltip("Direct - use mesh.SetVertices and mesh.SetNormals methods\nVertexBuffer - uses mesh.SetVertexBufferData - this is faster but only works with meshes in specific format. If mesh is not in that format, warning will be issued and Direct will be used instead")]
         public MeshUtilities.MeshSetDataOption meshSetDataOption = MeshUtilities.MeshSetDataOption.VertexBuffer;
-        public enum NormalsTangentsProcessing
-        {
-            None,
-            SkinNormals,
-            SkinNormalsAndTangents,
-            RecalculateNormalsAndTangents
-        }
         [Tooltip("None - no normals or tangents will be processed\nSkinNormals - only normals will be processed\nSkinNormalsAndTangents - normals and tangents will be processed\nRecalculateNormalsAndTangents - normals and tangents will be recalculated\nRecommended to SkinNormalsAndTangents or RecalculateNormalsAndTangents for accurate lighting")]
         [SerializeField] protected NormalsTangentsProcessing _normalsTangentsOption = NormalsTangentsProcessing.SkinNormalsAndTangents;
         public enum BoundsUpdateOption
@@ -49,7 +41,12 @@ namespace UltimateSkin
             None,
             Update,
             UpdateAsync,
-            CopyFrom
+            CopyFrom,
+            BoundsFixed,
+            Disable = None,
+            Main = Update,
+            BrickJobs = UpdateAsync,
+            DirectJobs = CopyFrom
         }
         [Tooltip("Update bounds (recommended) for accurate lighting when using light probes and also for proper occlusion culling")]
         public BoundsUpdateOption boundsUpdateOption = BoundsUpdateOption.UpdateAsync;
@@ -259,7 +256,9 @@ namespace UltimateSkin
                                                     // Refreshing only the matrix would leave the dual
                                                     // quaternion holding the pose from before the limits
                                                     // were applied.
-                                                    boneChangeDQsNA[boneIndex].Set(boneChangeMatricesNA[boneIndex]);
+                                                    DualQuaternion dq = boneChangeDQsNA[boneIndex];
+                                                    dq.Set(boneChangeMatricesNA[boneIndex]);
+                                                    boneChangeDQsNA[boneIndex] = dq;
                                                 }
                                             }
                                         }

@@ -3,9 +3,9 @@ using UnityEngine;
 using Unity.Jobs;
 using Unity.Collections;
 
-using UltimateSkin.Structs;
+using static Structs;
 using UltimateSkin.SkinningLibrary;
-using UltimateSkin.MeshUtilities;
+using static UltimateSkin.MeshUtilities;
 
 namespace UltimateSkin
 {
@@ -72,7 +72,7 @@ namespace UltimateSkin
                         switch (processOption)
                         {
                             // The plain CPU path gets its bounds from the skinning call through
-                            // the ref argument. Update and UpdateAsync have no effect here;
+                            // the out argument. Update and UpdateAsync have no effect here;
                             // CopyFrom, applied after the switch, still overrides the result.
                             case ProcessOption.CPU:
                                 #region DQS.CPU
@@ -83,7 +83,7 @@ namespace UltimateSkin
                                     skinnedMeshVertices,
                                     skinnedMeshNormals,
                                     skinnedMeshTangents,
-                                    ref skinnedMeshBounds,
+                                    out skinnedMeshBounds,
                                     blendShapePositions,
                                     normalizedBlendShapeNormals,
                                     normalizedBlendShapeTangents,
@@ -901,7 +901,7 @@ namespace UltimateSkin
                         switch (processOption)
                         {
                             // LBS on the CPU uses bone matrices and receives no worldScale. As on
-                            // the DQS CPU path, its bounds come through the ref argument.
+                            // the DQS CPU path, its bounds come through the out argument.
                             case ProcessOption.CPU:
                                 #region LBS.CPU
 
@@ -911,7 +911,7 @@ namespace UltimateSkin
                                     skinnedMeshVertices,
                                     skinnedMeshNormals,
                                     skinnedMeshTangents,
-                                    ref skinnedMeshBounds,
+                                    out skinnedMeshBounds,
                                     blendShapePositions,
                                     normalizedBlendShapeNormals,
                                     normalizedBlendShapeTangents,

@@ -10,9 +10,6 @@ using UnityEngine.ResourceManagement.ResourceLocations;
 using UnityEngine.AddressableAssets;
 using Unity.Collections;
 using Unity.Jobs;
-using UltimateSkinLibrary;
-using UltimateSkinLibraryCommon;
-using UltimateSkinLibraryJobs;
 using UltimateUtilities;
 
 namespace UltimateSkin
@@ -103,7 +100,7 @@ namespace UltimateSkin
         protected Bounds skinnedMeshBounds;
 
         [SerializeField] protected bool _inflateMesh;
-        [SerializeField] protected float _inflateMeshDistance;
+        [SerializeField] protected float _inflateMeshDistance = 0.04f;
 
         protected NativeArray<int> boneWeightsIndicesNA; // computed on the fly from boneWeightsLegacy
 
@@ -189,7 +186,6 @@ namespace UltimateSkin
         // and will check the bank rather than here for it's UID
         public UltimateBlendShape[] blendShapes;
 
-        public delegate void BlendShapesListChanged();
         public BlendShapesListChanged blendShapesListChanged;
 
         // to enable only changed blend shapes, and disable blend shapes that are changed back
@@ -652,12 +648,6 @@ namespace UltimateSkin
             }
         }
 
-        public enum DrawOptionType
-        {
-            NoDraw,
-            RenderMesh
-        }
-
         public Material[] SharedMaterials
         {
             get { return sharedMaterials; }
@@ -1085,7 +1075,6 @@ namespace UltimateSkin
 
         }
 
-        public delegate void OnDoUpdateComplete();
         public OnDoUpdateComplete onDoUpdateComplete;
 
         protected bool _wasInit;

@@ -1,6 +1,5 @@
 // Stand-in for the engine's Mesh (not the engine): vertex attributes, submeshes, skin and blend shapes
-// held as plain data. Nothing is uploaded or drawn. Every change replaces the stored arrays, so a
-// copy made by Instantiate never shares edits with its source.
+// held as plain data in serializable fields (so Instantiate copies them). Nothing is uploaded or drawn.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -11,23 +10,22 @@ namespace UnityEngine
 {
     public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
 
-    /// <summary>Legacy four-bone weight.</summary>
-    public partial struct BoneWeight
-    {
-        public float weight0, weight1, weight2, weight3;
-        public int boneIndex0, boneIndex1, boneIndex2, boneIndex3;
-    }
-
     public partial class Mesh : Object
     {
-        // Attributes by VertexAttribute value (Position .. TexCoord7), with their float dimensions.
-        Vector4[][] attributes = new Vector4[12][];
-        int[] dimensions = { 3, 3, 4, 4, 2, 2, 2, 2, 2, 2, 2, 2 };
-        (int[] indices, MeshTopology topology)[] subMeshes = { (new int[0], MeshTopology.Triangles) };
+        [Serializable] class Channel { public Vector4[] data; public int dimension; }
+        [Serializable] class SubMesh { public int[] indices = new int[0]; public MeshTopology topology; }
+        [Serializable] class Frame { public float weight; public Vector3[] dv, dn, dt; }
+        [Serializable] class BlendShape { public string name; public List<Frame> frames = new List<Frame>(); }
+
+        static readonly int[] defaultDimensions = { 3, 3, 4, 4, 2, 2, 2, 2, 2, 2, 2, 2 };
+
+        // Attributes by VertexAttribute value (Position .. TexCoord7); null where absent.
+        Channel[] channels = new Channel[12];
+        SubMesh[] subMeshes = { new SubMesh() };
         byte[] bonesPerVertexData = new byte[0];
         BoneWeight1[] boneWeightsData = new BoneWeight1[0];
         Matrix4x4[] bindposesData = new Matrix4x4[0];
-        List<(string name, List<(float weight, Vector3[] dv, Vector3[] dn, Vector3[] dt)> frames)> blendShapes = new();
+        List<BlendShape> blendShapes = new List<BlendShape>();
 
         public Bounds bounds { get; set; }
         public IndexFormat indexFormat { get; set; }
@@ -42,19 +40,19 @@ namespace UnityEngine
         }
 
         T[] Get<T>(int attribute, Func<Vector4, T> convert)
-        {
-            Vector4[] a = attributes[attribute];
-            return a == null ? new T[0] : Array.ConvertAll(a, v => convert(v));
-        }
+            => channels[attribute] == null ? new T[0] : Array.ConvertAll(channels[attribute].data, v => convert(v));
 
-        void Set<T>(int attribute, IList<T> values, int start, int length, Func<T, Vector4> convert, int dimension = -1)
+        /// <summary>Writes values[0..length) at start; an empty list removes the attribute.</summary>
+        void Set<T>(int attribute, IList<T> values, int start, int length, Func<T, Vector4> convert, int dimension = 0)
         {
-            if (dimension > 0) dimensions[attribute] = dimension;
-            if (values == null || values.Count == 0) { attributes[attribute] = null; return; }
-            Vector4[] a = new Vector4[attribute == 0 && start == 0 ? length : Math.Max(vertexCount, start + length)];
-            if (attributes[attribute] != null) Array.Copy(attributes[attribute], a, Math.Min(a.Length, attributes[attribute].Length));
+            if (values == null || values.Count == 0) { channels[attribute] = null; return; }
+            Channel c = channels[attribute] ??= new Channel { dimension = defaultDimensions[attribute] };
+            if (dimension > 0) c.dimension = dimension;
+            int size = attribute == 0 && start == 0 ? length : Math.Max(vertexCount, start + length);
+            Vector4[] a = new Vector4[size];
+            if (c.data != null) Array.Copy(c.data, a, Math.Min(size, c.data.Length));
             for (int i = 0; i < length; i++) a[start + i] = convert(values[i]);
-            attributes[attribute] = a;
+            c.data = a;
         }
 
         void SetPositions(IList<Vector3> values, int start, int length, MeshUpdateFlags flags)
@@ -63,18 +61,16 @@ namespace UnityEngine
             if ((flags & MeshUpdateFlags.DontRecalculateBounds) == 0) RecalculateBounds();
         }
 
-        static IList<T> List<T>(NativeArray<T> data) where T : struct
+        static T[] ToArray<T>(NativeArray<T> data) where T : struct
         {
             T[] a = new T[data.Length];
             for (int i = 0; i < a.Length; i++) a[i] = data[i];
             return a;
         }
-
-        static Vector4 FromColor(Color c) => new Vector4(c.r, c.g, c.b, c.a);
         #endregion
 
         #region Vertex attributes
-        public int vertexCount => attributes[0] == null ? 0 : attributes[0].Length;
+        public int vertexCount => channels[0] == null ? 0 : channels[0].data.Length;
 
         public Vector3[] vertices
         {
@@ -86,7 +82,7 @@ namespace UnityEngine
         public Color[] colors
         {
             get => Get(3, v => new Color(v.x, v.y, v.z, v.w));
-            set => Set(3, value, 0, value?.Length ?? 0, FromColor);
+            set => Set(3, value, 0, value?.Length ?? 0, c => new Vector4(c.r, c.g, c.b, c.a));
         }
         public Vector2[] uv { get => GetUV(0); set => SetUV(0, value); }
         public Vector2[] uv2 { get => GetUV(1); set => SetUV(1, value); }
@@ -101,30 +97,29 @@ namespace UnityEngine
 
         public void SetVertices(List<Vector3> inVertices) => SetPositions(inVertices, 0, inVertices.Count, 0);
         public void SetVertices(Vector3[] inVertices, int start, int length, MeshUpdateFlags flags = 0) => SetPositions(inVertices, start, length, flags);
-        public void SetVertices(NativeArray<Vector3> inVertices, int start, int length, MeshUpdateFlags flags = 0) => SetPositions(List(inVertices), start, length, flags);
+        public void SetVertices(NativeArray<Vector3> inVertices, int start, int length, MeshUpdateFlags flags = 0) => SetPositions(ToArray(inVertices), start, length, flags);
         public void SetNormals(Vector3[] inNormals, int start, int length, MeshUpdateFlags flags = 0) => Set(1, inNormals, start, length, v => (Vector4)v);
-        public void SetNormals(NativeArray<Vector3> inNormals, int start, int length, MeshUpdateFlags flags = 0) => Set(1, List(inNormals), start, length, v => (Vector4)v);
+        public void SetNormals(NativeArray<Vector3> inNormals, int start, int length, MeshUpdateFlags flags = 0) => Set(1, ToArray(inNormals), start, length, v => (Vector4)v);
         public void SetTangents(Vector4[] inTangents, int start, int length, MeshUpdateFlags flags = 0) => Set(2, inTangents, start, length, v => v);
-        public void SetTangents(NativeArray<Vector4> inTangents, int start, int length, MeshUpdateFlags flags = 0) => Set(2, List(inTangents), start, length, v => v);
+        public void SetTangents(NativeArray<Vector4> inTangents, int start, int length, MeshUpdateFlags flags = 0) => Set(2, ToArray(inTangents), start, length, v => v);
         public void SetUVs(int channel, Vector3[] uvs) => Set(4 + channel, uvs, 0, uvs.Length, v => (Vector4)v, 3);
-        public void SetUVs(int channel, NativeArray<Vector3> uvs) => Set(4 + channel, List(uvs), 0, uvs.Length, v => (Vector4)v, 3);
+        public void SetUVs(int channel, NativeArray<Vector3> uvs) => Set(4 + channel, ToArray(uvs), 0, uvs.Length, v => (Vector4)v, 3);
 
         public void RecalculateBounds()
         {
-            Vector4[] p = attributes[0];
-            if (p == null || p.Length == 0) { bounds = default; return; }
-            Bounds b = new Bounds((Vector3)p[0], Vector3.zero);
-            foreach (Vector4 v in p) b.Encapsulate((Vector3)v);
+            Vector3[] p = vertices;
+            Bounds b = new Bounds(p.Length > 0 ? p[0] : Vector3.zero, Vector3.zero);
+            foreach (Vector3 v in p) b.Encapsulate(v);
             bounds = b;
         }
 
         public void Clear()
         {
-            attributes = new Vector4[12][];
-            subMeshes = new[] { (new int[0], MeshTopology.Triangles) };
+            channels = new Channel[12];
+            subMeshes = new[] { new SubMesh() };
             bonesPerVertexData = new byte[0];
             boneWeightsData = new BoneWeight1[0];
-            blendShapes = new();
+            blendShapes = new List<BlendShape>();
         }
         #endregion
 
@@ -135,37 +130,39 @@ namespace UnityEngine
         /// </summary>
         int StreamOf(int attribute) => attribute > 2 && bonesPerVertexData.Length > 0 ? 1 : 0;
 
-        public VertexAttributeDescriptor[] GetVertexAttributes()
+        IEnumerable<int> StreamAttributes(int stream)
         {
-            List<VertexAttributeDescriptor> list = new List<VertexAttributeDescriptor>();
-            for (int a = 0; a < attributes.Length; a++)
-            {
-                if (attributes[a] != null)
-                    list.Add(new VertexAttributeDescriptor((VertexAttribute)a, VertexAttributeFormat.Float32, dimensions[a], StreamOf(a)));
-            }
-            return list.ToArray();
+            for (int a = 0; a < channels.Length; a++)
+                if (channels[a] != null && StreamOf(a) == stream) yield return a;
         }
 
-        int StreamStride(int stream)
+        int StreamFloats(int stream)
         {
             int floats = 0;
-            for (int a = 0; a < attributes.Length; a++)
-                if (attributes[a] != null && StreamOf(a) == stream) floats += dimensions[a];
+            foreach (int a in StreamAttributes(stream)) floats += channels[a].dimension;
             return floats;
         }
 
+        public VertexAttributeDescriptor[] GetVertexAttributes()
+        {
+            List<VertexAttributeDescriptor> list = new List<VertexAttributeDescriptor>();
+            for (int a = 0; a < channels.Length; a++)
+                if (channels[a] != null)
+                    list.Add(new VertexAttributeDescriptor((VertexAttribute)a, VertexAttributeFormat.Float32, channels[a].dimension, StreamOf(a)));
+            return list.ToArray();
+        }
+
+        /// <summary>The stream's vertices, interleaved as the engine lays them out.</summary>
         float[] ReadStream(int stream)
         {
-            int stride = StreamStride(stream), n = vertexCount;
-            float[] data = new float[stride * n];
-            for (int v = 0, o = 0; v < n; v++)
-                for (int a = 0; a < attributes.Length; a++)
-                    if (attributes[a] != null && StreamOf(a) == stream)
-                        for (int k = 0; k < dimensions[a]; k++) data[o++] = Component(attributes[a][v], k);
+            float[] data = new float[StreamFloats(stream) * vertexCount];
+            for (int v = 0, o = 0; v < vertexCount; v++)
+                foreach (int a in StreamAttributes(stream))
+                    for (int k = 0; k < channels[a].dimension; k++) data[o++] = Component(channels[a].data[v], k);
             return data;
         }
 
-        public GraphicsBuffer GetVertexBuffer(int index) => new GraphicsBuffer(vertexBufferTarget, vertexCount, StreamStride(index) * sizeof(float));
+        public GraphicsBuffer GetVertexBuffer(int index) => new GraphicsBuffer(vertexBufferTarget, vertexCount, StreamFloats(index) * sizeof(float));
 
         /// <summary>Writes vertices laid out as the stream is into the mesh's attributes.</summary>
         public void SetVertexBufferData<T>(NativeArray<T> data, int dataStart, int meshBufferStart, int count, int stream = 0, MeshUpdateFlags flags = 0) where T : struct
@@ -173,13 +170,9 @@ namespace UnityEngine
             T[] items = new T[count];
             for (int i = 0; i < count; i++) items[i] = data[dataStart + i];
             ReadOnlySpan<float> f = MemoryMarshal.Cast<T, float>(items);
-            int stride = StreamStride(stream);
-            for (int a = 0; a < attributes.Length; a++)
-                if (attributes[a] != null) attributes[a] = (Vector4[])attributes[a].Clone();
             for (int v = 0, o = 0; v < count; v++)
-                for (int a = 0; a < attributes.Length; a++)
-                    if (attributes[a] != null && StreamOf(a) == stream)
-                        for (int k = 0; k < dimensions[a]; k++) SetComponent(ref attributes[a][meshBufferStart + v], k, f[o++]);
+                foreach (int a in StreamAttributes(stream))
+                    for (int k = 0; k < channels[a].dimension; k++) SetComponent(ref channels[a].data[meshBufferStart + v], k, f[o++]);
         }
 
         public static MeshDataArray AcquireReadOnlyMeshData(Mesh mesh) => new MeshDataArray(mesh);
@@ -208,8 +201,8 @@ namespace UnityEngine
             get => subMeshes.Length;
             set
             {
-                var s = new (int[], MeshTopology)[value];
-                for (int i = 0; i < value; i++) s[i] = i < subMeshes.Length ? subMeshes[i] : (new int[0], MeshTopology.Triangles);
+                SubMesh[] s = new SubMesh[value];
+                for (int i = 0; i < value; i++) s[i] = i < subMeshes.Length ? subMeshes[i] : new SubMesh();
                 subMeshes = s;
             }
         }
@@ -220,9 +213,7 @@ namespace UnityEngine
         public void SetIndices(int[] indices, MeshTopology topology, int submesh, bool calculateBounds = true, int baseVertex = 0)
         {
             if (submesh >= subMeshes.Length) subMeshCount = submesh + 1;
-            var s = ((int, MeshTopology)[])subMeshes.Clone();
-            s[submesh] = (Array.ConvertAll(indices, i => i + baseVertex), topology);
-            subMeshes = s;
+            subMeshes[submesh] = new SubMesh { indices = Array.ConvertAll(indices, i => i + baseVertex), topology = topology };
         }
 
         public void SetIndices(List<int> indices, MeshTopology topology, int submesh, bool calculateBounds = true, int baseVertex = 0)
@@ -231,14 +222,14 @@ namespace UnityEngine
         /// <summary>Triangles of a submesh; a quad (a, b, c, d) gives (a, b, c) and (a, c, d).</summary>
         public int[] GetTriangles(int submesh)
         {
-            var (indices, topology) = subMeshes[submesh];
-            if (topology == MeshTopology.Triangles) return (int[])indices.Clone();
-            if (topology != MeshTopology.Quads) return new int[0];
-            int[] t = new int[indices.Length / 4 * 6];
-            for (int q = 0, o = 0; q + 3 < indices.Length; q += 4)
+            SubMesh s = subMeshes[submesh];
+            if (s.topology == MeshTopology.Triangles) return (int[])s.indices.Clone();
+            if (s.topology != MeshTopology.Quads) return new int[0];
+            int[] i = s.indices, t = new int[i.Length / 4 * 6];
+            for (int q = 0, o = 0; q + 3 < i.Length; q += 4)
             {
-                t[o++] = indices[q]; t[o++] = indices[q + 1]; t[o++] = indices[q + 2];
-                t[o++] = indices[q]; t[o++] = indices[q + 2]; t[o++] = indices[q + 3];
+                t[o++] = i[q]; t[o++] = i[q + 1]; t[o++] = i[q + 2];
+                t[o++] = i[q]; t[o++] = i[q + 2]; t[o++] = i[q + 3];
             }
             return t;
         }
@@ -255,7 +246,7 @@ namespace UnityEngine
             }
             set
             {
-                subMeshes = new (int[], MeshTopology)[0];
+                subMeshes = new SubMesh[0];
                 SetIndices(value, MeshTopology.Triangles, 0);
             }
         }
@@ -267,8 +258,8 @@ namespace UnityEngine
 
         public void SetBoneWeights(NativeArray<byte> bonesPerVertex, NativeArray<BoneWeight1> weights)
         {
-            bonesPerVertexData = (byte[])List(bonesPerVertex);
-            boneWeightsData = (BoneWeight1[])List(weights);
+            bonesPerVertexData = ToArray(bonesPerVertex);
+            boneWeightsData = ToArray(weights);
         }
 
         public Matrix4x4[] bindposes { get => (Matrix4x4[])bindposesData.Clone(); set => bindposesData = (Matrix4x4[])value.Clone(); }
@@ -281,7 +272,8 @@ namespace UnityEngine
                 BoneWeight[] result = new BoneWeight[bonesPerVertexData.Length];
                 for (int v = 0, o = 0; v < result.Length; o += bonesPerVertexData[v++])
                 {
-                    BoneWeight1 W(int k) => k < bonesPerVertexData[v] ? boneWeightsData[o + k] : default;
+                    int n = bonesPerVertexData[v];
+                    BoneWeight1 W(int k) => k < n ? boneWeightsData[o + k] : default;
                     result[v] = new BoneWeight
                     {
                         boneIndex0 = W(0).boneIndex, weight0 = W(0).weight, boneIndex1 = W(1).boneIndex, weight1 = W(1).weight,
@@ -301,10 +293,12 @@ namespace UnityEngine
 
         public void GetBlendShapeFrameVertices(int shapeIndex, int frameIndex, Vector3[] deltaVertices, Vector3[] deltaNormals, Vector3[] deltaTangents)
         {
-            var f = blendShapes[shapeIndex].frames[frameIndex];
+            Frame f = blendShapes[shapeIndex].frames[frameIndex];
             void Copy(Vector3[] from, Vector3[] to)
             {
-                if (to != null) { if (from != null) Array.Copy(from, to, from.Length); else Array.Clear(to); }
+                if (to == null) return;
+                if (from != null) Array.Copy(from, to, from.Length);
+                else Array.Clear(to);
             }
             Copy(f.dv, deltaVertices);
             Copy(f.dn, deltaNormals);
@@ -313,12 +307,9 @@ namespace UnityEngine
 
         public void AddBlendShapeFrame(string shapeName, float frameWeight, Vector3[] deltaVertices, Vector3[] deltaNormals, Vector3[] deltaTangents)
         {
-            var shapes = new List<(string, List<(float, Vector3[], Vector3[], Vector3[])>)>(blendShapes);
-            int i = shapes.FindIndex(s => s.Item1 == shapeName);
-            var frames = i < 0 ? new List<(float, Vector3[], Vector3[], Vector3[])>() : new List<(float, Vector3[], Vector3[], Vector3[])>(shapes[i].Item2);
-            frames.Add((frameWeight, (Vector3[])deltaVertices?.Clone(), (Vector3[])deltaNormals?.Clone(), (Vector3[])deltaTangents?.Clone()));
-            if (i < 0) shapes.Add((shapeName, frames)); else shapes[i] = (shapeName, frames);
-            blendShapes = shapes;
+            BlendShape shape = blendShapes.Find(s => s.name == shapeName);
+            if (shape == null) blendShapes.Add(shape = new BlendShape { name = shapeName });
+            shape.frames.Add(new Frame { weight = frameWeight, dv = (Vector3[])deltaVertices?.Clone(), dn = (Vector3[])deltaNormals?.Clone(), dt = (Vector3[])deltaTangents?.Clone() });
         }
         #endregion
     }

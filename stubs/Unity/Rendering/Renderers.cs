@@ -9,7 +9,7 @@ namespace UnityEngine
     public partial class Renderer : Component
     {
         Material[] shared = new Material[0];
-        Material[] instances;
+        [System.NonSerialized] Material[] instances;
 
         public bool enabled { get; set; } = true;
 

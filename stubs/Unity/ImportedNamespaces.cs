@@ -1,0 +1,6 @@
+// Stand-in for the engine (not the engine): namespaces that this code imports without using any of
+// their types; each needs one type to exist.
+namespace UnityEngine.Animations { internal static class NamespaceMarker { } }
+namespace UnityEngine.Video { internal static class NamespaceMarker { } }
+namespace UnityEngine.Profiling { internal static class NamespaceMarker { } }
+namespace Unity.Burst.Intrinsics { internal static class NamespaceMarker { } }

@@ -13,6 +13,8 @@ public class Part003And004Tests
 {
     const float Half = 0.70710678f;
 
+    public Part003And004Tests() => EngineLoop.Reset();
+
     // One vertex at (1,0,0), normal up, tangent +z with handedness -1, weighted half and half to
     // bone 0 (identity) and bone 1 (90 degrees about z, then 2 along z).
     static readonly Vector3[] RestPositions = { new Vector3(1f, 0f, 0f) };

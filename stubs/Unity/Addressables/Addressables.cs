@@ -15,6 +15,10 @@ namespace UnityEngine.AddressableAssets
         public static void Register(string key, object asset) => assets[key] = asset;
         public static void Clear() => assets.Clear();
         public static bool TryGet(string key, out object asset) => assets.TryGetValue(key ?? "", out asset);
+
+        /// <summary>EngineLoop.Reset empties the catalog with the rest of the engine state.</summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void HookReset() => EngineLoop.Resetting += Clear;
     }
 
     public static partial class Addressables

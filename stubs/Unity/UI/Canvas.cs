@@ -42,7 +42,7 @@ namespace UnityEngine.UI
     /// <summary>The legacy text field: focus follows selection in the event system.</summary>
     public partial class InputField : Selectable
     {
-        public bool isFocused { get; private set; }
+        [field: System.NonSerialized] public bool isFocused { get; private set; }
         public override void OnSelect(EventSystems.BaseEventData eventData) { base.OnSelect(eventData); isFocused = true; }
         public override void OnDeselect(EventSystems.BaseEventData eventData) { isFocused = false; base.OnDeselect(eventData); }
     }

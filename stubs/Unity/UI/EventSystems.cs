@@ -22,7 +22,7 @@ namespace UnityEngine.EventSystems
     public partial class EventSystem : UIBehaviour
     {
         static readonly List<EventSystem> s_Systems = new List<EventSystem>();
-        GameObject m_Selected;
+        [System.NonSerialized] GameObject m_Selected;
 
         public static EventSystem current
         {

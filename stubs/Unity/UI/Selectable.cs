@@ -124,7 +124,7 @@ namespace UnityEngine.UI
     public partial class ToggleGroup : UIBehaviour
     {
         [SerializeField] bool m_AllowSwitchOff;
-        protected List<Toggle> m_Toggles = new List<Toggle>();
+        [System.NonSerialized] protected List<Toggle> m_Toggles = new List<Toggle>();
 
         public bool allowSwitchOff { get { return m_AllowSwitchOff; } set { m_AllowSwitchOff = value; } }
 

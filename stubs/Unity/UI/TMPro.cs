@@ -30,7 +30,7 @@ namespace TMPro
         [SerializeField] SubmitEvent m_OnSubmit = new SubmitEvent();
         [SerializeField] SelectionEvent m_OnSelect = new SelectionEvent();
         [SerializeField] SelectionEvent m_OnDeselect = new SelectionEvent();
-        bool m_AllowInput;
+        [System.NonSerialized] bool m_AllowInput;
 
         public TMP_Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; } }
         public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }

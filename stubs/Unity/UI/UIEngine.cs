@@ -4,20 +4,10 @@ namespace UnityEngine
 {
     public static partial class RectTransformUtility
     {
-        /// <summary>Without a camera (overlay canvas) the screen point is a world point; with one, the pointer ray meets the rect's plane.</summary>
+        /// <summary>Canvases are screen-space overlays: a screen point is a world point, taken into the rect's local space.</summary>
         public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
         {
-            localPoint = Vector2.zero;
-            Vector3 world = new Vector3(screenPoint.x, screenPoint.y, 0);
-            if (cam != null)
-            {
-                Ray ray = cam.ScreenPointToRay(screenPoint);
-                Plane plane = new Plane(rect.rotation * Vector3.back, rect.position);
-                if (!plane.Raycast(ray, out float distance))
-                    return false;
-                world = ray.GetPoint(distance);
-            }
-            Vector3 local = rect.InverseTransformPoint(world);
+            Vector3 local = rect.InverseTransformPoint(new Vector3(screenPoint.x, screenPoint.y, 0));
             localPoint = new Vector2(local.x, local.y);
             return true;
         }
@@ -26,6 +16,12 @@ namespace UnityEngine
         {
             return ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out Vector2 local) && rect.rect.Contains(local);
         }
+    }
+
+    public partial struct Rect
+    {
+        public Vector2 position { get => new Vector2(x, y); set { x = value.x; y = value.y; } }
+        public bool Contains(Vector2 point) => point.x >= x && point.x < x + width && point.y >= y && point.y < y + height;
     }
 
     [System.Flags]
@@ -45,6 +41,14 @@ namespace UnityEngine
     public static partial class UISystemProfilerApi
     {
         public static void AddMarker(string name, Object obj) { }
+    }
+
+    /// <summary>A windowed 1920x1080 screen.</summary>
+    public static partial class Screen
+    {
+        public static int width { get; set; } = 1920;
+        public static int height { get; set; } = 1080;
+        public static bool fullScreen { get; set; }
     }
 
     /// <summary>One display whose rendering and system sizes are the screen's.</summary>

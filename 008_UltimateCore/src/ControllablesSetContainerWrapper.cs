@@ -1,6 +1,4 @@
 using UnityEngine;
-using UltimateUtilityLibrary;
-using UltimateCoreLibrary;
 
 
 namespace UltimateCore

@@ -1,0 +1,35 @@
+using UnityEngine;
+using UltimateUtilities;
+
+namespace UltimateCore
+{
+    /// <summary>
+    /// A colour param, edited with a colour picker, stored as "r,g,b,a".
+    /// </summary>
+    public class ParamColor : ParamValue<ParamColor, Color>
+    {
+        public ParamColor(ControllablesSet set, string id, string type, string displayName, Color value, string groupName = "", LevelOption level = LevelOption.Simple)
+            : base(set, id, type, displayName, groupName, null, true, level)
+        {
+            InitValue(value);
+        }
+
+        public override int ValueType => ParamValueType.Color;
+
+        protected override string ValueToJSON() =>
+            string.Join(",", System.Array.ConvertAll(new[] { _value.r, _value.g, _value.b, _value.a }, f => f.ToString("R", System.Globalization.CultureInfo.InvariantCulture)));
+
+        protected override bool ValueFromJSON(string text)
+        {
+            string[] parts = text.Split(',');
+            float[] c = new float[4];
+            if (parts.Length != 4) return false;
+            for (int i = 0; i < 4; i++)
+            {
+                if (!UIBindings.TryParse(parts[i], out c[i])) return false;
+            }
+            Value = new Color(c[0], c[1], c[2], c[3]);
+            return true;
+        }
+    }
+}

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using UltimateCore;
 using UltimateUtilities;
-using UltimateUtilities.VectorMath;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

@@ -2,8 +2,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using UltimateCoreLibrary;
-using UltimateUtilityLibrary;
 using TMPro;
 
 

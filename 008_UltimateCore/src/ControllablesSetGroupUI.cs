@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.Events;
-using UltimateUtilityLibrary;
-using UltimateCoreLibrary;
 using TMPro;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;

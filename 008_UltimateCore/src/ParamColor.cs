@@ -31,5 +31,31 @@ namespace UltimateCore
             Value = new Color(c[0], c[1], c[2], c[3]);
             return true;
         }
+
+        /// <summary>
+        /// The picker shows the colour; its edits set it, and a drag in it is one undo step.
+        /// </summary>
+        public void RegisterColorPicker(ColorPicker colorPicker) =>
+            _ui.Register("ColorPicker", colorPicker, p =>
+            {
+                if (p.CurrentColor != _value) p.CurrentColor = _value;
+                p.Interactable = UserCanEditValue;
+            }, p =>
+            {
+                UnityEngine.Events.UnityAction<Color> changed = SetValueFromUI;
+                UnityEngine.Events.UnityAction begin = BeginInteractiveChange;
+                UnityEngine.Events.UnityAction end = EndInteractiveChange;
+                p.OnColorChanged.AddListener(changed);
+                p.OnDragBegin.AddListener(begin);
+                p.OnDragEnd.AddListener(end);
+                return () =>
+                {
+                    p.OnColorChanged.RemoveListener(changed);
+                    p.OnDragBegin.RemoveListener(begin);
+                    p.OnDragEnd.RemoveListener(end);
+                };
+            });
+
+        public void DeregisterColorPicker(ColorPicker colorPicker) => _ui.Deregister("ColorPicker", colorPicker);
     }
 }

@@ -44,7 +44,6 @@ namespace UltimateCore
         protected string _displayName;
         protected string _groupName;
         protected internal List<string> _altGroupNames;
-        protected internal bool _alsoAddToSet = true;
         protected LevelOption _level;
 
         protected ControllablesSet _set;
@@ -77,6 +76,10 @@ namespace UltimateCore
 
         #region Construction
 
+        /// <summary>
+        /// groupName and altGroupNames are "/" paths of the groups the set puts the controllable in.
+        /// alsoAddToSet is true at every call: the controllable is listed with its set as well.
+        /// </summary>
         protected Controllable(ControllablesSet set, string id, string type, string displayName, string groupName, List<string> altGroupNames, bool alsoAddToSet, LevelOption level)
         {
             _set = set;
@@ -85,7 +88,6 @@ namespace UltimateCore
             _displayName = displayName;
             _groupName = groupName ?? "";
             _altGroupNames = altGroupNames;
-            _alsoAddToSet = alsoAddToSet;
             _level = level;
             Init();
         }

@@ -155,10 +155,7 @@ namespace UltimateCore
         protected readonly UnityEvent<ControllablesSet> _onControllablesChanged = new UnityEvent<ControllablesSet>();
         public UnityEvent<ControllablesSet> OnControllablesChanged => _onControllablesChanged;
 
-        /// <summary>
-        /// The controllables listed at set level (all but those made for their groups only).
-        /// </summary>
-        public IEnumerable<Controllable> GetControllables() => _controllablesList.FindAll(c => c._alsoAddToSet);
+        public IEnumerable<Controllable> GetControllables() => _controllablesList;
         public Controllable GetControllable(int index) => index >= 0 && index < _controllablesList.Count ? _controllablesList[index] : null;
         public int IndexOf(Controllable controllable) => _controllablesList.IndexOf(controllable);
         public bool HasControllable(Controllable controllable) => _controllablesList.Contains(controllable);

@@ -7,6 +7,7 @@ using UnityEngine.AddressableAssets;
 using UnityEngine.UI;
 using TMPro;
 using UltimateCore;
+using Action = UltimateCore.Action;
 
 namespace SOLVEREN
 {

@@ -3,7 +3,6 @@ using UltimateCore;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UltimateUtilities;
-using UltimateControl.Addons;
 using UltimatePhysicsRig;
 
 namespace SOLVEREN

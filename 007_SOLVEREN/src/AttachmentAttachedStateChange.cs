@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using MeshVR;
 using UnityEngine;
 using UnityEngine.Events;
 using UltimateCore;

@@ -1,4 +1,3 @@
-using MeshVR;
 using UnityEngine;
 using UnityEngine.Events;
 using UltimateCore;

@@ -2,8 +2,6 @@ using UnityEngine;
 using UltimateUtilities;
 using UltimateSkin;
 using UnityEngine.Playables;
-using AssetBundles;
-using UltimatePhysics;
 using UltimatePhysicsRig;
 using UnityEngine.Animations;
 

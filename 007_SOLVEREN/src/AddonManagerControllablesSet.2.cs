@@ -563,8 +563,8 @@ namespace SOLVEREN
 		}
 
 		/// <summary>
-		/// Versionless key, for example "A/B/C". It was registered for every version of the same
-		/// asset.
+		/// Versionless key, for example "A/B/C". Of several versions of the same asset, it holds
+		/// the one read last.
 		/// </summary>
 		public AddonMetaData GetAddonMetaData(string creator, string addonName, string assetName)
 		{
@@ -714,14 +714,14 @@ namespace SOLVEREN
                     addonMetaData.tags = tags;
                     addonMetaData.group = group;
 
-                    // Dictionary.Add throws on a repeated GUID or asset key, which ends this
-                    // coroutine before RebuildControllablesFrom runs.
-                    guidToAddonMetaData.Add(GUID, addonMetaData);
+                    // A repeated GUID or asset key (another version of the same add-on) replaces
+                    // the entry read before it.
+                    guidToAddonMetaData[GUID] = addonMetaData;
 
                     string toKey = creator + "/" + addonName + "/" + addonVersion + "/" + assetName;
-                    assetToAddonMetaData.Add(toKey, addonMetaData);
+                    assetToAddonMetaData[toKey] = addonMetaData;
                     toKey = creator + "/" + addonName + "/" + assetName;
-                    assetToAddonMetaData.Add(toKey, addonMetaData);
+                    assetToAddonMetaData[toKey] = addonMetaData;
 
                     // Every asset type is indexed above. Only these four types get further
                     // handling, and attachments get no controllable.

@@ -88,12 +88,10 @@ namespace SOLVEREN
         {
             get
             {
-                // The owning object's AddonCreator takes precedence over overrideCreatorName. With
-                // creator "A", override "B" and ID "Slot" the result is "A:Slot". With no creator
-                // it is "B:Slot", and with neither it is "Slot".
-                return addonObject == null ?
-                    (string.IsNullOrEmpty(overrideCreatorName) ? compatibilityID : overrideCreatorName + ":" + compatibilityID) :
-                    (string.IsNullOrEmpty(addonObject.AddonCreator) ? (string.IsNullOrEmpty(overrideCreatorName) ? compatibilityID : overrideCreatorName + ":" + compatibilityID) : addonObject.AddonCreator + ":" + compatibilityID);
+                // With creator "A", override "B" and ID "Slot" the result is "B:Slot". With no
+                // override it is "A:Slot", and with neither it is "Slot".
+                return !string.IsNullOrEmpty(overrideCreatorName) ? overrideCreatorName + ":" + compatibilityID :
+                    (addonObject == null || string.IsNullOrEmpty(addonObject.AddonCreator) ? compatibilityID : addonObject.AddonCreator + ":" + compatibilityID);
             }
         }
     }

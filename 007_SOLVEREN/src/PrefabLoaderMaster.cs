@@ -179,14 +179,7 @@ namespace SOLVEREN
             root.transform.position = position;
             root.transform.rotation = rotation;
         
-            // The count is raised before the row check, so the check includes this object.
             objectCount++;
-        
-            if (objectCount % 10 == 0)
-            {
-                spawnLocation.x = 0;
-                spawnLocation.z -= 0.6f;
-            }
 
             var pl = root.AddComponent<PrefabLoaderFromGUID>();
             pl.guid = prefabGUID;

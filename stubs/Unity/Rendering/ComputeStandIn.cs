@@ -12,9 +12,10 @@ namespace UnityEngine
         {
             this.count = count;
             this.stride = stride;
+            data = new byte[count * stride];
         }
 
-        public void SetData<T>(T[] values) where T : struct { }
+        public void SetData<T>(T[] values) where T : struct => System.Runtime.InteropServices.MemoryMarshal.AsBytes<T>(values).CopyTo(data);
         public void Release() { }
     }
 

@@ -1,5 +1,5 @@
-// Stand-in for the engine's GPU buffers and compute shaders (not the engine): buffers hold their
-// bytes as plain data, and nothing is dispatched (SystemInfo.supportsComputeShaders is false).
+// Stand-in for the engine's GPU buffers and compute shaders (not the engine), beside ComputeStandIn.cs:
+// buffers hold their bytes as plain data, and nothing is dispatched.
 using System;
 using System.Runtime.InteropServices;
 using Unity.Collections;
@@ -10,18 +10,6 @@ namespace UnityEngine
     {
         internal byte[] data;
 
-        public int count { get; }
-        public int stride { get; }
-
-        public ComputeBuffer(int count, int stride)
-        {
-            this.count = count;
-            this.stride = stride;
-            data = new byte[count * stride];
-        }
-
-        public void SetData<T>(T[] values) where T : struct => MemoryMarshal.AsBytes<T>(values).CopyTo(data);
-
         public void SetData<T>(NativeArray<T> values) where T : struct
         {
             T[] a = new T[values.Length];
@@ -31,8 +19,6 @@ namespace UnityEngine
 
         public void GetData<T>(T[] values, int managedBufferStartIndex, int computeBufferStartIndex, int count) where T : struct
             => MemoryMarshal.Cast<byte, T>(data).Slice(computeBufferStartIndex, count).CopyTo(values.AsSpan(managedBufferStartIndex));
-
-        public void Release() { }
     }
 
     public partial class GraphicsBuffer
@@ -44,13 +30,8 @@ namespace UnityEngine
             IndirectArguments = 256, Constant = 512,
         }
 
-        public Target target { get; }
-        public int count { get; }
-        public int stride { get; }
-
         public GraphicsBuffer(Target target, int count, int stride)
         {
-            this.target = target;
             this.count = count;
             this.stride = stride;
         }
@@ -60,13 +41,7 @@ namespace UnityEngine
 
     public partial class ComputeShader : Object
     {
-        /// <summary>No kernel is compiled here, so none is found.</summary>
-        public int FindKernel(string name) => -1;
-        public void SetBuffer(int kernelIndex, string name, ComputeBuffer buffer) { }
-        public void SetBuffer(int kernelIndex, string name, GraphicsBuffer buffer) { }
         public void SetFloat(string name, float val) { }
-        public void SetInt(string name, int val) { }
-        public void Dispatch(int kernelIndex, int threadGroupsX, int threadGroupsY, int threadGroupsZ) { }
     }
 }
 

@@ -1,5 +1,4 @@
-// Stand-in for the engine's draw calls and resource loading (not the engine): draws record nothing,
-// and Resources holds nothing the repo does not ship (it ships no assets).
+// Stand-in for the engine's draw calls (not the engine): draws record nothing.
 using UnityEngine.Rendering;
 
 namespace UnityEngine
@@ -34,10 +33,5 @@ namespace UnityEngine
         public static void RenderMesh(in RenderParams rparams, Mesh mesh, int submeshIndex, Matrix4x4 objectToWorld, Matrix4x4? prevObjectToWorld = null) { }
 
         public static void CopyBuffer(GraphicsBuffer source, GraphicsBuffer dest) { }
-    }
-
-    public static partial class Resources
-    {
-        public static T Load<T>(string path) where T : Object => null;
     }
 }

@@ -56,6 +56,59 @@ public static class Structs
     }
 
     /// <summary>
+    /// Stream-0 vertex of a position/normal/tangent/uv0 mesh (48 bytes).
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    public struct VertexDataPositionNormalTangentUV0
+    {
+        public Vector3 position;
+        public Vector3 normal;
+        public Vector4 tangent;
+        public Vector2 uv0;
+    }
+
+    /// <summary>
+    /// Stream-0 vertex of a position/normal/tangent/uv0/uv5 mesh (60 bytes), the layout the wrap
+    /// kernel writes; uv5 carries the motion vector.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    public struct VertexDataPositionNormalTangentUV0UV5
+    {
+        public Vector3 position;
+        public Vector3 normal;
+        public Vector4 tangent;
+        public Vector2 uv0;
+        public Vector3 uv5;
+    }
+
+    /// <summary>
+    /// The stream-0 layout of a mesh: the longest leading run of position, normal, tangent, uv0,
+    /// uv5 that it holds, or Unknown. Each layout goes by every name its callers use.
+    /// </summary>
+    public enum VertexBufferFormat
+    {
+        Unknown = 0,
+        None = Unknown,
+        UnsupportedForJobs = Unknown,
+
+        Position = 1,
+        VertexOnly = Position,
+        PositionOnly = Position,
+
+        PositionNormal = 2,
+        VertexNormal = PositionNormal,
+
+        PositionNormalTangent = 3,
+        VertexNormalTangent = PositionNormalTangent,
+
+        PositionNormalTangentUV0 = 4,
+        VertexNormalTangentUV0 = PositionNormalTangentUV0,
+
+        PositionNormalTangentUV0UV5 = 5,
+        VertexNormalTangentUV0UV5 = PositionNormalTangentUV0UV5
+    }
+
+    /// <summary>
     /// Copies the data of vertex fromVert onto vertex toVert, as for the split duplicates of a
     /// vertex along a UV seam.
     /// </summary>

@@ -40,8 +40,7 @@ namespace UnityEngine
         [Flags]
         public enum Target
         {
-            Vertex = 1, Index = 2, CopySource = 4, CopyDestination = 8, Structured = 16, Raw = 32, Append = 64, Counter = 128,
-            IndirectArguments = 256, Constant = 512,
+            Vertex = 1, CopySource = 4, CopyDestination = 8, Raw = 32,
         }
 
         public int count { get; }

@@ -109,7 +109,6 @@ namespace UnityEngine.Rendering
     [System.Flags]
     public enum ShaderPropertyFlags
     {
-        None = 0, HideInInspector = 1, PerRendererData = 2, NoScaleOffset = 4, Normal = 8, HDR = 16, Gamma = 32,
-        NonModifiableTextureData = 64, MainTexture = 128, MainColor = 256,
+        None = 0, HideInInspector = 1, PerRendererData = 2, Normal = 8, NonModifiableTextureData = 64,
     }
 }

@@ -8,7 +8,7 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
+    public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4 }
 
     public partial class Mesh : Object
     {
@@ -105,7 +105,7 @@ namespace UnityEngine
         public void SetUVs(int channel, Vector3[] uvs) => Set(4 + channel, uvs, 0, uvs.Length, v => (Vector4)v, 3);
         public void SetUVs(int channel, NativeArray<Vector3> uvs) => Set(4 + channel, ToArray(uvs), 0, uvs.Length, v => (Vector4)v, 3);
 
-        public void RecalculateBounds()
+        void RecalculateBounds()
         {
             Vector3[] p = vertices;
             Bounds b = new Bounds(p.Length > 0 ? p[0] : Vector3.zero, Vector3.zero);
@@ -236,14 +236,9 @@ namespace UnityEngine
 
         public void SetTriangles(int[] triangles, int submesh) => SetIndices(triangles, MeshTopology.Triangles, submesh);
 
+        /// <summary>Replaces all submeshes with one triangle submesh.</summary>
         public int[] triangles
         {
-            get
-            {
-                List<int> all = new List<int>();
-                for (int i = 0; i < subMeshes.Length; i++) all.AddRange(GetTriangles(i));
-                return all.ToArray();
-            }
             set
             {
                 subMeshes = new SubMesh[0];
@@ -322,16 +317,15 @@ namespace UnityEngine.Rendering
     [Flags]
     public enum MeshUpdateFlags
     {
-        Default = 0, DontValidateIndices = 1, DontResetBoneBounds = 2, DontNotifyMeshUsers = 4, DontRecalculateBounds = 8,
+        DontValidateIndices = 1, DontResetBoneBounds = 2, DontNotifyMeshUsers = 4, DontRecalculateBounds = 8,
     }
 
     public enum VertexAttribute
     {
         Position, Normal, Tangent, Color, TexCoord0, TexCoord1, TexCoord2, TexCoord3, TexCoord4, TexCoord5, TexCoord6, TexCoord7,
-        BlendWeight, BlendIndices,
     }
 
-    public enum VertexAttributeFormat { Float32, Float16, UNorm8, SNorm8, UNorm16, SNorm16, UInt8, SInt8, UInt16, SInt16, UInt32, SInt32 }
+    public enum VertexAttributeFormat { Float32 }
 
     public partial struct VertexAttributeDescriptor
     {

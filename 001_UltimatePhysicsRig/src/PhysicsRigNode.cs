@@ -315,9 +315,8 @@ namespace UltimatePhysicsRig {
 				}
 			}
 		}
-		#if UNITY_EDITOR
 		/// <summary>
-		/// [Editor Use Only] Fixes the ConfigurableJoint on the control GameObject after Unity domain reload
+		/// Fixes the ConfigurableJoint on the control GameObject after Unity domain reload
 		/// </summary>
 		public void FixControlJointAfterEnable() {
 			if (_controlGameObject != null && _controlJoint != null) {
@@ -334,7 +333,6 @@ namespace UltimatePhysicsRig {
 				}
 			}
 		}
-		#endif
 		public void SyncControl() {
 			var rig = this.Rig;
 			if (_addControl && _connectedGameObject != null) {
@@ -1259,7 +1257,7 @@ namespace UltimatePhysicsRig {
 							vec.z = _jointDriveTargetRotationTwist;
 						}
 					}
-					_connectedJoint.targetRotation = QuaternionUtilities.EulerToQuaternion(vec);
+					_connectedJoint.targetRotation = QuaternionUtilities.EulerToQuaternion(vec, QuaternionUtilities.RotationOrder.XYZ);
 				}
 			}
 		}

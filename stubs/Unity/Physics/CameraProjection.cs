@@ -1,28 +1,25 @@
 // Stand-in for the engine's camera (not the engine): projection settings as data and the screen/world
 // conversions worked out from them with simple maths; nothing is rendered.
-using System.Collections.Generic;
-
 namespace UnityEngine
 {
     public partial class Camera
     {
-        static readonly List<Camera> all = new List<Camera>();
-
         public float fieldOfView = 60f;
         public float nearClipPlane = 0.3f;
         public bool orthographic;
         public float orthographicSize = 5f;
         public int cullingMask = -1;
 
-        public Camera() { all.Add(this); }
-
         /// <summary>The first enabled camera on an active object tagged MainCamera.</summary>
         public static Camera main
         {
             get
             {
-                all.RemoveAll(c => c == null);
-                return all.Find(c => c.isActiveAndEnabled && c.gameObject.CompareTag("MainCamera"));
+                foreach (GameObject g in EngineLoop.objects)
+                    if (g.activeInHierarchy && g.CompareTag("MainCamera"))
+                        foreach (Component c in g.components)
+                            if (c is Camera camera && camera.enabled && !c.isDestroyed) return camera;
+                return null;
             }
         }
 
@@ -53,7 +50,7 @@ namespace UnityEngine
         Vector3 ViewDirection(Vector3 pos)
         {
             float nx = 2f * pos.x / pixelWidth - 1f, ny = 2f * pos.y / pixelHeight - 1f;
-            float halfHeight = orthographic ? orthographicSize : Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+            float halfHeight = orthographic ? orthographicSize : System.MathF.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
             return new Vector3(nx * halfHeight * aspect, ny * halfHeight, 1f);
         }
     }

@@ -6,12 +6,7 @@ namespace UnityEngine
 {
     public partial class Collider : Component
     {
-        static readonly List<Collider> all = new List<Collider>();
-
         public bool enabled = true;
-        public bool isTrigger;
-
-        protected Collider() { all.Add(this); }
 
         /// <summary>The body this collider moves with: on its own object or a parent.</summary>
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
@@ -41,8 +36,12 @@ namespace UnityEngine
         /// <summary>The colliders that take part in queries: alive, enabled, on active objects.</summary>
         internal static List<Collider> Active()
         {
-            all.RemoveAll(c => c == null);
-            return all.FindAll(c => c.enabled && c.gameObject.activeInHierarchy);
+            var found = new List<Collider>();
+            foreach (GameObject g in EngineLoop.objects)
+                if (g.activeInHierarchy)
+                    foreach (Component c in g.components)
+                        if (c is Collider collider && collider.enabled && !c.isDestroyed) found.Add(collider);
+            return found;
         }
     }
 

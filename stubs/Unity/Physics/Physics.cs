@@ -36,6 +36,14 @@ namespace UnityEngine
 
         static readonly HashSet<(Collider, Collider)> ignoredPairs = new HashSet<(Collider, Collider)>();
 
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void SubscribeReset() => EngineLoop.Resetting += () =>
+        {
+            ignoredPairs.Clear();
+            simulationMode = SimulationMode.FixedUpdate;
+            defaultSolverIterations = 6;
+        };
+
         public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true)
         {
             if (ignore)

@@ -1,7 +1,6 @@
 // Stand-in for the Input System package (not the package): actions and devices as data. No device is
 // read; a test or the start sets an action's value and raises its phases.
 using System;
-using UnityEngine.EventSystems;
 
 namespace UnityEngine.InputSystem
 {
@@ -60,16 +59,5 @@ namespace UnityEngine.InputSystem
     {
         public static Mouse current { get; set; } = new Mouse();
         public int deviceId { get; set; } = 1;
-    }
-}
-
-namespace UnityEngine.InputSystem.UI
-{
-    /// <summary>The UI input module; its last pointer raycast is data the start or a test sets.</summary>
-    public partial class InputSystemUIInputModule : BaseInputModule
-    {
-        public RaycastResult lastRaycastResult;
-
-        public RaycastResult GetLastRaycastResult(int pointerOrTouchId) => lastRaycastResult;
     }
 }

@@ -26,22 +26,41 @@ namespace UnityEngine
             new Resolution { width = 1280, height = 720, refreshRateRatio = hz60 },
             new Resolution { width = 1920, height = 1080, refreshRateRatio = hz60 },
         };
-        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRateRatio = hz60 };
-        public static int width { get; private set; } = 1920;
-        public static int height { get; private set; } = 1080;
-        public static FullScreenMode fullScreenMode { get; private set; } = FullScreenMode.FullScreenWindow;
-        public static bool fullScreen => fullScreenMode != FullScreenMode.Windowed;
+        public static Resolution currentResolution => new Resolution { width = 1920, height = 1080, refreshRateRatio = hz60 };
+        static FullScreenMode mode;
+        public static int width { get; private set; }
+        public static int height { get; private set; }
+        public static bool fullScreen => mode != FullScreenMode.Windowed;
 
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode)
         {
             Screen.width = width;
             Screen.height = height;
-            fullScreenMode = fullscreenMode;
+            mode = fullscreenMode;
         }
     }
 
     public static partial class QualitySettings
     {
-        public static int vSyncCount = 1;
+        public static int vSyncCount;
+    }
+
+    /// <summary>Puts the display, quality, XR view and XR loader state back to their start values on EngineLoop.Reset.</summary>
+    static partial class DisplayStateReset
+    {
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Init()
+        {
+            EngineLoop.Resetting += Reset;
+            Reset();
+        }
+
+        static void Reset()
+        {
+            Screen.SetResolution(1920, 1080, FullScreenMode.FullScreenWindow);
+            QualitySettings.vSyncCount = 1;
+            Rendering.TextureXR.maxViews = 1;
+            XR.Management.XRGeneralSettings.s_Instance = null;
+        }
     }
 }

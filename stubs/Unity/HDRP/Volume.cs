@@ -145,7 +145,7 @@ namespace UnityEngine.Rendering
     /// <summary>XR texture settings: the number of views (eyes) rendered.</summary>
     public static partial class TextureXR
     {
-        public static int maxViews = 1;
+        public static int maxViews;
     }
 }
 

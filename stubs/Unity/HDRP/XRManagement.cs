@@ -6,7 +6,7 @@ namespace UnityEngine.XR.Management
 {
     public partial class XRGeneralSettings : ScriptableObject
     {
-        static XRGeneralSettings s_Instance;
+        internal static XRGeneralSettings s_Instance;
         public static XRGeneralSettings Instance
         {
             get

@@ -12,6 +12,9 @@ namespace UnityEngine
     public partial class AssetBundle : Object
     {
         static readonly List<AssetBundle> loaded = new List<AssetBundle>();
+
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Init() => EngineLoop.Resetting += loaded.Clear;
         string path;
         IDictionary<string, Object> assets;
 

@@ -34,6 +34,9 @@ namespace UnityEngine.SceneManagement
     {
         internal static readonly List<Scene> loadedScenes = new List<Scene>();
 
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Init() => EngineLoop.Resetting += loadedScenes.Clear;
+
         /// <summary>Builds a scene from its stand-in and adds it to the loaded scenes.</summary>
         internal static Scene Load(StandInScene standInScene)
         {

@@ -151,6 +151,6 @@ namespace UnityEngine.Rendering
 
 namespace UnityEngine.Rendering.RenderGraphModule
 {
-    /// <summary>Holds the namespace that the program imports; nothing of it is called.</summary>
-    internal static class RenderGraphModuleNamespace { }
+    /// <summary>Marks a namespace that the program imports without using any of its types.</summary>
+    internal static class NamespaceMarker { }
 }

@@ -8,7 +8,6 @@ namespace UnityEngine
     {
         public LightType type = LightType.Point;
         public float intensity = 1f;
-        public Color color = new Color(1f, 1f, 1f, 1f);
         public bool useColorTemperature;
         public float colorTemperature = 6570f;
         public float range = 10f;

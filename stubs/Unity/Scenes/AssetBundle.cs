@@ -31,7 +31,7 @@ namespace UnityEngine
                 Debug.LogError("The AssetBundle '" + path + "' can't be loaded because another AssetBundle with the same files is already loaded.");
                 return null;
             }
-            AssetBundle bundle = new AssetBundle { path = path, assets = assets, name = System.IO.Path.GetFileNameWithoutExtension(path) };
+            AssetBundle bundle = new AssetBundle { path = path, assets = assets, name = System.IO.Path.GetFileName(path) };
             loaded.Add(bundle);
             return bundle;
         }

@@ -16,7 +16,7 @@ namespace UnityEngine
         public RefreshRate refreshRateRatio;
     }
 
-    /// <summary>A 1920x1080 60 Hz display; SetResolution changes the window's size and mode.</summary>
+    /// <summary>A 1920x1080 60 Hz display; SetResolution changes the window's size and mode (width, height and fullScreen are the UI area's).</summary>
     public static partial class Screen
     {
         static readonly RefreshRate hz60 = new RefreshRate { numerator = 60, denominator = 1 };
@@ -27,16 +27,12 @@ namespace UnityEngine
             new Resolution { width = 1920, height = 1080, refreshRateRatio = hz60 },
         };
         public static Resolution currentResolution => new Resolution { width = 1920, height = 1080, refreshRateRatio = hz60 };
-        static FullScreenMode mode;
-        public static int width { get; private set; }
-        public static int height { get; private set; }
-        public static bool fullScreen => mode != FullScreenMode.Windowed;
 
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode)
         {
             Screen.width = width;
             Screen.height = height;
-            mode = fullscreenMode;
+            fullScreen = fullscreenMode != FullScreenMode.Windowed;
         }
     }
 
@@ -57,7 +53,7 @@ namespace UnityEngine
 
         static void Reset()
         {
-            Screen.SetResolution(1920, 1080, FullScreenMode.FullScreenWindow);
+            Screen.SetResolution(1920, 1080, FullScreenMode.Windowed);
             QualitySettings.vSyncCount = 1;
             Rendering.TextureXR.maxViews = 1;
             XR.Management.XRGeneralSettings.s_Instance = null;

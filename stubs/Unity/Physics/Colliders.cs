@@ -69,18 +69,9 @@ namespace UnityEngine
         protected override void LocalBox(out Vector3 c, out Vector3 e) { c = center; e = Vector3.one * radius; }
     }
 
-    public partial class BoxCollider : Collider
-    {
-        public Vector3 center;
-        public Vector3 size = Vector3.one;
-
-        protected override void LocalBox(out Vector3 c, out Vector3 e) { c = center; e = size * 0.5f; }
-    }
-
     public partial struct ContactPoint
     {
         public Vector3 point;
-        public Vector3 normal;
     }
 
     /// <summary>What a collision message carries; nothing sends one (nothing is simulated).</summary>

@@ -18,12 +18,6 @@ namespace UnityEngine
         }
     }
 
-    public partial struct Rect
-    {
-        public Vector2 position { get => new Vector2(x, y); set { x = value.x; y = value.y; } }
-        public bool Contains(Vector2 point) => point.x >= x && point.x < x + width && point.y >= y && point.y < y + height;
-    }
-
     [System.Flags]
     public enum DrivenTransformProperties
     {

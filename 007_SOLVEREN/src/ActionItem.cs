@@ -172,7 +172,7 @@ namespace SOLVEREN
            Init(auxText1, auxText2, auxText3, textureGUID);
         }
 
-        public ActionItem(ControllablesSet set, string id, string type, string displayName, string auxText1, string auxText2, string auxText3, string textureGUID, string groupName, List<string> altGroupNames, bool alsoAddToSet, Controllable.LevelOption level = Controllable.LevelOption.Beginner) : base(set, id, type, displayName, groupName, altGroupNames, alsoAddToSet, level)
+        public ActionItem(ControllablesSet set, string id, string type, string displayName, string auxText1, string auxText2, string auxText3, string textureGUID, string groupName, List<string> altGroupNames, bool alsoAddToSet = true, Controllable.LevelOption level = Controllable.LevelOption.Beginner) : base(set, id, type, displayName, groupName, altGroupNames, alsoAddToSet, level)
         {
            Init(auxText1, auxText2, auxText3, textureGUID);
         }

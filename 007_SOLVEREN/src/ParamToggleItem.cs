@@ -208,7 +208,7 @@ namespace SOLVEREN
             Init(auxText1, auxText2, auxTest3, textureGUID);
         }
 
-        public ParamToggleItem(ControllablesSet set, string id, string type, string displayName, bool value, string auxText1, string auxText2, string auxText3, string textureGUID, string groupName, List<string> altGroupNames, bool alsoAddToSet, Controllable.LevelOption level = Controllable.LevelOption.Simple) : base(set, id, type, displayName, value, groupName, altGroupNames, alsoAddToSet, level)
+        public ParamToggleItem(ControllablesSet set, string id, string type, string displayName, bool value, string auxText1, string auxText2, string auxText3, string textureGUID, string groupName, List<string> altGroupNames, bool alsoAddToSet = true, Controllable.LevelOption level = Controllable.LevelOption.Simple) : base(set, id, type, displayName, value, groupName, altGroupNames, alsoAddToSet, level)
         {
             Init(auxText1, auxText2, auxText3, textureGUID);
         }

@@ -59,6 +59,9 @@ namespace SOLVEREN
 
 		protected virtual IEnumerator UnloadSceneCo(OnSceneUnloaded sceneUnloadedCallback = null)
 		{
+			// Never ends within StartCoroutine, so UnloadScene has stored coroutine before the end
+			// below clears it.
+			yield return null;
 			if (loadHandle.IsValid())
 			{
 				onSceneUnloading?.Invoke(this);

@@ -191,7 +191,7 @@ namespace UltimateControl
 
                     foreach (JSONClass poseJSONClass in posesArray)
                     {
-                        BonePoseManager.Pose pose = new BonePoseManager.Pose(physicsRig);
+                        BonePoseManager.Pose pose = new BonePoseManager.Pose(physicsRig, false);
                         pose.LoadFromJSON(poseJSONClass);
                         // The loaded pose is passed in as usePose, so its stored name is kept
                         // without deduplication. doSelect is false, so restoring does not change
@@ -435,7 +435,7 @@ namespace UltimateControl
             }
             else
             {
-                pose = new BonePoseManager.Pose(physicsRig);
+                pose = new BonePoseManager.Pose(physicsRig, false);
                 if (name != null)
                 {
                     HashSet<string> poseNames = new HashSet<string>();
@@ -553,13 +553,18 @@ namespace UltimateControl
                 // CopyFrom runs after AddPoseAction. The controllables built there saw the new
                 // pose before the copy, so the details text shows the copied angles only if
                 // CopyFrom raises OnPoseChanged.
+                string newName = newPose.name;
                 newPose.CopyFrom(pose);
+                // CopyFrom also copies the source's name; the copy keeps its own unique name.
+                newPose.name = newName;
             });
             duplicatePoseAction.OnTriggeredInteractive.AddListener((Action action) =>
             {
                 int index = poses.IndexOf(pose);
                 BonePoseManager.Pose newPose = AddPoseAction(null, pose.name, index + 1);
+                string newName = newPose.name;
                 newPose.CopyFrom(pose);
+                newPose.name = newName;
                 UndoManager.RegisterStateChange(new PhysicsRigAddRemovePoseStateChange(this, newPose, true, index + 1));
             });
             controllableActions.Add(duplicatePoseAction);
@@ -570,7 +575,7 @@ namespace UltimateControl
             {
                 // Overwrite replaces the stored pose with the rig's current state. It does not
                 // move the rig.
-                pose.SetData(physicsRig);
+                pose.SetData(physicsRig, false);
             });
             overwritePoseAction.OnTriggeredInteractive.AddListener((Action action) =>
             {
@@ -578,7 +583,7 @@ namespace UltimateControl
                 // undo restores the pose data as it was before the overwrite.
                 PhysicsRigPoseStateChange physicsRigPoseStateChange = new PhysicsRigPoseStateChange(pose);
                 physicsRigPoseStateChange.CaptureBeginState();
-                pose.SetData(physicsRig);
+                pose.SetData(physicsRig, false);
                 physicsRigPoseStateChange.CaptureEndState();
                 UndoManager.RegisterStateChange(physicsRigPoseStateChange);
             });
@@ -1507,7 +1512,7 @@ namespace UltimateControl
                                     bonePoseRotationXYZ.y = bonePoseRotation.x;
                                     bonePoseRotationXYZ.z = bonePoseRotation.z;
                                     break;
-                                case QuaternionUtilities.RotationOrder.XYX:
+                                case QuaternionUtilities.RotationOrder.ZYX:
                                     bonePoseRotationXYZ.x = bonePoseRotation.x;
                                     bonePoseRotationXYZ.y = bonePoseRotation.y;
                                     bonePoseRotationXYZ.z = bonePoseRotation.z;
@@ -1580,7 +1585,7 @@ namespace UltimateControl
                                         bonePoseRotationXYZ.y = bonePoseRotation.x;
                                         bonePoseRotationXYZ.z = bonePoseRotation.z;
                                         break;
-                                    case QuaternionUtilities.RotationOrder.XYX:
+                                    case QuaternionUtilities.RotationOrder.ZYX:
                                         bonePoseRotationXYZ.x = bonePoseRotation.x;
                                         bonePoseRotationXYZ.y = bonePoseRotation.y;
                                         bonePoseRotationXYZ.z = bonePoseRotation.z;
@@ -1624,7 +1629,7 @@ namespace UltimateControl
                                     rotationXYZ.y = rotation.x;
                                     rotationXYZ.z = rotation.z;
                                     break;
-                                case QuaternionUtilities.RotationOrder.XYX:
+                                case QuaternionUtilities.RotationOrder.ZYX:
                                     rotationXYZ.x = rotation.x;
                                     rotationXYZ.y = rotation.y;
                                     rotationXYZ.z = rotation.z;
@@ -2030,7 +2035,7 @@ namespace UltimateControl
                         secondaryRotationBoneParam.Value = rotation.x;
                         twistRotationBoneParam.Value = rotation.z;
                         break;
-                    case QuaternionUtilities.RotationOrder.XYX:
+                    case QuaternionUtilities.RotationOrder.ZYX:
                         primaryRotationBoneParam.Value = rotation.x;
                         secondaryRotationBoneParam.Value = rotation.y;
                         twistRotationBoneParam.Value = rotation.z;

@@ -170,7 +170,7 @@ namespace UltimateControl
         {
             List<Controllable> newControllables = new List<Controllable>();
             
-            ParamBool XREnabledParam = new ParamBool("xrEnabled", "XREnabled", "XR (VR) Enabled", _XREnabled, Controllable.LevelOption.Silent);
+            ParamBool XREnabledParam = xrEnabledParam = new ParamBool("xrEnabled", "XREnabled", "XR (VR) Enabled", _XREnabled, Controllable.LevelOption.Silent);
             XREnabledParam.OnValueChanged.AddListener((param) => { XREnabled = param.Value; });
             newControllables.Add(XREnabledParam);
             

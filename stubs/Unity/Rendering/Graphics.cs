@@ -1,5 +1,5 @@
 // Stand-in for the engine's draw calls and resource loading (not the engine): draws record nothing,
-// and Resources holds nothing the repo does not ship (it ships no assets).
+// and Resources holds nothing (the repo ships no assets).
 using UnityEngine.Rendering;
 
 namespace UnityEngine

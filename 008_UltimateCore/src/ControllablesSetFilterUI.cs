@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.Events;
-using UltimateCoreLibrary;
-using UltimateUtilityLibrary;
 using TMPro;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;

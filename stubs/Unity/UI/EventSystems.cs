@@ -76,13 +76,6 @@ namespace UnityEngine.EventSystems
     {
         protected EventSystem m_EventSystem;
         public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-        public bool used { get; private set; }
-        public void Use() => used = true;
-        public GameObject selectedObject
-        {
-            get { return m_EventSystem?.currentSelectedGameObject; }
-            set { m_EventSystem?.SetSelectedGameObject(value, this); }
-        }
     }
 
     public partial class PointerEventData : BaseEventData

@@ -5,7 +5,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public partial class Slider : Selectable, IDragHandler, IInitializePotentialDragHandler
+    public partial class Slider : Selectable, IDragHandler
     {
         public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
 
@@ -85,8 +85,6 @@ namespace UnityEngine.UI
             if (MayDrag(eventData))
                 UpdateDrag(eventData, eventData.pressEventCamera);
         }
-
-        public virtual void OnInitializePotentialDrag(PointerEventData eventData) => eventData.useDragThreshold = false;
 
         /// <summary>Arrow keys along the slider's axis step the value by a tenth of the range (1 with whole numbers).</summary>
         public override void OnMove(AxisEventData eventData)

@@ -21,23 +21,18 @@ namespace TMPro
     {
         public class OnChangeEvent : UnityEvent<string> { }
         public class SubmitEvent : UnityEvent<string> { }
-        public class SelectionEvent : UnityEvent<string> { }
 
         [SerializeField] protected TMP_Text m_TextComponent;
         [SerializeField] protected string m_Text = "";
         [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         [SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
         [SerializeField] SubmitEvent m_OnSubmit = new SubmitEvent();
-        [SerializeField] SelectionEvent m_OnSelect = new SelectionEvent();
-        [SerializeField] SelectionEvent m_OnDeselect = new SelectionEvent();
         [System.NonSerialized] bool m_AllowInput;
 
         public TMP_Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; } }
         public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
         public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
         public SubmitEvent onSubmit { get { return m_OnSubmit; } set { m_OnSubmit = value; } }
-        public SelectionEvent onSelect { get { return m_OnSelect; } set { m_OnSelect = value; } }
-        public SelectionEvent onDeselect { get { return m_OnDeselect; } set { m_OnDeselect = value; } }
         public bool isFocused => m_AllowInput;
 
         public string text { get { return m_Text; } set { SetText(value, true); } }
@@ -76,7 +71,6 @@ namespace TMPro
         public override void OnSelect(BaseEventData eventData)
         {
             base.OnSelect(eventData);
-            m_OnSelect.Invoke(m_Text);
             ActivateInputField();
         }
 
@@ -84,7 +78,6 @@ namespace TMPro
         {
             DeactivateInputField();
             base.OnDeselect(eventData);
-            m_OnDeselect.Invoke(m_Text);
         }
 
         /// <summary>Single-line text does not scroll.</summary>
@@ -96,7 +89,6 @@ namespace TMPro
     {
         public class OptionData
         {
-            public OptionData() { }
             public OptionData(string text) { this.text = text; }
             public string text { get; set; }
         }
@@ -109,7 +101,6 @@ namespace TMPro
         [SerializeField] DropdownEvent m_OnValueChanged = new DropdownEvent();
 
         public TMP_Text captionText { get { return m_CaptionText; } set { m_CaptionText = value; RefreshShownValue(); } }
-        public List<OptionData> options { get { return m_Options; } set { m_Options = value; RefreshShownValue(); } }
         public DropdownEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 
         public int value { get { return m_Value; } set { SetValue(value); } }
@@ -137,12 +128,6 @@ namespace TMPro
         {
             foreach (string o in options)
                 m_Options.Add(new OptionData(o));
-            RefreshShownValue();
-        }
-
-        public void AddOptions(List<OptionData> options)
-        {
-            m_Options.AddRange(options);
             RefreshShownValue();
         }
 

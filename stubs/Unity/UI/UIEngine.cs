@@ -21,8 +21,7 @@ namespace UnityEngine
     [System.Flags]
     public enum DrivenTransformProperties
     {
-        None = 0, AnchoredPositionX = 2, AnchoredPositionY = 4, AnchorMinX = 0x100, AnchorMinY = 0x200,
-        AnchorMaxX = 0x400, AnchorMaxY = 0x800, Anchors = AnchorMinX | AnchorMinY | AnchorMaxX | AnchorMaxY
+        None = 0, Anchors = 0xF00
     }
 
     /// <summary>Marks rect properties as driven by a component (editor-only meaning): nothing to keep.</summary>

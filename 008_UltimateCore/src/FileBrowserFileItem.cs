@@ -26,7 +26,6 @@ namespace UltimateCore
         /// The file name with its extension, e.g. "scene.json".
         /// </summary>
         public string Name => _fileInfo.Name;
-        public string FullName => _fileInfo.FullName;
         public UnityEvent<FileBrowserFileItem> OnSelected => _onSelected;
         #endregion
 

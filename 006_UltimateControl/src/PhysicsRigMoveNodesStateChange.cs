@@ -21,6 +21,7 @@ namespace UltimateControl
         public PhysicsRigMoveNodesStateChange(PhysicsRig physicsRig)
 		{
 			_physicsRig = physicsRig;
+			_physicsRigPath = UndoManager.GetTransformPath(physicsRig.transform);
 		}
 		
 		protected override void CaptureBeginStateInternal()

@@ -16,6 +16,7 @@ namespace UltimateControl
 		public PhysicsRigNodesInstantStateChange(PhysicsRig physicsRig)
         {
 			_physicsRig = physicsRig;
+			_physicsRigPath = UndoManager.GetTransformPath(physicsRig.transform);
 			
 			int nodeCount = _physicsRig.physicsRigNodes.Count;
 			_gameObjectPosition = new Vector3[nodeCount];

@@ -69,6 +69,9 @@ namespace UltimateControl
 					p.value, 2, "Shadowing/Directional Shadows", Controllable.LevelOption.Advanced );
 				// Both ends of the range come from the HDRP parameter, unlike max distance, which
 				// uses a fixed cap.
+				directionalShadowsTransmissionMultiplierParam.DefaultOverrideEnabled = p.overrideState;
+				directionalShadowsTransmissionMultiplierParam.OverrideEnabled = p.overrideState;
+				directionalShadowsTransmissionMultiplierParam.OnOverrideEnabledChanged.AddListener( ( param ) => p.overrideState = param.OverrideEnabled );
 				directionalShadowsTransmissionMultiplierParam.Min = p.min;
 				directionalShadowsTransmissionMultiplierParam.Max = p.max;
 				directionalShadowsTransmissionMultiplierParam.Constrained = true;

@@ -4,4 +4,3 @@ namespace UnityEngine.Animations { internal static class NamespaceMarker { } }
 namespace UnityEngine.Video { internal static class NamespaceMarker { } }
 namespace UnityEngine.Profiling { internal static class NamespaceMarker { } }
 namespace Unity.Burst.Intrinsics { internal static class NamespaceMarker { } }
-namespace UnityEngine.SceneManagement { internal static class NamespaceMarker { } }

@@ -13,9 +13,18 @@ namespace UnityEngine
         const int MaxDepth = 10;
         static readonly Dictionary<int, Object> written = new Dictionary<int, Object>();
 
-        public static string ToJson(object obj) => (Write(obj, 0) ?? new JsonObject()).ToJsonString();
+        /// <summary>The object's serialization callbacks run around the copy, as the engine's serializer runs them.</summary>
+        public static string ToJson(object obj)
+        {
+            (obj as ISerializationCallbackReceiver)?.OnBeforeSerialize();
+            return (Write(obj, 0) ?? new JsonObject()).ToJsonString();
+        }
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite) => ReadFields(JsonNode.Parse(json).AsObject(), objectToOverwrite);
+        public static void FromJsonOverwrite(string json, object objectToOverwrite)
+        {
+            ReadFields(JsonNode.Parse(json).AsObject(), objectToOverwrite);
+            (objectToOverwrite as ISerializationCallbackReceiver)?.OnAfterDeserialize();
+        }
 
         static JsonNode Write(object value, int depth)
         {

@@ -32,6 +32,10 @@ namespace UltimateCore
         public void DeregisterValueYText(TMP_Text text) => _ui.Deregister("ValueYText", text);
         public void RegisterValueZText(TMP_Text text) => RegisterAxisText(2, "ValueZText", text);
         public void DeregisterValueZText(TMP_Text text) => _ui.Deregister("ValueZText", text);
+        public void RegisterValueWInputField(TMP_InputField field) => RegisterAxisInputField(3, "ValueWInputField", field);
+        public void DeregisterValueWInputField(TMP_InputField field) => _ui.Deregister("ValueWInputField", field);
+        public void RegisterValueWText(TMP_Text text) => RegisterAxisText(3, "ValueWText", text);
+        public void DeregisterValueWText(TMP_Text text) => _ui.Deregister("ValueWText", text);
         public void RegisterValueXAdjustSlider(SnapbackSlider slider) => RegisterAxisAdjustSlider(0, "ValueXAdjustSlider", slider);
         public void DeregisterValueXAdjustSlider(SnapbackSlider slider) => _ui.Deregister("ValueXAdjustSlider", slider);
         public void RegisterValueYAdjustSlider(SnapbackSlider slider) => RegisterAxisAdjustSlider(1, "ValueYAdjustSlider", slider);

@@ -61,10 +61,11 @@ namespace UltimateCore
             if (valueXInputField != null) target.RegisterValueXInputField(valueXInputField);
             if (valueYInputField != null) target.RegisterValueYInputField(valueYInputField);
             if (valueZInputField != null) target.RegisterValueZInputField(valueZInputField);
+            if (valueWInputField != null) target.RegisterValueWInputField(valueWInputField);
             if (valueXText != null) target.RegisterValueXText(valueXText);
             if (valueYText != null) target.RegisterValueYText(valueYText);
             if (valueZText != null) target.RegisterValueZText(valueZText);
-            if (valueWText != null) target.RegisterValueZText(valueWText);
+            if (valueWText != null) target.RegisterValueWText(valueWText);
             if (valueXAdjustSlider != null) target.RegisterValueXAdjustSlider(valueXAdjustSlider);
             if (valueYAdjustSlider != null) target.RegisterValueYAdjustSlider(valueYAdjustSlider);
             if (valueZAdjustSlider != null) target.RegisterValueZAdjustSlider(valueZAdjustSlider);
@@ -84,10 +85,11 @@ namespace UltimateCore
             if (valueXInputField != null) target.DeregisterValueXInputField(valueXInputField);
             if (valueYInputField != null) target.DeregisterValueYInputField(valueYInputField);
             if (valueZInputField != null) target.DeregisterValueZInputField(valueZInputField);
+            if (valueWInputField != null) target.DeregisterValueWInputField(valueWInputField);
             if (valueXText != null) target.DeregisterValueXText(valueXText);
             if (valueYText != null) target.DeregisterValueYText(valueYText);
             if (valueZText != null) target.DeregisterValueZText(valueZText);
-            if (valueWText != null) target.DeregisterValueZText(valueWText);
+            if (valueWText != null) target.DeregisterValueWText(valueWText);
             if (valueXAdjustSlider != null) target.DeregisterValueXAdjustSlider(valueXAdjustSlider);
             if (valueYAdjustSlider != null) target.DeregisterValueYAdjustSlider(valueYAdjustSlider);
             if (valueZAdjustSlider != null) target.DeregisterValueZAdjustSlider(valueZAdjustSlider);

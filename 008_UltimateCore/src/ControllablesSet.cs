@@ -102,9 +102,26 @@ namespace UltimateCore
             set
             {
                 _id = value;
+                if (_container != null)
+                {
+                    MakeIdUnique(_container._sets);
+                    _container.NotifyHierarchyChanged();
+                }
                 RefreshUIRecursive();
-                if (_container != null) _container.NotifyHierarchyChanged();
             }
+        }
+
+        /// <summary>
+        /// An id that another set of the container already uses gets a number (" 2", " 3"...), so
+        /// that paths and stored entries stay unique (sets added at run time have no id of their
+        /// own and take their GameObject's name).
+        /// </summary>
+        internal void MakeIdUnique(List<ControllablesSet> siblings)
+        {
+            string id = Id;
+            string unique = id;
+            for (int n = 2; siblings.Exists(s => s != this && s.Id == unique); n++) unique = id + " " + n;
+            if (unique != id) _id = unique;
         }
 
         public string FullPath => _container != null ? _container.FullPath + "/" + Id : Id;

@@ -32,7 +32,7 @@ namespace UltimateCore
 
         protected ControllablesSetContainer _container;
         protected readonly List<ControllablesSetContainer> _children = new List<ControllablesSetContainer>();
-        protected readonly List<ControllablesSet> _sets = new List<ControllablesSet>();
+        protected internal readonly List<ControllablesSet> _sets = new List<ControllablesSet>();
         protected readonly List<Controllable> _controllables = new List<Controllable>();
         protected ParamBool _enabledParam;
         protected BooleanExpression _storeTagMatchExpression;
@@ -81,9 +81,23 @@ namespace UltimateCore
             set
             {
                 _uid = value;
+                MakeUidUnique();
                 _ui.RefreshAll();
                 NotifyHierarchyChanged();
             }
+        }
+
+        /// <summary>
+        /// A uid that a sibling container already uses gets a number (" 2", " 3"...), so that paths
+        /// and stored entries stay unique (several copies of one object under a container).
+        /// </summary>
+        protected void MakeUidUnique()
+        {
+            if (_container == null) return;
+            string uid = Uid;
+            string unique = uid;
+            for (int n = 2; _container._children.Exists(c => c != this && c.Uid == unique); n++) unique = uid + " " + n;
+            if (unique != uid) _uid = unique;
         }
 
         /// <summary>
@@ -125,6 +139,7 @@ namespace UltimateCore
                 _container = value;
                 if (value != null)
                 {
+                    MakeUidUnique();
                     value._children.Add(this);
                     value.NotifyHierarchyChanged();
                 }
@@ -155,6 +170,7 @@ namespace UltimateCore
         internal void AddSet(ControllablesSet controllablesSet)
         {
             if (_sets.Contains(controllablesSet)) return;
+            controllablesSet.MakeIdUnique(_sets);
             _sets.Add(controllablesSet);
             NotifyHierarchyChanged();
         }

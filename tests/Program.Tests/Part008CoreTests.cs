@@ -120,6 +120,9 @@ public class Part008CoreTests
         Assert.Same(set.GetParam("TestParamInt0"), ControllablesSetContainer.FindControllableAtPath("Root/Child/Test/TestParamInt0"));
         Assert.Equal("Root/Child/Test/G/H", ControllablesSetContainer.FindControllablesSetGroupAtPath("Root/Child/Test/G/H").FullPath);
         Assert.Empty(root.ControllablesSets);
+        GameObject twin = new GameObject("Test");
+        twin.transform.SetParent(childGO.transform);
+        Assert.Same(twin.AddComponent<TestControllablesSet>(), ControllablesSetContainer.FindControllablesSetAtPath("Root/Child/Test 2"));
 
         child.DisposeInteractive();
         Assert.Null(ControllablesSetContainer.FindControllablesSetAtPath("Root/Child/Test"));

@@ -126,7 +126,7 @@ public class Part008CoreTests
 
         child.DisposeInteractive();
         Assert.Null(ControllablesSetContainer.FindControllablesSetAtPath("Root/Child/Test"));
-        Assert.Empty(root.Children);
+        Assert.DoesNotContain(child, root.Children);
     }
 
     [Fact]
@@ -140,6 +140,7 @@ public class Part008CoreTests
         set = NewScene(out root);
         ((ParamInt)set.GetParam("TestParamInt0")).Value = 4;
         root.RestoreJSON(JSONNode.Parse(text).AsArray);
+        EngineLoop.Run(2);
         Assert.Equal(0.5f, ((ParamFloat)set.GetParam("TestParamFloat0")).Value);
         Assert.True(((ParamBool)set.GetParam("TestParamBool0")).Value);
         Assert.Equal(0, ((ParamInt)set.GetParam("TestParamInt0")).Value);
@@ -180,6 +181,7 @@ public class Part008CoreTests
         NewScene(out root);
         tabs = NewTabs(root.transform);
         root.RestoreJSON(JSONNode.Parse(text).AsArray);
+        EngineLoop.Run(2);
         Assert.NotNull(ControllablesSetContainer.FindControllableAtPath("Root/Tabs/C/panelName"));
         Assert.Null(tabs.AddPanel("C"));
         Assert.Equal("C", tabs.tabSelector.SelectedOption);

@@ -4,3 +4,6 @@ namespace UnityEngine.Animations { internal static class NamespaceMarker { } }
 namespace UnityEngine.Video { internal static class NamespaceMarker { } }
 namespace UnityEngine.Profiling { internal static class NamespaceMarker { } }
 namespace Unity.Burst.Intrinsics { internal static class NamespaceMarker { } }
+namespace UnityEngine.Serialization { internal static class NamespaceMarker { } }
+namespace UnityEngine.Assertions { internal static class NamespaceMarker { } }
+namespace UnityEngine.Playables { internal static class NamespaceMarker { } }

@@ -59,8 +59,8 @@ namespace UnityEngine
         public Component AddComponent(Type componentType)
         {
             foreach (RequireComponent rc in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-                    if (req != null && GetComponent(req) == null) AddComponent(req);
+                if (rc.m_Type0 != null && GetComponent(rc.m_Type0) == null) AddComponent(rc.m_Type0);
+
             if (typeof(Transform).IsAssignableFrom(componentType))
                 return componentType == typeof(RectTransform) && m_Transform is not RectTransform ? SwapToRectTransform() : null;
             var c = (Component)Activator.CreateInstance(componentType, true);
@@ -94,7 +94,6 @@ namespace UnityEngine
             return default;
         }
 
-        public bool TryGetComponent<T>(out T component) => (component = GetComponent<T>()) != null;
 
         public T[] GetComponents<T>()
         {

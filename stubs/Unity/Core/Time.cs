@@ -13,9 +13,6 @@ namespace UnityEngine
         public static float fixedDeltaTime { get; set; } = (float)unscaledStep;
         public static float deltaTime => inFixed ? fixedDeltaTime : (float)(unscaledStep * timeScale);
         public static float unscaledDeltaTime => (float)unscaledStep;
-        public static float time => (float)(inFixed ? fixedD : timeD);
-        public static float unscaledTime => (float)unscaledD;
-        public static float realtimeSinceStartup => (float)unscaledD;
         public static int frameCount => frames;
 
         internal static void BeginFrame()

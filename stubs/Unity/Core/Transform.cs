@@ -6,7 +6,8 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     /// <summary>The space a rotation or translation is given in.</summary>
-    public enum Space { World = 0, Self = 1 }
+    public enum Space { Self = 1 }
+
 
     /// <summary>Position, rotation and scale of a GameObject, and its place in the hierarchy.</summary>
     public partial class Transform : Component, IEnumerable
@@ -23,7 +24,6 @@ namespace UnityEngine
         #region Hierarchy
 
         public Transform parent { get => m_Parent; set => SetParent(value, true); }
-        public Transform root => m_Parent is null ? this : m_Parent.root;
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
 
@@ -54,11 +54,6 @@ namespace UnityEngine
 
         internal static float Div(float a, float b) => b == 0f ? 0f : a / b;
 
-        public bool IsChildOf(Transform p)
-        {
-            for (Transform a = this; a is not null; a = a.m_Parent) if (ReferenceEquals(a, p)) return true;
-            return false;
-        }
 
         /// <summary>Finds a child by name, or a descendant by a path of names separated by '/'.</summary>
         public Transform Find(string path)
@@ -72,17 +67,6 @@ namespace UnityEngine
             return t;
         }
 
-        public int GetSiblingIndex() => m_Parent is null ? 0 : m_Parent.children.IndexOf(this);
-
-        public void SetSiblingIndex(int index)
-        {
-            if (m_Parent is null) return;
-            m_Parent.children.Remove(this);
-            m_Parent.children.Insert(Math.Clamp(index, 0, m_Parent.children.Count), this);
-        }
-
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
         /// <summary>Enumerates the children by index, as Unity does (changes during the loop show).</summary>
         public IEnumerator GetEnumerator()
@@ -155,18 +139,10 @@ namespace UnityEngine
             this.rotation = rotation;
         }
 
-        public void SetLocalPositionAndRotation(Vector3 localPosition, Quaternion localRotation)
-        {
-            this.localPosition = localPosition;
-            this.localRotation = localRotation;
-        }
 
         public Vector3 TransformPoint(Vector3 point) => localToWorldMatrix.MultiplyPoint3x4(point);
         public Vector3 InverseTransformPoint(Vector3 point) => worldToLocalMatrix.MultiplyPoint3x4(point);
         public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
-        public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
-        public Vector3 TransformVector(Vector3 vector) => localToWorldMatrix.MultiplyVector(vector);
-        public Vector3 InverseTransformVector(Vector3 vector) => worldToLocalMatrix.MultiplyVector(vector);
 
         public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
         {
@@ -192,17 +168,7 @@ namespace UnityEngine
             rotation = q * rotation;
         }
 
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-        {
-            Vector3 d = worldPosition - position;
-            if (d != Vector3.zero) rotation = Quaternion.LookRotation(d, worldUp);
-        }
 
-        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
-        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
-
-        public void Translate(Vector3 translation, Space relativeTo = Space.Self) =>
-            position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
 
         #endregion
     }

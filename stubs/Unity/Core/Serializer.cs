@@ -119,7 +119,7 @@ namespace UnityEngine
             Type t = value.GetType();
             if (t.IsPrimitive || t.IsEnum || value is string || IsPlain(t)) return value;
             if (value is Object o) return map.TryGetValue(o, out Object copy) ? copy : o;
-            if (value is UnityEventBase e) return e.CloneFor(map);
+            if (value is UnityEventBase e) return e.CloneFor();
             if (depth >= MaxDepth) return t.IsValueType ? value : null;
             if (value is Array a)
             {

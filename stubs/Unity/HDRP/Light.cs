@@ -1,8 +1,8 @@
 // Stand-in for the engine's lights and light probes, not the engine: plain data holders; nothing is lit.
 namespace UnityEngine
 {
-    public enum LightType { Spot, Directional, Point, Rectangle, Disc, Pyramid, Box, Tube }
-    public enum LightShadows { None, Hard, Soft }
+    public enum LightType { Spot, Directional, Point, Rectangle, Pyramid = 5, Box, Tube }
+    public enum LightShadows { None, Soft = 2 }
 
     public partial class Light : Behaviour
     {

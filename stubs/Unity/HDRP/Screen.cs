@@ -1,7 +1,7 @@
 // Stand-in for the engine's screen and quality settings, not the engine: a fixed display held as data.
 namespace UnityEngine
 {
-    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
+    public enum FullScreenMode { FullScreenWindow = 1, Windowed = 3 }
 
     public partial struct RefreshRate
     {

@@ -5,11 +5,11 @@ using UnityEngine.Rendering;
 namespace UnityEngine.Rendering.HighDefinition
 {
     #region Enums
-    public enum ExposureMode { Fixed, Automatic, CurveMapping, UsePhysicalCamera, AutomaticHistogram }
+    public enum ExposureMode { Fixed }
     public enum FogColorMode { ConstantColor, SkyColor }
     public enum FogDenoisingMode { None, Reprojection, Gaussian, Both }
     public enum SkyIntensityMode { Exposure, Lux, Multiplier }
-    public enum SkyType { HDRI = 1, Procedural = 2, Gradient = 3, PhysicallyBased = 4 }
+    public enum SkyType { Gradient = 3 }
     public enum DepthOfFieldMode { Off, UsePhysicalCamera, Manual }
     public enum DepthOfFieldResolution { Quarter = 4, Half = 2, Full = 1 }
     public enum FilmGrainLookup { Thin1, Thin2, Medium1, Medium2, Medium3, Medium4, Medium5, Medium6, Large01, Large02, Custom }

@@ -1,7 +1,7 @@
 // Stand-in for the engine's cursor settings (not the engine): data only, no cursor is shown or locked.
 namespace UnityEngine
 {
-    public enum CursorLockMode { None, Locked, Confined }
+    public enum CursorLockMode { None, Locked }
 
     public static partial class Cursor
     {

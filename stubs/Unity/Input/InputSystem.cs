@@ -4,7 +4,7 @@ using System;
 
 namespace UnityEngine.InputSystem
 {
-    public enum InputActionPhase { Disabled, Waiting, Started, Performed, Canceled }
+    public enum InputActionPhase { Started = 2, Performed, Canceled }
 
     public partial class InputAction
     {

@@ -10,8 +10,6 @@ namespace Unity.Collections
     /// </summary>
     public enum Allocator
     {
-        Invalid = 0,
-        None = 1,
         Temp = 2,
         TempJob = 3,
         Persistent = 4

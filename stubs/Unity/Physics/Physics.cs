@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum SimulationMode { FixedUpdate, Update, Script }
+    public enum SimulationMode { FixedUpdate, Script = 2 }
 
     public partial struct LayerMask
     {

@@ -1,10 +1,10 @@
 // Stand-in for the engine's physics bodies (not the engine): plain data, nothing is simulated.
 namespace UnityEngine
 {
-    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
-    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
-    public enum RigidbodyConstraints { None = 0, FreezeAll = 126 }
-    public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
+    public enum RigidbodyInterpolation { None, Interpolate }
+    public enum CollisionDetectionMode { Discrete }
+    public enum RigidbodyConstraints { None = 0 }
+    public enum ForceMode { Force = 0 }
 
     /// <summary>A body's settings and state as data; its pose is its transform's.</summary>
     public partial class Rigidbody : Component

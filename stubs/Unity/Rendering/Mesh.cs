@@ -312,7 +312,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-    public enum IndexFormat { UInt16, UInt32 }
+    public enum IndexFormat { UInt32 = 1 }
 
     [Flags]
     public enum MeshUpdateFlags
@@ -322,7 +322,7 @@ namespace UnityEngine.Rendering
 
     public enum VertexAttribute
     {
-        Position, Normal, Tangent, Color, TexCoord0, TexCoord1, TexCoord2, TexCoord3, TexCoord4, TexCoord5, TexCoord6, TexCoord7,
+        Position, Normal, Tangent, TexCoord0 = 4, TexCoord5 = 9,
     }
 
     public enum VertexAttributeFormat { Float32 }

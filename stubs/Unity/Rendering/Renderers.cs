@@ -4,7 +4,7 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public enum MotionVectorGenerationMode { Camera, Object, ForceNoMotion }
+    public enum MotionVectorGenerationMode { Camera, Object }
 
     public partial class Renderer : Component
     {
@@ -59,5 +59,5 @@ namespace UnityEngine
 namespace UnityEngine.Rendering
 {
     public enum ShadowCastingMode { Off, On }
-    public enum LightProbeUsage { Off, BlendProbes }
+    public enum LightProbeUsage { BlendProbes = 1 }
 }

@@ -80,7 +80,7 @@ namespace UnityEngine.EventSystems
 
     public partial class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left = 0, Right = 1, Middle = 2 }
+        public enum InputButton { Left = 0 }
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
@@ -96,7 +96,7 @@ namespace UnityEngine.EventSystems
         public Camera enterEventCamera => null;
     }
 
-    public enum MoveDirection { Left = 0, Up = 1, Right = 2, Down = 3, None = 4 }
+    public enum MoveDirection { Left = 0, Up = 1, Right = 2, Down = 3 }
 
     public partial class AxisEventData : BaseEventData
     {

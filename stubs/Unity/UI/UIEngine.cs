@@ -21,7 +21,7 @@ namespace UnityEngine
     [System.Flags]
     public enum DrivenTransformProperties
     {
-        None = 0, Anchors = 0xF00
+        Anchors = 0xF00
     }
 
     /// <summary>Marks rect properties as driven by a component (editor-only meaning): nothing to keep.</summary>

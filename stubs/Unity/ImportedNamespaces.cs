@@ -7,3 +7,6 @@ namespace Unity.Burst.Intrinsics { internal static class NamespaceMarker { } }
 namespace UnityEngine.Serialization { internal static class NamespaceMarker { } }
 namespace UnityEngine.Assertions { internal static class NamespaceMarker { } }
 namespace UnityEngine.Playables { internal static class NamespaceMarker { } }
+namespace UnityEngine.Rendering.RenderGraphModule { internal static class NamespaceMarker { } }
+namespace Unity.Mathematics { internal static class NamespaceMarker { } }
+namespace Unity.Collections.LowLevel.Unsafe { internal static class NamespaceMarker { } }

@@ -62,11 +62,6 @@ namespace UnityEngine.Rendering
             this.overrideState = overrideState;
         }
 
-        public void Override(T x)
-        {
-            overrideState = true;
-            value = x;
-        }
     }
 
     public partial class BoolParameter : VolumeParameter<bool>
@@ -147,10 +142,4 @@ namespace UnityEngine.Rendering
     {
         public static int maxViews;
     }
-}
-
-namespace UnityEngine.Rendering.RenderGraphModule
-{
-    /// <summary>Marks a namespace that the program imports without using any of its types.</summary>
-    internal static class NamespaceMarker { }
 }

@@ -24,7 +24,6 @@ namespace Unity.Jobs
     /// </summary>
     public partial struct JobHandle
     {
-        public bool IsCompleted => true;
 
         public void Complete()
         {
@@ -66,14 +65,4 @@ namespace Unity.Burst
     /// </summary>
     [AttributeUsage(AttributeTargets.Struct | AttributeTargets.Class | AttributeTargets.Method | AttributeTargets.Assembly)]
     public sealed class BurstCompileAttribute : Attribute { }
-}
-
-namespace Unity.Mathematics
-{
-    /// <summary>
-    /// Anchor of the Mathematics package's namespace (imported by the code; none of its members is called yet).
-    /// </summary>
-    public static partial class math
-    {
-    }
 }

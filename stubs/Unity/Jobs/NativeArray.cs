@@ -78,18 +78,6 @@ namespace Unity.Collections
             m_Buffer = null;
         }
 
-        public void CopyFrom(T[] array) => Copy(array, Items);
-        public void CopyFrom(NativeArray<T> array) => Copy(array.Items, Items);
-        public void CopyTo(T[] array) => Copy(Items, array);
-        public void CopyTo(NativeArray<T> array) => Copy(Items, array.Items);
-        public T[] ToArray() => (T[])Items.Clone();
-
-        private static void Copy(T[] source, T[] destination)
-        {
-            if (source.Length != destination.Length)
-                throw new ArgumentException("source and destination length must be the same");
-            Array.Copy(source, destination, source.Length);
-        }
 
         public IEnumerator<T> GetEnumerator() => ((IEnumerable<T>)Items).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -97,8 +85,6 @@ namespace Unity.Collections
         public bool Equals(NativeArray<T> other) => m_Buffer == other.m_Buffer;
         public override bool Equals(object obj) => obj is NativeArray<T> other && Equals(other);
         public override int GetHashCode() => m_Buffer == null ? 0 : m_Buffer.GetHashCode();
-        public static bool operator ==(NativeArray<T> left, NativeArray<T> right) => left.Equals(right);
-        public static bool operator !=(NativeArray<T> left, NativeArray<T> right) => !left.Equals(right);
     }
 
     /// <summary>
@@ -118,14 +104,4 @@ namespace Unity.Collections
     /// </summary>
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class NativeDisableParallelForRestrictionAttribute : Attribute { }
-}
-
-namespace Unity.Collections.LowLevel.Unsafe
-{
-    /// <summary>
-    /// Unsafe memory helpers (none of them is called yet; the namespace is imported).
-    /// </summary>
-    public static partial class UnsafeUtility
-    {
-    }
 }

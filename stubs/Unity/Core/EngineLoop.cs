@@ -8,15 +8,20 @@ using System.Reflection;
 namespace UnityEngine
 {
     /// <summary>
-    /// Runs frames: Start for new components, FixedUpdate, Update, coroutines, LateUpdate, then the pending destroys.
+    /// Runs frames: Start for new components, FixedUpdate (and WaitForFixedUpdate coroutines), Update,
+    /// coroutines, LateUpdate, end-of-frame coroutines, then the pending destroys.
     /// </summary>
     public static class EngineLoop
     {
+        enum Phase { Idle, Fixed, Update, Coroutines, Late, EndOfFrame, Destroy }
+
         internal static readonly List<GameObject> objects = new List<GameObject>();
         static readonly List<Component> updaters = new List<Component>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<(Object obj, double time)> pendingDestroys = new List<(Object, double)>();
         static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
+        static Phase phase;
+        static long fixedSteps;
 
         /// <summary>Raised by Reset, so other areas of the stand-in can clear their static state (subscribe from a [ModuleInitializer]).</summary>
         internal static event Action Resetting;
@@ -39,21 +44,32 @@ namespace UnityEngine
         public static void Step()
         {
             Time.BeginFrame();
+            phase = Phase.Fixed;
             RunStarts();
             Time.fixedAccumulator += Time.unscaledStep * Time.timeScale;
             for (int n = 0; Time.fixedDeltaTime > 0f && Time.fixedAccumulator >= Time.fixedDeltaTime - 1e-6 && n < 20; n++)
             {
                 Time.fixedAccumulator -= Time.fixedDeltaTime;
                 if (Math.Abs(Time.fixedAccumulator) < 1e-5) Time.fixedAccumulator = 0;
+                Time.fixedD += Time.fixedDeltaTime;
                 Time.inFixed = true;
                 Broadcast("FixedUpdate");
+                fixedSteps++;
+                Resume(c => c.wait == Coroutine.Wait.FixedUpdate && c.fixedStep < fixedSteps);
                 Time.inFixed = false;
             }
+            phase = Phase.Update;
             RunStarts();
             Broadcast("Update");
+            phase = Phase.Coroutines;
             Resume(c => (c.wait == Coroutine.Wait.Frame && c.frame <= Time.frames)
+                || (c.wait == Coroutine.Wait.Seconds && c.frame <= Time.frames && Time.timeD + 1e-6 >= c.until)
                 || (c.wait == Coroutine.Wait.Coroutine && c.waitingOn.done));
+            phase = Phase.Late;
             Broadcast("LateUpdate");
+            phase = Phase.EndOfFrame;
+            Resume(c => c.wait == Coroutine.Wait.EndOfFrame && c.frame <= Time.frames);
+            phase = Phase.Destroy;
             for (int guard = 0; guard < 100 && pendingDestroys.Exists(p => p.time <= Time.timeD + 1e-6); guard++)
             {
                 var due = pendingDestroys.FindAll(p => p.time <= Time.timeD + 1e-6);
@@ -62,6 +78,7 @@ namespace UnityEngine
             }
             updaters.RemoveAll(c => c.isDestroyed);
             coroutines.RemoveAll(c => c.done);
+            phase = Phase.Idle;
         }
 
         /// <summary>Destroys every object at once and clears all engine state (tests call it first).</summary>
@@ -73,6 +90,8 @@ namespace UnityEngine
             updaters.Clear();
             coroutines.Clear();
             pendingDestroys.Clear();
+            fixedSteps = 0;
+            phase = Phase.Idle;
             Time.Reset();
             Application.quitRequested = Application.quitSent = false;
             Random.Reset();
@@ -293,8 +312,20 @@ namespace UnityEngine
         {
             switch (value)
             {
+                case WaitForSeconds w:
+                    co.wait = Coroutine.Wait.Seconds;
+                    co.frame = Time.frames + 1;
+                    co.until = Time.timeD + w.seconds;
+                    return true;
+                case WaitForEndOfFrame:
+                    co.wait = Coroutine.Wait.EndOfFrame;
+                    co.frame = phase == Phase.Idle || phase >= Phase.EndOfFrame ? Time.frames + 1 : Time.frames;
+                    return true;
+                case WaitForFixedUpdate:
+                    co.wait = Coroutine.Wait.FixedUpdate;
+                    co.fixedStep = fixedSteps;
+                    return true;
                 case Coroutine other:
-
                     if (other.done) return false;
                     co.wait = Coroutine.Wait.Coroutine;
                     co.waitingOn = other;

@@ -5,7 +5,7 @@ namespace UnityEngine
     public static partial class Time
     {
         internal const double unscaledStep = 1.0 / 60.0;
-        internal static double timeD, fixedAccumulator;
+        internal static double timeD, unscaledD, fixedD, fixedAccumulator;
         internal static int frames;
         internal static bool inFixed;
 
@@ -18,12 +18,13 @@ namespace UnityEngine
         internal static void BeginFrame()
         {
             frames++;
+            unscaledD += unscaledStep;
             timeD += unscaledStep * timeScale;
         }
 
         internal static void Reset()
         {
-            timeD = fixedAccumulator = 0;
+            timeD = unscaledD = fixedD = fixedAccumulator = 0;
             frames = 0;
             inFixed = false;
             timeScale = 1f;

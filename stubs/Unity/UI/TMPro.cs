@@ -19,15 +19,18 @@ namespace TMPro
     /// <summary>A text field: focus follows selection in the event system; ending the edit raises onEndEdit.</summary>
     public partial class TMP_InputField : Selectable, IScrollHandler
     {
+        public class OnChangeEvent : UnityEvent<string> { }
         public class SubmitEvent : UnityEvent<string> { }
 
         [SerializeField] protected TMP_Text m_TextComponent;
         [SerializeField] protected string m_Text = "";
+        [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         [SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
         [SerializeField] SubmitEvent m_OnSubmit = new SubmitEvent();
         [System.NonSerialized] bool m_AllowInput;
 
         public TMP_Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; } }
+        public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
         public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
         public SubmitEvent onSubmit { get { return m_OnSubmit; } set { m_OnSubmit = value; } }
         public bool isFocused => m_AllowInput;
@@ -44,6 +47,8 @@ namespace TMPro
             m_Text = value;
             if (m_TextComponent != null)
                 m_TextComponent.text = value;
+            if (sendCallback)
+                m_OnValueChanged.Invoke(m_Text);
         }
 
         /// <summary>Selects the field and gives it the keyboard focus.</summary>

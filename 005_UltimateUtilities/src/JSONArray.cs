@@ -18,21 +18,14 @@ namespace UltimateUtilities
         #region Children
 
         /// <summary>
-        /// The child at index (null when out of range); setting out of range appends.
+        /// The child at index (null when out of range).
         /// </summary>
         public override JSONNode this[int index]
         {
             get { return index >= 0 && index < children.Count ? children[index] : null; }
-            set
-            {
-                if (index >= 0 && index < children.Count)
-                    children[index] = value ?? new JSONData(null, false);
-                else
-                    Add(value);
-            }
         }
 
-        public override int Count
+        public int Count
         {
             get { return children.Count; }
         }
@@ -43,18 +36,6 @@ namespace UltimateUtilities
         public void Add(JSONNode node)
         {
             children.Add(node ?? new JSONData(null, false));
-        }
-
-        /// <summary>
-        /// Removes the child at index and returns it (null when out of range).
-        /// </summary>
-        public JSONNode Remove(int index)
-        {
-            if (index < 0 || index >= children.Count)
-                return null;
-            JSONNode node = children[index];
-            children.RemoveAt(index);
-            return node;
         }
 
         public IEnumerator<JSONNode> GetEnumerator()

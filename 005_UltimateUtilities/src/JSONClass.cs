@@ -31,35 +31,9 @@ namespace UltimateUtilities
             set { children[key] = value ?? new JSONData(null, false); }
         }
 
-        /// <summary>
-        /// The child at a position in key order (null when out of range); setting replaces it.
-        /// </summary>
-        public override JSONNode this[int index]
-        {
-            get { return index >= 0 && index < children.Count ? children.GetAt(index).Value : null; }
-            set
-            {
-                if (index >= 0 && index < children.Count)
-                    children.SetAt(index, value ?? new JSONData(null, false));
-            }
-        }
-
-        public override int Count
-        {
-            get { return children.Count; }
-        }
-
         public bool HasKey(string key)
         {
             return children.ContainsKey(key);
-        }
-
-        /// <summary>
-        /// Adds or replaces the child under key.
-        /// </summary>
-        public void Add(string key, JSONNode node)
-        {
-            this[key] = node;
         }
 
         /// <summary>

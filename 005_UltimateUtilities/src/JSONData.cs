@@ -31,7 +31,6 @@ namespace UltimateUtilities
         public override string Value
         {
             get { return text; }
-            set { SetData(value, true); }
         }
 
         internal override bool IsNull

@@ -41,7 +41,6 @@ namespace UltimateUtilities
         public override string Value
         {
             get { return null; }
-            set { SetData(value, true); }
         }
 
         internal override bool IsNull

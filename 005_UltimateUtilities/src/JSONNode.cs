@@ -23,20 +23,11 @@ namespace UltimateUtilities
         }
 
         /// <summary>
-        /// The child at an index (arrays and objects; null when out of range).
+        /// The child at an index (arrays only; null when out of range).
         /// </summary>
         public virtual JSONNode this[int index]
         {
             get { return null; }
-            set { }
-        }
-
-        /// <summary>
-        /// The number of children.
-        /// </summary>
-        public virtual int Count
-        {
-            get { return 0; }
         }
 
         /// <summary>
@@ -62,13 +53,6 @@ namespace UltimateUtilities
         public virtual string Value
         {
             get { return ""; }
-            set { SetData(value, true); }
-        }
-
-        public int AsInt
-        {
-            get { return (int)AsDouble; }
-            set { SetNumber(value.ToString(CultureInfo.InvariantCulture), true); }
         }
 
         public float AsFloat
@@ -84,7 +68,6 @@ namespace UltimateUtilities
                 double d;
                 return double.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out d) ? d : 0.0;
             }
-            set { SetNumber(value.ToString("R", CultureInfo.InvariantCulture), double.IsFinite(value)); }
         }
 
         /// <summary>
@@ -97,7 +80,6 @@ namespace UltimateUtilities
                 bool b;
                 return bool.TryParse(Value, out b) ? b : AsDouble != 0.0;
             }
-            set { SetData(value ? "true" : "false", false); }
         }
 
         /// <summary>

@@ -33,7 +33,6 @@ namespace UltimateCore
         {
             // The cast throws if the bound controllable is not an Action.
             get => (Action)Controllable;
-            set => Controllable = value;
         }
         #endregion
     }

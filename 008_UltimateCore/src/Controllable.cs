@@ -162,8 +162,6 @@ namespace UltimateCore
 
         public void AddTag(string tag) => _tags.Add(tag);
 
-        internal ICollection<string> Tags => _tags;
-
         #endregion
 
         #region Flags

@@ -149,15 +149,7 @@ namespace UltimateCore
             if (container != null) Container = container;
         }
 
-        public bool Visible
-        {
-            get => _visible;
-            set
-            {
-                _visible = value;
-                if (_container != null) _container.NotifyHierarchyChanged();
-            }
-        }
+        public bool Visible => _visible;
 
         protected void RefreshUIRecursive()
         {

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
@@ -24,9 +23,6 @@ namespace UltimateCore
         }
 
         public ControllablesSet ControllablesSet => _controllablesSet;
-
-        public IEnumerable<Controllable> GetControllables() =>
-            new List<Controllable>(_controllablesSet.GetControllables()).FindAll(c => _booleanExpression.Evaluate(c.Tags));
 
         public void RegisterDisplayNameText(TMP_Text text) => _ui.Text("DisplayNameText", text, () => _displayName);
         public void DeregisterDisplayNameText(TMP_Text text) => _ui.Deregister("DisplayNameText", text);

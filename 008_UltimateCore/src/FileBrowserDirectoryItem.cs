@@ -8,7 +8,7 @@ namespace UltimateCore
 {
     /// <summary>
     /// One folder listed by the file browser: its name and last write time, shown on the
-    /// registered widgets. A click on a registered button raises OnSelected with this item.
+    /// registered widgets. A click on a registered button raises _onSelected with this item.
     /// </summary>
     public class FileBrowserDirectoryItem
     {
@@ -23,7 +23,6 @@ namespace UltimateCore
         }
 
         public string Name => _directoryInfo.Name;
-        public UnityEvent<FileBrowserDirectoryItem> OnSelected => _onSelected;
         #endregion
 
         #region UI registration

@@ -35,11 +35,6 @@ namespace UltimateCore
             }
         }
 
-        public override void Interpolate(float t)
-        {
-            foreach (StateChange stateChange in _stateChanges) stateChange.Interpolate(t);
-        }
-
         public override string ToString() => string.Join("\n", _stateChanges.ConvertAll(s => s.ToString()));
     }
 }

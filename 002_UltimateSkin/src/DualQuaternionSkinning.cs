@@ -33,7 +33,7 @@ namespace UltimateSkin
                     outTangents[i] = startingTangents[i];
                 }
             }
-            bounds = BoundsOf(outPositions);
+            bounds = SkinningUtilities.BoundsOf(outPositions);
         }
 
         public static void DualQuaternionSkinningPositionNormal(Vector3[] outPositions, Vector3[] outNormals, out Bounds bounds,
@@ -54,7 +54,7 @@ namespace UltimateSkin
                     outNormals[i] = startingNormals[i];
                 }
             }
-            bounds = BoundsOf(outPositions);
+            bounds = SkinningUtilities.BoundsOf(outPositions);
         }
 
         public static void DualQuaternionSkinningPosition(Vector3[] outPositions, out Bounds bounds,
@@ -68,7 +68,7 @@ namespace UltimateSkin
                     ? blendDQ.Transform(startingPositions[i] * uniformScale)
                     : startingPositions[i] * uniformScale;
             }
-            bounds = BoundsOf(outPositions);
+            bounds = SkinningUtilities.BoundsOf(outPositions);
         }
 
         /// <summary>
@@ -97,19 +97,6 @@ namespace UltimateSkin
             blendDQ.Normalize();
             weightIndex += boneCount;
             return true;
-        }
-
-        /// <summary>
-        /// Axis-aligned box around the points (the first point must exist).
-        /// </summary>
-        private static Bounds BoundsOf(Vector3[] points)
-        {
-            Bounds bounds = new Bounds(points[0], Vector3.zero);
-            for (int i = 1; i < points.Length; i++)
-            {
-                bounds.Encapsulate(points[i]);
-            }
-            return bounds;
         }
     }
 }

@@ -36,7 +36,7 @@ namespace UltimateSkin
                 outNormals[i] = finalNormal.normalized;
                 outTangents[i] = tangent;
             }
-            bounds = BoundsOf(outPositions);
+            bounds = SkinningUtilities.BoundsOf(outPositions);
         }
 
         public static void LinearBlendSkinningPositionNormal(Vector3[] outPositions, Vector3[] outNormals, out Bounds bounds,
@@ -59,7 +59,7 @@ namespace UltimateSkin
                 outPositions[i] = finalPosition;
                 outNormals[i] = finalNormal.normalized;
             }
-            bounds = BoundsOf(outPositions);
+            bounds = SkinningUtilities.BoundsOf(outPositions);
         }
 
         public static void LinearBlendSkinningPosition(Vector3[] outPositions, out Bounds bounds,
@@ -78,20 +78,7 @@ namespace UltimateSkin
                 weightIndex += bonesPerVertex[i];
                 outPositions[i] = finalPosition;
             }
-            bounds = BoundsOf(outPositions);
-        }
-
-        /// <summary>
-        /// Axis-aligned box around the points (the first point must exist).
-        /// </summary>
-        private static Bounds BoundsOf(Vector3[] points)
-        {
-            Bounds bounds = new Bounds(points[0], Vector3.zero);
-            for (int i = 1; i < points.Length; i++)
-            {
-                bounds.Encapsulate(points[i]);
-            }
-            return bounds;
+            bounds = SkinningUtilities.BoundsOf(outPositions);
         }
     }
 }

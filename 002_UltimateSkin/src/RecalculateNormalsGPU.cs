@@ -1,5 +1,3 @@
-using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace UltimateSkin
@@ -11,13 +9,10 @@ namespace UltimateSkin
     /// raw 40-byte position/normal/tangent vertex buffer. The topology is uploaded once here.
     /// Throws when the shader or one of its kernels cannot be found.
     /// </summary>
-    public class RecalculateNormalsGPU
+    public class RecalculateNormalsGPU : ComputeShaderPasses
     {
         #region Fields
 
-        protected const int threadGroupSize = 64;
-
-        protected ComputeShader _shader;
         protected int _quadNormalsKernel;
         protected int _triangleNormalsKernel;
         protected int _vertexNormalsKernel;
@@ -26,11 +21,6 @@ namespace UltimateSkin
         protected int _quadCount;
         protected int _triangleCount;
         protected int _mapCount;
-
-        /// <summary>
-        /// Every buffer made here, so Release frees them all.
-        /// </summary>
-        protected readonly List<ComputeBuffer> _buffers = new List<ComputeBuffer>();
 
         #endregion
 
@@ -43,13 +33,8 @@ namespace UltimateSkin
         public RecalculateNormalsGPU(int[] quads, int[] vertQuads, int[] vertQuadsOffsets, int[] vertQuadsStartIndices, int[] vertQuadCounts,
             int[] triangles, int[] vertTriangles, int[] vertTrianglesOffsets, int[] vertTrianglesStartIndices, int[] vertTriangleCounts,
             Structs.VertexMap[] baseToUVVertexMap, bool useAngleWeighted)
+            : base("RecalculateNormalsGPU")
         {
-            _shader = Resources.Load<ComputeShader>("RecalculateNormalsGPU");
-            if (_shader == null)
-            {
-                throw new Exception("RecalculateNormalsGPU compute shader could not be found");
-            }
-
             string variant = useAngleWeighted ? "AngleWeighted" : "";
             _quadNormalsKernel = FindKernel("CalculateQuadNormals" + variant);
             _triangleNormalsKernel = FindKernel("CalculateTriangleNormals" + variant);
@@ -137,56 +122,6 @@ namespace UltimateSkin
                 _shader.Dispatch(_mapVerticesKernel, ThreadGroups(_mapCount), 1, 1);
             }
         }
-
-        /// <summary>
-        /// Frees every buffer; the object cannot be used afterwards.
-        /// </summary>
-        public void Release()
-        {
-            foreach (ComputeBuffer buffer in _buffers)
-            {
-                buffer.Release();
-            }
-            _buffers.Clear();
-        }
-
-        #endregion
-
-        #region Helpers
-
-        protected int FindKernel(string name)
-        {
-            int kernel = _shader.FindKernel(name);
-            if (kernel == -1)
-            {
-                throw new Exception(name + " kernel not found in RecalculateNormalsGPU compute shader");
-            }
-            return kernel;
-        }
-
-        protected void Bind(int kernel, string name, ComputeBuffer buffer) => _shader.SetBuffer(kernel, name, buffer);
-
-        /// <summary>
-        /// A buffer of at least one element (a compute buffer cannot be empty).
-        /// </summary>
-        protected ComputeBuffer Create(int count, int stride)
-        {
-            ComputeBuffer buffer = new ComputeBuffer(Math.Max(count, 1), stride);
-            _buffers.Add(buffer);
-            return buffer;
-        }
-
-        protected ComputeBuffer Upload(int[] data)
-        {
-            ComputeBuffer buffer = Create(data.Length, sizeof(int));
-            if (data.Length > 0)
-            {
-                buffer.SetData(data);
-            }
-            return buffer;
-        }
-
-        protected static int ThreadGroups(int count) => (count + threadGroupSize - 1) / threadGroupSize;
 
         #endregion
     }

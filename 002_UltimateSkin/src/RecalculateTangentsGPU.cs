@@ -1,5 +1,3 @@
-using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace UltimateSkin
@@ -11,24 +9,16 @@ namespace UltimateSkin
     /// of a raw 40-byte position/normal/tangent vertex buffer. The topology and UVs are uploaded
     /// once here. Throws when the shader or one of its kernels cannot be found.
     /// </summary>
-    public class RecalculateTangentsGPU
+    public class RecalculateTangentsGPU : ComputeShaderPasses
     {
         #region Fields
 
-        protected const int threadGroupSize = 64;
-
-        protected ComputeShader _shader;
         protected int _quadTangentDirsKernel;
         protected int _triangleTangentDirsKernel;
         protected int _vertexTangentsKernel;
 
         protected int _quadCount;
         protected int _triangleCount;
-
-        /// <summary>
-        /// Every buffer made here, so Release frees them all.
-        /// </summary>
-        protected readonly List<ComputeBuffer> _buffers = new List<ComputeBuffer>();
 
         #endregion
 
@@ -39,13 +29,8 @@ namespace UltimateSkin
         /// </summary>
         public RecalculateTangentsGPU(int[] quads, int[] vertQuads, int[] vertQuadsStartIndices, int[] vertQuadCounts,
             int[] triangles, int[] vertTriangles, int[] vertTrianglesStartIndices, int[] vertTriangleCounts, Vector2[] uvs)
+            : base("RecalculateTangentsGPU")
         {
-            _shader = Resources.Load<ComputeShader>("RecalculateTangentsGPU");
-            if (_shader == null)
-            {
-                throw new Exception("RecalculateTangentsGPU compute shader could not be found");
-            }
-
             _quadTangentDirsKernel = FindKernel("CalculateQuadTangentDirs");
             _triangleTangentDirsKernel = FindKernel("CalculateTriangleTangentDirs");
             _vertexTangentsKernel = FindKernel("CalculateVertexTangents");
@@ -108,56 +93,6 @@ namespace UltimateSkin
             _shader.SetBuffer(_vertexTangentsKernel, "vertexData", vertexDataBuffer);
             _shader.Dispatch(_vertexTangentsKernel, ThreadGroups(vertexCount), 1, 1);
         }
-
-        /// <summary>
-        /// Frees every buffer; the object cannot be used afterwards.
-        /// </summary>
-        public void Release()
-        {
-            foreach (ComputeBuffer buffer in _buffers)
-            {
-                buffer.Release();
-            }
-            _buffers.Clear();
-        }
-
-        #endregion
-
-        #region Helpers
-
-        protected int FindKernel(string name)
-        {
-            int kernel = _shader.FindKernel(name);
-            if (kernel == -1)
-            {
-                throw new Exception(name + " kernel not found in RecalculateTangentsGPU compute shader");
-            }
-            return kernel;
-        }
-
-        protected void Bind(int kernel, string name, ComputeBuffer buffer) => _shader.SetBuffer(kernel, name, buffer);
-
-        /// <summary>
-        /// A buffer of at least one element (a compute buffer cannot be empty).
-        /// </summary>
-        protected ComputeBuffer Create(int count, int stride)
-        {
-            ComputeBuffer buffer = new ComputeBuffer(Math.Max(count, 1), stride);
-            _buffers.Add(buffer);
-            return buffer;
-        }
-
-        protected ComputeBuffer Upload(int[] data)
-        {
-            ComputeBuffer buffer = Create(data.Length, sizeof(int));
-            if (data.Length > 0)
-            {
-                buffer.SetData(data);
-            }
-            return buffer;
-        }
-
-        protected static int ThreadGroups(int count) => (count + threadGroupSize - 1) / threadGroupSize;
 
         #endregion
     }

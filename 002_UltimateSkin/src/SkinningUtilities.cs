@@ -60,6 +60,19 @@ namespace UltimateSkin
             }
             return result;
         }
+
+        /// <summary>
+        /// Axis-aligned box around the points (the first point must exist).
+        /// </summary>
+        internal static Bounds BoundsOf(Vector3[] points)
+        {
+            Bounds bounds = new Bounds(points[0], Vector3.zero);
+            for (int i = 1; i < points.Length; i++)
+            {
+                bounds.Encapsulate(points[i]);
+            }
+            return bounds;
+        }
         #endregion
 
         #region Motion Vectors

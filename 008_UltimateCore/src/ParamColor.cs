@@ -16,18 +16,12 @@ namespace UltimateCore
 
         public override int ValueType => ParamValueType.Color;
 
-        protected override string ValueToJSON() =>
-            string.Join(",", System.Array.ConvertAll(new[] { _value.r, _value.g, _value.b, _value.a }, f => f.ToString("R", System.Globalization.CultureInfo.InvariantCulture)));
+        protected override string ValueToJSON() => UIBindings.JoinFloats(_value.r, _value.g, _value.b, _value.a);
 
         protected override bool ValueFromJSON(string text)
         {
-            string[] parts = text.Split(',');
-            float[] c = new float[4];
-            if (parts.Length != 4) return false;
-            for (int i = 0; i < 4; i++)
-            {
-                if (!UIBindings.TryParse(parts[i], out c[i])) return false;
-            }
+            float[] c = UIBindings.SplitFloats(text, 4);
+            if (c == null) return false;
             Value = new Color(c[0], c[1], c[2], c[3]);
             return true;
         }

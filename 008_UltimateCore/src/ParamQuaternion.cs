@@ -49,18 +49,12 @@ namespace UltimateCore
             _onEndInteractiveValueChange.Invoke(this);
         }
 
-        protected override string ValueToJSON() =>
-            string.Join(",", System.Array.ConvertAll(new[] { _value.x, _value.y, _value.z, _value.w }, f => f.ToString("R", System.Globalization.CultureInfo.InvariantCulture)));
+        protected override string ValueToJSON() => UIBindings.JoinFloats(_value.x, _value.y, _value.z, _value.w);
 
         protected override bool ValueFromJSON(string text)
         {
-            string[] parts = text.Split(',');
-            float[] c = new float[4];
-            if (parts.Length != 4) return false;
-            for (int i = 0; i < 4; i++)
-            {
-                if (!UIBindings.TryParse(parts[i], out c[i])) return false;
-            }
+            float[] c = UIBindings.SplitFloats(text, 4);
+            if (c == null) return false;
             Value = new Quaternion(c[0], c[1], c[2], c[3]);
             return true;
         }

@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-using System.Globalization;
 using UnityEngine;
 using TMPro;
 using UltimateUtilities;
@@ -52,21 +50,17 @@ namespace UltimateCore
         protected override string ValueToJSON()
         {
             Vector4 v = ToVector4(_value);
-            List<string> parts = new List<string>();
-            for (int axis = 0; axis < AxisCount; axis++) parts.Add(GetAxis(v, axis).ToString("R", CultureInfo.InvariantCulture));
-            return string.Join(",", parts);
+            float[] components = new float[AxisCount];
+            for (int axis = 0; axis < AxisCount; axis++) components[axis] = GetAxis(v, axis);
+            return UIBindings.JoinFloats(components);
         }
 
         protected override bool ValueFromJSON(string text)
         {
-            string[] parts = text.Split(',');
-            if (parts.Length != AxisCount) return false;
+            float[] components = UIBindings.SplitFloats(text, AxisCount);
+            if (components == null) return false;
             Vector4 v = Vector4.zero;
-            for (int axis = 0; axis < AxisCount; axis++)
-            {
-                if (!UIBindings.TryParse(parts[axis], out float component)) return false;
-                v = SetAxis(v, axis, component);
-            }
+            for (int axis = 0; axis < AxisCount; axis++) v = SetAxis(v, axis, components[axis]);
             Value = FromVector4(v);
             return true;
         }

@@ -244,6 +244,27 @@ namespace UltimateCore
         public static bool TryParse(string text, out float value) =>
             float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
 
+        /// <summary>
+        /// The stored form of several floats: "a,b,c" with round-trip precision.
+        /// </summary>
+        public static string JoinFloats(params float[] values) =>
+            string.Join(",", System.Array.ConvertAll(values, f => f.ToString("R", CultureInfo.InvariantCulture)));
+
+        /// <summary>
+        /// Reads count floats written by JoinFloats; null when the text is not that.
+        /// </summary>
+        public static float[] SplitFloats(string text, int count)
+        {
+            string[] parts = text.Split(',');
+            if (parts.Length != count) return null;
+            float[] values = new float[count];
+            for (int i = 0; i < count; i++)
+            {
+                if (!TryParse(parts[i], out values[i])) return null;
+            }
+            return values;
+        }
+
         #endregion
     }
 }

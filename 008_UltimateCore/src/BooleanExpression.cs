@@ -20,8 +20,6 @@ namespace UltimateCore
 
         public string Expression => _expression;
 
-        public override string ToString() => _expression;
-
         /// <summary>
         /// Whether the tags satisfy the expression.
         /// </summary>

@@ -91,6 +91,15 @@ namespace UltimateSkin
 
         protected static int ThreadGroups(int count) => (count + threadGroupSize - 1) / threadGroupSize;
 
+        /// <summary>
+        /// Runs the kernel over count items, on the vertex buffer.
+        /// </summary>
+        protected void Dispatch(int kernel, GraphicsBuffer vertexDataBuffer, int count)
+        {
+            _shader.SetBuffer(kernel, "vertexData", vertexDataBuffer);
+            _shader.Dispatch(kernel, ThreadGroups(count), 1, 1);
+        }
+
         #endregion
     }
 }

@@ -103,23 +103,19 @@ namespace UltimateSkin
 
             if (_quadCount > 0)
             {
-                _shader.SetBuffer(_quadNormalsKernel, "vertexData", vertexDataBuffer);
-                _shader.Dispatch(_quadNormalsKernel, ThreadGroups(_quadCount), 1, 1);
+                Dispatch(_quadNormalsKernel, vertexDataBuffer, _quadCount);
             }
             if (_triangleCount > 0)
             {
-                _shader.SetBuffer(_triangleNormalsKernel, "vertexData", vertexDataBuffer);
-                _shader.Dispatch(_triangleNormalsKernel, ThreadGroups(_triangleCount), 1, 1);
+                Dispatch(_triangleNormalsKernel, vertexDataBuffer, _triangleCount);
             }
 
-            _shader.SetBuffer(_vertexNormalsKernel, "vertexData", vertexDataBuffer);
-            _shader.Dispatch(_vertexNormalsKernel, ThreadGroups(vertexCount), 1, 1);
+            Dispatch(_vertexNormalsKernel, vertexDataBuffer, vertexCount);
 
             // seam copies last, so they take the finished normals
             if (_mapCount > 0)
             {
-                _shader.SetBuffer(_mapVerticesKernel, "vertexData", vertexDataBuffer);
-                _shader.Dispatch(_mapVerticesKernel, ThreadGroups(_mapCount), 1, 1);
+                Dispatch(_mapVerticesKernel, vertexDataBuffer, _mapCount);
             }
         }
 

@@ -81,17 +81,14 @@ namespace UltimateSkin
 
             if (_quadCount > 0)
             {
-                _shader.SetBuffer(_quadTangentDirsKernel, "vertexData", vertexDataBuffer);
-                _shader.Dispatch(_quadTangentDirsKernel, ThreadGroups(_quadCount), 1, 1);
+                Dispatch(_quadTangentDirsKernel, vertexDataBuffer, _quadCount);
             }
             if (_triangleCount > 0)
             {
-                _shader.SetBuffer(_triangleTangentDirsKernel, "vertexData", vertexDataBuffer);
-                _shader.Dispatch(_triangleTangentDirsKernel, ThreadGroups(_triangleCount), 1, 1);
+                Dispatch(_triangleTangentDirsKernel, vertexDataBuffer, _triangleCount);
             }
 
-            _shader.SetBuffer(_vertexTangentsKernel, "vertexData", vertexDataBuffer);
-            _shader.Dispatch(_vertexTangentsKernel, ThreadGroups(vertexCount), 1, 1);
+            Dispatch(_vertexTangentsKernel, vertexDataBuffer, vertexCount);
         }
 
         #endregion

@@ -30,13 +30,10 @@ public class Part003And004Tests
     static void Near(Vector3 expected, Vector3 actual) => Assert.True((expected - actual).magnitude < 1e-4f, $"expected {expected:F4}, got {actual:F4}");
     static void Near(Vector4 expected, Vector4 actual) => Assert.True((expected - actual).magnitude < 1e-4f, $"expected {expected:F4}, got {actual:F4}");
 
-    /// <summary>
-    /// Checks the CPU, single-job and parallel-job paths against one expectation.
-    /// </summary>
-    static void AssertAllPaths(Vector3[] positions, Vector3[] normals, Vector4[] tangents, NativeArray<Vector3> p1, NativeArray<Vector3> n1, NativeArray<Vector4> t1,
-        NativeArray<Vector3> p2, NativeArray<Vector3> n2, NativeArray<Vector4> t2, Vector3 position, Vector3 normal, Vector4 tangent)
+    /// <summary>Checks every path's result against one expectation.</summary>
+    static void AllNear(Vector3 position, Vector3 normal, Vector4 tangent, params (Vector3 p, Vector3 n, Vector4 t)[] results)
     {
-        foreach ((Vector3 p, Vector3 n, Vector4 t) in new[] { (positions[0], normals[0], tangents[0]), (p1[0], n1[0], t1[0]), (p2[0], n2[0], t2[0]) })
+        foreach ((Vector3 p, Vector3 n, Vector4 t) in results)
         {
             Near(position, p);
             Near(normal, n);
@@ -56,7 +53,7 @@ public class Part003And004Tests
         SkinningLibrary.CalculateSkinLBSCPUJobsDirect(p2, n2, t2, NA(RestPositions), NA(RestNormals), NA(RestTangents), BonesPerVertex(), Weights(), WeightStarts(), NA(BoneChanges), true, true, true, true, 32);
 
         // ½(1,0,0) + ½(0,1,2); the normals (0,1,0) and (-1,0,0) average to the diagonal
-        AssertAllPaths(positions, normals, tangents, p1, n1, t1, p2, n2, t2, new Vector3(0.5f, 0.5f, 1f), new Vector3(-Half, Half, 0f), new Vector4(0f, 0f, 1f, -1f));
+        AllNear(new Vector3(0.5f, 0.5f, 1f), new Vector3(-Half, Half, 0f), RestTangents[0], (positions[0], normals[0], tangents[0]), (p1[0], n1[0], t1[0]), (p2[0], n2[0], t2[0]));
         Near(new Vector3(0.5f, 0.5f, 1f), bounds.center);
     }
 
@@ -85,11 +82,9 @@ public class Part003And004Tests
         SkinningLibrary.CalculateSkinDQSCPUJobsVertexBufferPositionNormalTangent(NA(RestPositions), NA(RestNormals), NA(RestTangents), BonesPerVertex(), Weights(), WeightStarts(), NA(dqs), 1f, true, true, data, 32);
 
         // half of the screw: 45 degrees about z and 1 along z, so the point stays on the unit circle
-        Vector3 position = new Vector3(Half, Half, 1f);
-        AssertAllPaths(positions, normals, tangents, p1, n1, t1, p2, n2, t2, position, new Vector3(-Half, Half, 0f), new Vector4(0f, 0f, 1f, -1f));
-        Near(position, data[0].position);
-        Near(new Vector4(0f, 0f, 1f, -1f), data[0].tangent);
-        Near(position, bounds.center);
+        AllNear(new Vector3(Half, Half, 1f), new Vector3(-Half, Half, 0f), RestTangents[0],
+            (positions[0], normals[0], tangents[0]), (p1[0], n1[0], t1[0]), (p2[0], n2[0], t2[0]), (data[0].position, data[0].normal, data[0].tangent));
+        Near(new Vector3(Half, Half, 1f), bounds.center);
     }
 
     // Two unit quads folded along the z axis: quad 0 lies in y = 0 facing up, quad 1 in x = 0

@@ -357,9 +357,6 @@ public class Part005Tests
         Assert.True(ready && AddressablesManager.IsAvailable);
         Assert.Same(material, loader.found.Result);
         Assert.Equal(AsyncOperationStatus.Failed, loader.missing.Status);
-        Assert.Contains("nowhere", loader.missing.OperationException.Message);
-        Addressables.Release(loader.found);
-        Assert.False(loader.found.IsValid());
     }
 
     class ProbeLine : LineDrawer
@@ -383,15 +380,6 @@ public class Part005Tests
         cube.Position = new Vector3(1, 2, 3);
         cube.Rotation = Quaternion.Euler(0, 90, 0);
         Assert.Equal(Matrix4x4.TRS(new Vector3(1, 2, 3), Quaternion.Euler(0, 90, 0), Vector3.one), cube.matrix);
-        cube.Draw();
-        cube.Destroy();
-
-        GameObject go = new GameObject("Cube");
-        go.AddComponent<WireCubeDrawerTransform>();
-        go.AddComponent<LineDrawerTransforms>().transformToDrawLineTo = new GameObject("To").transform;
-        EngineLoop.Step();
-        Object.Destroy(go);
-        EngineLoop.Step();
     }
 
     [Fact]

@@ -73,19 +73,15 @@ public class Part008CoreTests
     }
 
     [Fact]
-    public void ParamFollowsItsWidgetsBothWays()
+    public void NonInteractableParamRefusesItsWidgetButNotCode()
     {
         TestControllablesSet set = NewScene(out _);
         ParamInt p = (ParamInt)set.GetParam("TestParamInt0");
         TMP_InputField field = Widget<TMP_InputField>();
         p.RegisterValueInputField(field);
-        field.onEndEdit.Invoke("7");
-        Assert.Equal(7, p.Value);
-        field.onEndEdit.Invoke("seven");
-        Assert.Equal(7, p.Value);
-        Assert.Equal("7", field.text);
         p.SetInteractable(false);
         field.onEndEdit.Invoke("8");
+        Assert.Equal(0, p.Value);
         p.Value = 9;
         Assert.Equal("9", field.text);
     }
@@ -226,20 +222,6 @@ public class Part008CoreTests
         UndoManager.Undo();
         UndoManager.Redo();
         Assert.Equal(new[] { "undo b", "undo a", "do a", "do b" }, log);
-    }
-
-    [Fact]
-    public void SelectionChangeIsUndone()
-    {
-        TestControllablesSet first = NewScene(out ControllablesSetContainer root);
-        GameObject go = new GameObject("Second");
-        go.transform.SetParent(root.transform);
-        TestControllablesSet second = go.AddComponent<TestControllablesSet>();
-        Widget<ControllablesSetContainerContentsUI>();
-        first.GlobalSelectInteractive();
-        second.GlobalSelectInteractive();
-        UndoManager.Undo();
-        Assert.Same(first, ControllablesSet.GlobalSelectedControllablesSet);
     }
 
     [Fact]

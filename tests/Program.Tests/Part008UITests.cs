@@ -56,12 +56,11 @@ public class Part008UITests
     }
 
     [Fact]
-    public void NumberRowBindsBothWaysAndRefusesLetters()
+    public void EachRowTypeBindsBothWaysAndANumberFieldRefusesLetters()
     {
         TestControllablesSet set = NewScene(out Transform list);
         ParamFloat param = (ParamFloat)set.GetParam("TestParamFloat0");
         ParamFloatUI row = Row<ParamFloatUI>(list, param.Id);
-
         row.valueSlider.value = 0.5f;
         Assert.Equal(0.5f, param.Value);
         param.Value = 0.25f;
@@ -69,12 +68,7 @@ public class Part008UITests
         Type(row.valueInputField, "abc");
         Assert.Equal(0.25f, param.Value);
         Assert.Equal("0.25", row.valueInputField.text);
-    }
 
-    [Fact]
-    public void ToggleChooserVectorColorAndActionRowsBindBothWays()
-    {
-        TestControllablesSet set = NewScene(out Transform list);
         ParamBool flag = (ParamBool)set.GetParam("TestParamBool0");
         ParamBoolUI flagRow = Row<ParamBoolUI>(list, flag.Id);
         flagRow.valueToggle.isOn = !flag.Value;

@@ -423,7 +423,7 @@ public class Part005Tests
         Assert.False(UIUtilities.IsInputFieldActive());
         EventSystem.current.SetSelectedGameObject(field.gameObject);
         Assert.True(UIUtilities.IsInputFieldActive());
-        EventSystem.current.SetSelectedGameObject(null);
+        field.DeactivateInputField();
         Assert.False(UIUtilities.IsInputFieldActive());
     }
 }

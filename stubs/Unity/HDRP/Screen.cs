@@ -16,9 +16,12 @@ namespace UnityEngine
         public RefreshRate refreshRateRatio;
     }
 
-    /// <summary>A 1920x1080 60 Hz display; SetResolution changes the window's size and mode (width, height and fullScreen are the UI area's).</summary>
+    /// <summary>A windowed 1920x1080 60 Hz display; SetResolution changes the window's size and mode.</summary>
     public static partial class Screen
     {
+        public static int width { get; set; } = 1920;
+        public static int height { get; set; } = 1080;
+        public static bool fullScreen { get; set; }
         static readonly RefreshRate hz60 = new RefreshRate { numerator = 60, denominator = 1 };
 
         public static Resolution[] resolutions => new[]

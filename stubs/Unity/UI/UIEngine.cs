@@ -36,14 +36,6 @@ namespace UnityEngine
         public static void AddMarker(string name, Object obj) { }
     }
 
-    /// <summary>A windowed 1920x1080 screen.</summary>
-    public static partial class Screen
-    {
-        public static int width { get; set; } = 1920;
-        public static int height { get; set; } = 1080;
-        public static bool fullScreen { get; set; }
-    }
-
     /// <summary>One display whose rendering and system sizes are the screen's.</summary>
     public partial class Display
     {

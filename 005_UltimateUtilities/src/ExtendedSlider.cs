@@ -25,9 +25,9 @@ namespace UltimateUtilities
 		}
 		public override void OnPointerDown(PointerEventData eventData)
 		{
-			base.OnPointerDown(eventData);
-
 			onPointerDown?.Invoke(this);
+
+			base.OnPointerDown(eventData);
 		}
 		public override void OnPointerUp(PointerEventData eventData)
 		{

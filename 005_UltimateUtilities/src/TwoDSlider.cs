@@ -516,6 +516,7 @@ namespace UltimateUtilities
             if (!MayDrag(eventData))
                 return;
 
+            onPointerDown?.Invoke(this);
             base.OnPointerDown(eventData);
 
             m_Offset = Vector2.zero;
@@ -530,7 +531,6 @@ namespace UltimateUtilities
                 // Outside the slider handle - jump to this point instead
                 UpdateDrag(eventData, eventData.pressEventCamera);
             }
-            onPointerDown?.Invoke(this);
         }
 
         public override void OnPointerUp(PointerEventData eventData)

@@ -30,6 +30,12 @@ namespace UltimateCore
         protected readonly Dictionary<string, Role> _roles = new Dictionary<string, Role>();
 
         /// <summary>
+        /// True while a slider's range is pushed into it: the slider re-clamps its value and raises
+        /// onValueChanged, which must not reach the object.
+        /// </summary>
+        protected bool _pushingRange;
+
+        /// <summary>
         /// Adds the widget to the role (made on first use), hooks it and pushes the state into it.
         /// A null widget or one already in the role is ignored.
         /// </summary>
@@ -140,14 +146,16 @@ namespace UltimateCore
             Register(role, slider, s =>
             {
                 Vector2 r = range();
+                _pushingRange = true;
                 s.wholeNumbers = wholeNumbers;
                 s.minValue = r.x;
                 s.maxValue = r.y;
+                _pushingRange = false;
                 s.SetValueWithoutNotify(get());
                 s.interactable = interactable();
             }, s =>
             {
-                UnityAction<float> changed = v => set(v);
+                UnityAction<float> changed = v => { if (!_pushingRange) set(v); };
                 UnityAction<ExtendedSlider> down = x => begin?.Invoke();
                 UnityAction<ExtendedSlider> up = x => { end?.Invoke(); RefreshAll(); };
                 s.onValueChanged.AddListener(changed);

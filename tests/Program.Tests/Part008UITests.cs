@@ -185,4 +185,50 @@ public class Part008UITests
         EngineLoop.Step();
         Assert.Equal(new[] { "1" }, Enumerable.Range(0, panels.childCount).Select(i => panels.GetChild(i).name));
     }
+
+    /// <summary>A pointer at fraction t along a slider's track (the canvas is a screen-space overlay).</summary>
+    static PointerEventData At(Slider slider, float t)
+    {
+        Rect rect = ((RectTransform)slider.transform).rect;
+        Vector3 point = slider.transform.TransformPoint(new Vector3(rect.x + t * rect.width, 0f, 0f));
+        return new PointerEventData(EventSystem.current) { position = new Vector2(point.x, point.y) };
+    }
+
+    static ControllablesSet SelectSystemSet<T>() where T : ControllablesSet
+    {
+        ControllablesSet set = GameObject.Find("System").GetComponent<ControllablesSetContainer>().ControllablesSets.OfType<T>().First();
+        set.GlobalSelect();
+        EngineLoop.Step();
+        return set;
+    }
+
+    [Fact]
+    public void ShownRowsWriteNothingIntoTheirParamsAndTypedValuesHold()
+    {
+        NewScene(out Transform list);
+        float fov = Camera.main.fieldOfView;
+        SelectSystemSet<UltimateControl.CameraControllablesSet>();
+        Assert.Equal(fov, Camera.main.fieldOfView);
+
+        TMP_InputField field = Row<ParamFloatUI>(list, "fov").valueInputField;
+        Type(field, "500");
+        Type(field, "70");
+        Assert.Equal(70f, Camera.main.fieldOfView);
+    }
+
+    [Fact]
+    public void PressOnASliderTrackThenDragIsOneUndoStep()
+    {
+        NewScene(out Transform list);
+        Light light = SelectSystemSet<SOLVEREN.LightControllablesSet>().GetComponent<Light>();
+        float before = light.intensity;
+        ExtendedSlider slider = (ExtendedSlider)Row<ParamFloatUI>(list, "intensity").valueSlider;
+        slider.OnPointerDown(At(slider, 0.25f));
+        slider.OnDrag(At(slider, 0.6f));
+        slider.OnPointerUp(At(slider, 0.6f));
+        Assert.NotEqual(before, light.intensity);
+
+        UndoManager.Undo();
+        Assert.Equal(before, light.intensity);
+    }
 }

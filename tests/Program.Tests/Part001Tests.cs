@@ -1,4 +1,8 @@
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UltimateControl;
+using UltimateCore;
 using UltimatePhysicsRig;
 using UltimateSkin;
 using UnityEngine;
@@ -159,5 +163,53 @@ public class Part001Tests
         track.enabled = false;
         EngineLoop.Step();
         Assert.Equal(1f, scaler.transform.localScale.x, 4);
+    }
+
+    [Fact]
+    public void APinMadeByAGrabIsHoveredGrabbedAgainFollowedByItsLineAndDestroyedUnderTheMouse()
+    {
+        EngineLoop.Reset();
+        UndoManager.ClearStateChanges();
+        Program.BuildScene();
+        PhysicsRig rig = BuildRig();
+        InteractionSystem interaction = InteractionSystem.singleton;
+        var grabbed = new List<string>();
+        interaction.onControlGrabbed.AddListener(g => grabbed.Add(g.name));
+        InputAction pointer = interaction.mousePositionActionReference.action, button = interaction.mouseButton0ActionReference.action;
+        pointer.SetValue(new Vector2(Screen.width / 2f, Screen.height / 2f));
+        void Press()
+        {
+            button.Raise(InputActionPhase.Performed);
+            EngineLoop.Step();
+            interaction.mouseButton0HoldActionReference.action.Raise(InputActionPhase.Performed);
+            EngineLoop.Step();
+        }
+        Press();
+        button.Raise(InputActionPhase.Canceled);
+        EngineLoop.Step();
+        Assert.Equal("Pin:Hips", interaction.CurrentHoverName);
+
+        GameObject pin = GameObject.Find("Pin:Hips");
+        Vector3 pinnedAt = pin.transform.position;
+        Press();
+        pointer.SetValue(new Vector2(Screen.width / 2f + 40f, Screen.height / 2f));
+        EngineLoop.Step();
+        button.Raise(InputActionPhase.Canceled);
+        EngineLoop.Step();
+        var line = (List<Vector3>)typeof(InteractionSystem).GetField("lineDrawerPoints", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(interaction);
+        Assert.Equal(new[] { "Pin:Hips", "Pin:Hips" }, grabbed);
+        Assert.NotEqual(pinnedAt, pin.transform.position);
+        Assert.Equal(new[] { pin.transform.position, pinnedAt }, line);
+
+        GameObject hips = Node(rig, "Hips").ConnectedGameObject;
+        interaction.destroyPinUnderMouseActionReference.action.Raise(InputActionPhase.Performed);
+        EngineLoop.Step();
+        Assert.False(interaction.HasPin(hips));
+        UndoManagerControllablesSet undo = GameObject.Find("System").GetComponent<ControllablesSetContainer>().ControllablesSets.OfType<UndoManagerControllablesSet>().Single();
+        undo.UndoAction.Trigger();
+        Assert.True(interaction.HasPin(hips));
+        undo.RedoAction.Trigger();
+        EngineLoop.Run(2);
+        Assert.False(interaction.HasPin(hips));
     }
 }

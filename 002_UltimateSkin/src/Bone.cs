@@ -180,7 +180,7 @@ namespace UltimateSkin
             {
                 // With a root, the bind is expressed relative to the first RootBone found. Without
                 // one, it is the plain world matrix.
-                BindMatrix = transform.localToWorldMatrix * firstRoot.transform.worldToLocalMatrix;
+                BindMatrix = firstRoot.transform.worldToLocalMatrix * transform.localToWorldMatrix;
             }
             else
             {

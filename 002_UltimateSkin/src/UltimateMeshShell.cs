@@ -1036,7 +1036,7 @@ namespace UltimateSkin
                 Structs.ProcessOption processOptionChoice;
                 if (Application.isPlaying)
                 {
-                    processOptionChoice = wrapTo.ProcessOptionChoice;
+                    processOptionChoice = wrapTo.ValidatedProcessOption;
                 }
                 else
                 {

@@ -1,5 +1,6 @@
 // Stand-in for the engine's GPU buffers and compute shaders (not the engine): buffers hold their
-// bytes as plain data, and nothing is dispatched (SystemInfo.supportsComputeShaders is false).
+// bytes as plain data, compute shaders find their kernels by name, and nothing is dispatched
+// (SystemInfo.supportsComputeShaders is false).
 using System;
 using System.Runtime.InteropServices;
 using Unity.Collections;
@@ -57,8 +58,14 @@ namespace UnityEngine
 
     public partial class ComputeShader : Object
     {
-        /// <summary>No kernel is compiled here, so none is found.</summary>
-        public int FindKernel(string name) => -1;
+        readonly System.Collections.Generic.List<string> kernels = new System.Collections.Generic.List<string>();
+
+        /// <summary>No program is compiled here: each kernel name asked for gets the next index, and a dispatch does nothing.</summary>
+        public int FindKernel(string name)
+        {
+            if (!kernels.Contains(name)) kernels.Add(name);
+            return kernels.IndexOf(name);
+        }
         public void SetBuffer(int kernelIndex, string name, ComputeBuffer buffer) { }
         public void SetBuffer(int kernelIndex, string name, GraphicsBuffer buffer) { }
         public void SetFloat(string name, float val) { }

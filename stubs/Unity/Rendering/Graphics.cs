@@ -1,5 +1,5 @@
 // Stand-in for the engine's draw calls and resource loading (not the engine): draws record nothing,
-// and Resources holds nothing (the repo ships no assets).
+// and Resources holds only compute shaders, as stand-ins with no GPU program (the repo ships no assets).
 using UnityEngine.Rendering;
 
 namespace UnityEngine
@@ -38,6 +38,7 @@ namespace UnityEngine
 
     public static partial class Resources
     {
-        public static T Load<T>(string path) where T : Object => null;
+        /// <summary>A compute shader of any name loads as a stand-in that runs nothing (there is no GPU); nothing else loads.</summary>
+        public static T Load<T>(string path) where T : Object => typeof(T) == typeof(ComputeShader) ? (T)(Object)new ComputeShader { name = path } : null;
     }
 }

@@ -97,7 +97,7 @@ namespace UltimateUtilities
                 case ColorPicker.ColorValues.A:
                     for (int i = 0; i < size; i++)
                     {
-                        float value = (float)i / size;
+                        float value = (float)i / sizeIndex;
                         // A grey ramp. This Color constructor leaves alpha at 1.
                         colors[inverted ? sizeIndex - i : i] = new Color(value, value, value);
                     }

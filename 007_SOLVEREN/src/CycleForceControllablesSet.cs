@@ -70,6 +70,15 @@ namespace SOLVEREN
 			rigidbodyChooser.SetChoices(rigidbodyNames);
 		}
 
+		/// <summary>
+		/// The chooser exists once the base has built the controllables, so the choices are filled here.
+		/// </summary>
+		public override void Awake()
+		{
+			base.Awake();
+			SyncRigidbodyChoices();
+		}
+
 		protected void OnRigidbodyChange(ParamStringChooser chooser)
 		{
 			if (cycleForce != null)
@@ -158,8 +167,8 @@ namespace SOLVEREN
 		protected override List<Controllable> InitControllables()
 		{
 			// Unlike the handlers, this reads cycleForce without a null check, so cycleForce must
-			// be assigned before it runs. Only "None" is offered until SyncRigidbodyChoices fills
-			// in the list.
+			// be assigned before it runs. Only "None" is offered until Awake calls
+			// SyncRigidbodyChoices, which fills in the list.
 			rigidbodyNames.Add("None");
 
 			List<Controllable> controllables = new List<Controllable>();

@@ -32,9 +32,9 @@ namespace SOLVEREN
 			/// saved with the scene.
 			/// </summary>
 			[NonSerialized]
-			public float lastValue;
+			public float? lastValue;
 			[NonSerialized]
-			public Color lastColor;
+			public Color? lastColor;
 			[NonSerialized]
 			public ParamFloat paramFloat;
 
@@ -118,9 +118,8 @@ namespace SOLVEREN
 						case LightProperty.Intensity:
 							{
 								var value = lightComponent.intensity * property.multiplier;
-								// Writes only on change. Because lastValue starts at 0, an initial
-								// value of 0 is not written. Example: intensity 3 with multiplier
-								// 2 writes 6.
+								// Writes only on change. Example: intensity 3 with multiplier 2
+								// writes 6.
 								if (property.lastValue != value) {
 									property.lastValue = value;
 									foreach (var m in materials) {

@@ -370,6 +370,55 @@ public class Part007Tests : System.IDisposable
     }
 
     [Fact]
+    public void TheCycleForceChooserOffersThePropsMovableBodiesAndDrivesTheChosenOne()
+    {
+        NewApp();
+        GameObject prop = new GameObject("Prop");
+        prop.SetActive(false);
+        prop.transform.SetParent(Root.transform);
+        CycleForce cycle = prop.AddComponent<CycleForce>();
+        foreach (string name in new[] { "Wheel", "Frame", "Stand" })
+            new GameObject(name, typeof(Rigidbody)).transform.SetParent(prop.transform);
+        prop.transform.Find("Stand").GetComponent<Rigidbody>().isKinematic = true;
+        CycleForceControllablesSet set = prop.AddComponent<CycleForceControllablesSet>();
+        set.cycleForce = cycle;
+        prop.SetActive(true);
+
+        ParamStringChooser chooser = Get<ParamStringChooser>(set, "rigidbody");
+        chooser.ValueIndex = 2;
+        Assert.Equal("Frame", chooser.Value);
+        Assert.Same(prop.transform.Find("Frame").GetComponent<Rigidbody>(), cycle.applyToRigidbody);
+        // None, Wheel, Frame: the kinematic stand is not offered.
+        chooser.ValueIndex = 3;
+        Assert.Equal("Frame", chooser.Value);
+    }
+
+    [Fact]
+    public void ALampWhoseLightStartsDarkWritesZeroThenFollowsTheLight()
+    {
+        EngineLoop.Reset();
+        Light light = new GameObject("Light").AddComponent<Light>();
+        light.intensity = 0f;
+        Shader lit = new Shader("Lit");
+        lit.AddProperty("_EmissiveIntensity", ShaderPropertyType.Float, new Vector4(1f, 0f, 0f, 0f));
+        GameObject lamp = new GameObject("Lamp");
+        lamp.SetActive(false);
+        MeshRenderer glass = lamp.AddComponent<MeshRenderer>();
+        glass.sharedMaterials = new[] { new Material(lit) };
+        LightToMaterialLink link = lamp.AddComponent<LightToMaterialLink>();
+        link.lightData = light.gameObject.AddComponent<UnityEngine.Rendering.HighDefinition.HDAdditionalLightData>();
+        link.linkProperties = new[] { new LightToMaterialLink.LinkProperty
+            { name = "Glow", lightProperty = LightToMaterialLink.LightProperty.Intensity, materialProperty = "_EmissiveIntensity", multiplier = 2f } };
+        lamp.SetActive(true);
+        EngineLoop.Step();
+        Assert.Equal(0f, glass.materials[0].GetFloat("_EmissiveIntensity"));
+
+        light.intensity = 3f;
+        EngineLoop.Step();
+        Assert.Equal(6f, glass.materials[0].GetFloat("_EmissiveIntensity"));
+    }
+
+    [Fact]
     public void ToggleItemAndActionItemRowsShowTheirCaptionsAndAct()
     {
         AddonManagerControllablesSet manager = NewApp();

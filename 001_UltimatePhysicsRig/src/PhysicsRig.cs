@@ -861,15 +861,15 @@ namespace UltimatePhysicsRig
 
         protected void RemoveTempRootControl()
         {
-            // Only the first node is examined. It loses its control when it has no ConnectedJoint.
-            // Otherwise nothing changes and the flag stays set.
+            // The first node without a ConnectedJoint loses its control, matching
+            // AddTempRootControl, and the flag is cleared.
             if (didAddTempRootControl)
             {
                 foreach (PhysicsRigNode node in nodes)
                 {
                     if (node.ConnectedJoint != null)
                     {
-                        break;
+                        continue;
                     }
                     node.AddControl = false;
                     didAddTempRootControl = false;

@@ -170,6 +170,7 @@ namespace UltimatePhysicsRig {
 		public void StartTryAlignToTargetAngles() {
 			if (!_ignoreForPose) {
 				lastNodeAngles = GetCurrentBoneAngles();
+				integralAlignAngles = Vector3.zero;
 				var bone = ConnectedBone;
 				if (bone != null) {
 					bone.TempFreezeJitter = true;
@@ -959,7 +960,7 @@ namespace UltimatePhysicsRig {
 						if (Round(parentLocalPos.x) != Round(connectedAnchor.x)
 							|| Round(parentLocalPos.y) != Round(connectedAnchor.y)
 							|| Round(parentLocalPos.z) != Round(connectedAnchor.z)) {
-							_connectedJoint.connectedAnchor = _connectedGameObject.transform.localPosition;
+							_connectedJoint.connectedAnchor = parentLocalPos;
 						}
 					}
 					if (!Application.isPlaying) {
@@ -1266,6 +1267,7 @@ namespace UltimatePhysicsRig {
 				boneAnglesToSet = GetCurrentBoneAnglesRounded();
 				if (_connectedJoint != null) {
 					var bone = this.ConnectedBone;
+					if (bone != null)
 					switch (bone.rotationOrder) {
 					case QuaternionUtilities.RotationOrder.XYZ:
 						_jointDriveTargetRotationTwist = boneAnglesToSet.x;

@@ -28,7 +28,7 @@ namespace UltimateSkin
         public IEnumerator LoadShaderFromReference()
         {
             AsyncOperationHandle<System.Collections.Generic.IList<UnityEngine.ResourceManagement.ResourceLocations.IResourceLocation>> validateAddress = Addressables.LoadResourceLocationsAsync((object)shaderReference, typeof(Shader));
-            yield return validateAddress.Task;
+            yield return validateAddress;
             if (validateAddress.Status == AsyncOperationStatus.Succeeded && validateAddress.Result.Count > 0)
             {
                 shaderHandle = Addressables.LoadAssetAsync<Shader>((object)shaderReference);

@@ -249,6 +249,7 @@ namespace UltimateSkin
 				if (_useSecondaryAxis != value)
 				{
 					_useSecondaryAxis = value;
+					SyncSecondaryBone();
 					SyncBoneDrivenBlendShape();
 				}
 			}
@@ -285,6 +286,7 @@ namespace UltimateSkin
 				if (_useDifferentSecondaryBone != value)
 				{
 					_useDifferentSecondaryBone = value;
+					SyncSecondaryBone();
 					SyncBoneDrivenBlendShape();
 				}
 			}
@@ -399,6 +401,7 @@ namespace UltimateSkin
 		/// </summary>
 		public BoneDrivenBlendShapeNodeShape(BoneDrivenBlendShapeNodeShape copyFrom)
 		{
+			_strength = copyFrom._strength;
 			_enabled = copyFrom._enabled;
 			_boneAxis = copyFrom._boneAxis;
 			_blendShapeName = copyFrom._blendShapeName;

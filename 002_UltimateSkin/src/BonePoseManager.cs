@@ -297,6 +297,13 @@ namespace UltimateSkin
             }
 
             Pose newPose = new Pose(this, useCurrentAngles);
+            int poseIndex = poses.Count + 1;
+            string poseName;
+            do
+            {
+                poseName = "Pose " + poseIndex++;
+            } while (poses.Exists(p => p.name == poseName));
+            newPose.name = poseName;
 
             poses.Add(newPose);
         }

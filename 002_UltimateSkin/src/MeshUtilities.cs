@@ -283,8 +283,9 @@ namespace UltimateSkin
             {
                 // This gives the same mapping as the job path. Vertices already found as copies
                 // are skipped as v, so each copy maps to the first vertex at its position. The
-                // last vertex is never visited as v, since nothing follows it.
-                for (int v = 0; v < vertices.Length - 1; v++)
+                // last vertex is visited as v only to record it as a base vertex, since nothing
+                // follows it.
+                for (int v = 0; v < vertices.Length; v++)
                 {
                     if (isUVVertex.Contains(v) == false)
                     {

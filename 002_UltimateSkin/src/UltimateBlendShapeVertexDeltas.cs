@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Text;
+using System.Globalization;
 
 namespace UltimateSkin
 {
@@ -25,21 +26,21 @@ namespace UltimateSkin
             sb.Append(vertexIndex.ToString());
 
             // Position Delta
-            sb.Append(positionDelta.x.ToString("G9"));
+            sb.Append(positionDelta.x.ToString("G9", CultureInfo.InvariantCulture));
             // "G9" gives nine significant digits, enough for any float to parse back to the same
-            // value. Formatting uses the current culture, so the decimal separator follows it.
-            sb.Append(positionDelta.y.ToString("G9"));
-            sb.Append(positionDelta.z.ToString("G9"));
+            // value. Formatting uses the invariant culture, so the decimal separator is always a period.
+            sb.Append(positionDelta.y.ToString("G9", CultureInfo.InvariantCulture));
+            sb.Append(positionDelta.z.ToString("G9", CultureInfo.InvariantCulture));
 
             // Normal Delta
-            sb.Append(normalDelta.x.ToString("G9"));
-            sb.Append(normalDelta.y.ToString("G9"));
-            sb.Append(normalDelta.z.ToString("G9"));
+            sb.Append(normalDelta.x.ToString("G9", CultureInfo.InvariantCulture));
+            sb.Append(normalDelta.y.ToString("G9", CultureInfo.InvariantCulture));
+            sb.Append(normalDelta.z.ToString("G9", CultureInfo.InvariantCulture));
 
             // Tangent Delta
-            sb.Append(tangentDelta.x.ToString("G9"));
-            sb.Append(tangentDelta.y.ToString("G9"));
-            sb.Append(tangentDelta.z.ToString("G9"));
+            sb.Append(tangentDelta.x.ToString("G9", CultureInfo.InvariantCulture));
+            sb.Append(tangentDelta.y.ToString("G9", CultureInfo.InvariantCulture));
+            sb.Append(tangentDelta.z.ToString("G9", CultureInfo.InvariantCulture));
         }
     }
 
@@ -68,9 +69,9 @@ namespace UltimateSkin
             sb.Append(vertexIndex.ToString());
 
             // Position Delta
-            sb.Append(positionDelta.x.ToString("G9"));
-            sb.Append(positionDelta.y.ToString("G9"));
-            sb.Append(positionDelta.z.ToString("G9"));
+            sb.Append(positionDelta.x.ToString("G9", CultureInfo.InvariantCulture));
+            sb.Append(positionDelta.y.ToString("G9", CultureInfo.InvariantCulture));
+            sb.Append(positionDelta.z.ToString("G9", CultureInfo.InvariantCulture));
         }
     }
 
@@ -93,14 +94,14 @@ namespace UltimateSkin
             sb.Append(boneIndex.ToString());
 
             // Position Delta
-            sb.Append(positionDelta.x.ToString("G9"));
-            sb.Append(positionDelta.y.ToString("G9"));
-            sb.Append(positionDelta.z.ToString("G9"));
+            sb.Append(positionDelta.x.ToString("G9", CultureInfo.InvariantCulture));
+            sb.Append(positionDelta.y.ToString("G9", CultureInfo.InvariantCulture));
+            sb.Append(positionDelta.z.ToString("G9", CultureInfo.InvariantCulture));
 
             // Rotation Delta
-            sb.Append(rotationDelta.x.ToString("G9"));
-            sb.Append(rotationDelta.y.ToString("G9"));
-            sb.Append(rotationDelta.z.ToString("G9"));
+            sb.Append(rotationDelta.x.ToString("G9", CultureInfo.InvariantCulture));
+            sb.Append(rotationDelta.y.ToString("G9", CultureInfo.InvariantCulture));
+            sb.Append(rotationDelta.z.ToString("G9", CultureInfo.InvariantCulture));
         }
     }
 }

@@ -972,9 +972,9 @@ namespace UltimateSkin
                 wrappedMesh.SetUVs(5, wrappedMeshMotionVectors);
             }
             InitVertexBuffers();
-            InitGPU();
             InitMaterials();
             SyncRenderParams();
+            InitGPU();
         }
 
         /// <summary>
@@ -1056,8 +1056,14 @@ namespace UltimateSkin
                             // example, position (0, 1, 0), normal (0, 0, 1) and the default 0.0001
                             // give (0, 1, 0.0001).
                             wrappedMeshVertices[i] = skinnedMeshVertices[wrapToIndices[i]] + skinnedMeshNormals[wrapToIndices[i]] * normalOffset;
-                            wrappedMeshNormals[i] = skinnedMeshNormals[wrapToIndices[i]];
-                            wrappedMeshTangents[i] = skinnedMeshTangents[wrapToIndices[i]];
+                            if (MeshHasNormals)
+                            {
+                                wrappedMeshNormals[i] = skinnedMeshNormals[wrapToIndices[i]];
+                            }
+                            if (MeshHasTangents)
+                            {
+                                wrappedMeshTangents[i] = skinnedMeshTangents[wrapToIndices[i]];
+                            }
                             wrappedMeshMotionVectors[i] = skinnedMeshMotionVectors[wrapToIndices[i]];
                         }
                         // Positions are set without DontRecalculateBounds, so bounds are
@@ -1097,8 +1103,14 @@ namespace UltimateSkin
                                 for (int i = 0; i < wrapToIndices.Length; i++)
                                 {
                                     wrappedMeshVertices[i] = skinnedMeshVerticesNA[wrapToIndices[i]] + skinnedMeshNormalsNA[wrapToIndices[i]] * normalOffset;
-                                    wrappedMeshNormals[i] = skinnedMeshNormalsNA[wrapToIndices[i]];
-                                    wrappedMeshTangents[i] = skinnedMeshTangentsNA[wrapToIndices[i]];
+                                    if (MeshHasNormals)
+                                    {
+                                        wrappedMeshNormals[i] = skinnedMeshNormalsNA[wrapToIndices[i]];
+                                    }
+                                    if (MeshHasTangents)
+                                    {
+                                        wrappedMeshTangents[i] = skinnedMeshTangentsNA[wrapToIndices[i]];
+                                    }
                                     wrappedMeshMotionVectorsNA[i] = skinnedMeshMotionVectorsNA[wrapToIndices[i]];
                                 }
                                 wrappedMesh.SetVertices(wrappedMeshVertices, 0, wrappedMesh.vertexCount, MeshUpdateFlags.DontValidateIndices | MeshUpdateFlags.DontNotifyMeshUsers | MeshUpdateFlags.DontResetBoneBounds);

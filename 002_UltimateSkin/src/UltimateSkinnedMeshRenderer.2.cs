@@ -88,7 +88,7 @@ namespace UltimateSkin
                     // Inflate the mesh
                     Vector3[] vertices = skinnedMesh.vertices;
                     Vector3[] normals = skinnedMesh.normals;
-                    for (int i = 0; i < vertices.Length; i++)
+                    for (int i = 0; i < vertices.Length && i < normals.Length; i++)
                     {
                         // With distance 0.04 and normal (0,1,0), a vertex at (0,1,0) moves to
                         // (0,1.04,0).

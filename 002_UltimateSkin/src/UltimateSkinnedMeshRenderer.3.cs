@@ -191,7 +191,7 @@ namespace UltimateSkin
 
                                                     skinnedMesh.SetNormals(skinnedMeshNormalsLocalNA, 0, skinnedMesh.vertexCount, updateFlags);
                                                 }
-                                                if (_normalsTangentsOption == NormalsTangentsProcessing.SkinNormalsAndTangents || _normalsTangentsOption == NormalsTangentsProcessing.RecalculateNormalsAndTangents)
+                                                if ((_normalsTangentsOption == NormalsTangentsProcessing.SkinNormalsAndTangents || _normalsTangentsOption == NormalsTangentsProcessing.RecalculateNormalsAndTangents) && MeshHasTangents)
                                                 {
                                                     SkinningUtilitiesTransformVector4Job job2 = new SkinningUtilitiesTransformVector4Job()
                                                     {
@@ -234,7 +234,7 @@ namespace UltimateSkin
 
                                                     skinnedMesh.SetNormals(skinnedMeshNormalsLocalNA, 0, skinnedMesh.vertexCount, updateFlags);
                                                 }
-                                                if (_normalsTangentsOption == NormalsTangentsProcessing.SkinNormalsAndTangents || _normalsTangentsOption == NormalsTangentsProcessing.RecalculateNormalsAndTangents)
+                                                if ((_normalsTangentsOption == NormalsTangentsProcessing.SkinNormalsAndTangents || _normalsTangentsOption == NormalsTangentsProcessing.RecalculateNormalsAndTangents) && MeshHasTangents)
                                                 {
                                                     SkinningUtilitiesTransformVector4ParallelJob job2 = new SkinningUtilitiesTransformVector4ParallelJob()
                                                     {

@@ -336,9 +336,15 @@ namespace UltimateSkin
         /// </summary>
         public void LoadRuntimeBlendShapeDataBank(UltimateBlendShapeDataBank blendShapeDataBank)
         {
-            // This recreates the changed-shape set and list, so any pending change entries are
-            // discarded before the bank loads.
+            // The existing changed-shape set and list are kept, so pending change entries
+            // survive the bank load.
+            HashSet<UltimateBlendShape> pendingChangedHash = changedBlendShapesHash;
+            List<UltimateBlendShape> pendingChanged = changedBlendShapes;
             InitBlendShapesLookups();
+            if (!(pendingChangedHash is null) && !(pendingChanged is null)) {
+                changedBlendShapesHash = pendingChangedHash;
+                changedBlendShapes = pendingChanged;
+            }
 
             if (Application.isPlaying) {
                 if (blendShapeDataBank != null && !(blendShapeDataBank.blendShapesData is null) && !runtimeBlendShapesLookup.ContainsKey(blendShapeDataBank)) {

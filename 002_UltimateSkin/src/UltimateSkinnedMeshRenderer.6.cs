@@ -626,9 +626,9 @@ namespace UltimateSkin
         {
             // Drawing is skipped on the first LateUpdate after enabling in play mode. justEnabled
             // is cleared below whether or not anything was drawn.
-            if(!_useUnityMeshRenderer && skinnedMesh != null && !justEnabled && _doDraw)
+            Material[] ms = Materials;
+            if(!_useUnityMeshRenderer && skinnedMesh != null && !justEnabled && _doDraw && ms != null)
             {
-                Material[] ms = Materials;
                 for(int submeshIndex = 0; submeshIndex < skinnedMesh.subMeshCount; submeshIndex++)
                 {
                     // A missing or too short materialsEnabled array counts as enabled. In the same

@@ -377,10 +377,14 @@ namespace UltimateSkin
         protected void DestroyObj(UnityEngine.Object obj, bool useUndo = true)
         {
             // The UnityEngine.Object comparison treats already-destroyed objects as null, so they
-            // are skipped. Destroy itself is deferred to the end of the frame.
+            // are skipped. In play mode Destroy is deferred to the end of the frame; in edit mode
+            // the object is destroyed at once.
             if (obj != default)
             {
-                UnityEngine.Object.Destroy(obj);
+                if (Application.isPlaying)
+                    UnityEngine.Object.Destroy(obj);
+                else
+                    UnityEngine.Object.DestroyImmediate(obj);
             }
         }
 
@@ -679,7 +683,7 @@ namespace UltimateSkin
             {
                 var validateAddress = Addressables.LoadResourceLocationsAsync(materialReferences[i], typeof(Material));
 
-                yield return validateAddress.Task;
+                yield return validateAddress;
 
                 if (validateAddress.Status == AsyncOperationStatus.Succeeded &&
                     validateAddress.Result.Count > 0)
@@ -967,8 +971,13 @@ namespace UltimateSkin
             if (_drawOption == DrawOptionType.RenderMesh)
             {
                 Material[] mats = Materials;
-                // The whole array is rebuilt on every call. Materials must be non-null whenever
-                // the draw option is RenderMesh, because its length sizes the array.
+                // The whole array is rebuilt on every call, sized by Materials. With no materials
+                // array there are no render params.
+                if (mats == null)
+                {
+                    renderParams = null;
+                    return;
+                }
                 renderParams = new RenderParams[mats.Length];
                 for (int i = 0; i < mats.Length; i++)
                 {

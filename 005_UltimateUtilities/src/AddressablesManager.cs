@@ -81,6 +81,7 @@ namespace UltimateUtilities
             // once instead of being queued.
             addressablesWasInit = true;
             onInitialized?.Invoke();
+            onInitialized?.RemoveAllListeners();
         }
 
         protected virtual void Awake()

@@ -91,7 +91,14 @@ namespace UltimateUtilities
         {
             if (mesh != null)
             {
-                UnityEngine.Object.Destroy(mesh);
+                if (Application.isPlaying)
+                {
+                    UnityEngine.Object.Destroy(mesh);
+                }
+                else
+                {
+                    UnityEngine.Object.DestroyImmediate(mesh);
+                }
                 mesh = null;
             }
         }

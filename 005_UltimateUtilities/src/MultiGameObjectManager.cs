@@ -130,7 +130,7 @@ namespace UltimateUtilities
         {
             if (component != null)
             {
-                Destroy(component);
+                if (Application.isPlaying) { Destroy(component); } else { DestroyImmediate(component); }
             }
         }
         public bool IsPartOfPrefabAsset(UnityEngine.Object componentOrGameObject)
@@ -150,7 +150,7 @@ namespace UltimateUtilities
         {
             if (go != null)
             {
-                Destroy(go);
+                if (Application.isPlaying) { Destroy(go); } else { DestroyImmediate(go); }
             }
         }
 

@@ -539,6 +539,7 @@ namespace UltimateUtilities
 					// delta time.
 					float newVelocity = (dragPoint.y - lastDragPoint.y) / unscaledDeltaTime;
 					velocity = Mathf.Lerp(velocity, newVelocity, unscaledDeltaTime * 10);
+					lastDragPoint = dragPoint;
 				}
 			}
 

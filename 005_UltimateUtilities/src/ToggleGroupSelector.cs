@@ -172,6 +172,11 @@ namespace UltimateUtilities
                 var toggle = optionNameToToggle[option];
                 optionNameToToggle.Remove(option);
                 optionNameToToggle[newOptionName] = toggle;
+
+                if (_selectedOption == option)
+                {
+                    _selectedOption = newOptionName;
+                }
             }
             else
             {

@@ -47,7 +47,7 @@ namespace UltimateControl
             if (_pin == null || _pin.pinGameObject == null)
             {
                 Transform pinTransform = UndoManager.FindTransform(_pinPath);
-                _pin = _interactionSystem.GetPin(pinTransform.gameObject);
+                _pin = pinTransform != null ? _interactionSystem.GetPin(pinTransform.gameObject) : null;
             }
         }
 
@@ -110,7 +110,10 @@ namespace UltimateControl
         protected override void UndoInternal()
         {
             ValidatePin();
-            _interactionSystem.DestroyPinNonInteractive(_pin);
+            if (_pin != null)
+            {
+                _interactionSystem.DestroyPinNonInteractive(_pin);
+            }
             _pin = null;
         }
         #endregion // Protected Methods

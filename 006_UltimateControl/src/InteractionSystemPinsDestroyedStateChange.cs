@@ -43,7 +43,7 @@ namespace UltimateControl
 				if (_pins[i] == null || _pins[i].pinGameObject == null)
 				{
 					Transform t = UndoManager.FindTransform(_pinPaths[i]);
-					_pins[i] = _interactionSystem.GetPin(t.gameObject);
+					_pins[i] = t != null ? _interactionSystem.GetPin(t.gameObject) : null;
 				}
 			}
         }
@@ -104,7 +104,10 @@ namespace UltimateControl
 
 			for (int i = 0; i < _pins.Length; i++)
 			{
-				_interactionSystem.DestroyPinNonInteractive(_pins[i]);
+				if (_pins[i] != null)
+				{
+					_interactionSystem.DestroyPinNonInteractive(_pins[i]);
+				}
 			}
 
 			foreach (PhysicsRigNodesInstantStateChange physicsRigNodesInstantStateChange in _physicsRigNodesInstantStateChanges)

@@ -747,8 +747,10 @@ namespace UltimateControl
         protected override List<Controllable> InitControllables()
         {
             // Re-running init starts from empty lists, so params are not added twice. The finger
-            // grasp lists are not cleared here.
+            // grasp lists are cleared here too.
             controllablesList.Clear();
+            leftHandFingerPrimaryRotationParams.Clear();
+            rightHandFingerPrimaryRotationParams.Clear();
 
             targetRotationParams.Clear();
 

@@ -20,7 +20,7 @@ namespace UltimateControl
             {
                 // Only disposed entries are looked up again by their stored path, and a failed
                 // lookup leaves the entry null after logging.
-                if (paramFloats[i].WasDisposed)
+                if (paramFloats[i] == null || paramFloats[i].WasDisposed)
                 {
                     paramFloats[i] = ControllablesSetContainer.FindControllableAtPath(paramFloatPaths[i]) as ParamFloat;
                     if (paramFloats[i] == null)
@@ -81,17 +81,21 @@ namespace UltimateControl
         {
             // Do applies the captured end values and Undo restores the begin values, index by
             // index.
+            ValidateParamFloats();
             for (int i = 0; i < paramFloats.Length; i++)
             {
-                paramFloats[i].Value = endValues[i];
+                if (paramFloats[i] != null)
+                    paramFloats[i].Value = endValues[i];
             }
         }
 
         protected override void UndoInternal()
         {
+            ValidateParamFloats();
             for (int i = 0; i < paramFloats.Length; i++)
             {
-                paramFloats[i].Value = beginValues[i];
+                if (paramFloats[i] != null)
+                    paramFloats[i].Value = beginValues[i];
             }
         }
     }

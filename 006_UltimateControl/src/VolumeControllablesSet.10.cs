@@ -209,7 +209,10 @@ namespace UltimateControl
                 overrideLensDistortionCenterParam = new ParamBool(this, "overrideLensDistortionCenter", "Volume", "Override Center", centerParameter.overrideState, "Post Process/Lens Distortion");
                 // This switch sets the center parameter's override state directly. It is the only
                 // override control for both axes.
-                overrideLensDistortionCenterParam.OnValueChanged.AddListener((ParamBool param) => { centerParameter.overrideState = param.Value; });
+                overrideLensDistortionCenterParam.OnValueChanged.AddListener((ParamBool param) => {
+                    centerParameter.overrideState = param.Value;
+                    SyncLensDistortionVisibility();
+                });
                 controllables.Add(overrideLensDistortionCenterParam);
                 lensDistortionCenterXParam = new ParamFloat(this, "lensDistortionCenterX", "Volume", "Center X", centerParameter.value.x, 2, "Post Process/Lens Distortion");
                 lensDistortionCenterXParam.Constrained = true;

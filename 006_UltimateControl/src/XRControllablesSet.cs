@@ -126,7 +126,7 @@ namespace UltimateControl
                 XRGeneralSettings.Instance.Manager.DeinitializeLoader();
                 _XRStarted = false;
             }
-            else
+            else if (XRGeneralSettings.Instance.Manager.activeLoader != null)
             {
                 XRGeneralSettings.Instance.Manager.StartSubsystems();
                 _XRStarted = true;

@@ -23,15 +23,20 @@ namespace UnityEngine.XR.Management
     public partial class XRManagerSettings : ScriptableObject
     {
         public bool isInitializationComplete { get; private set; }
+        public XRLoader activeLoader { get; private set; }
 
         public IEnumerator InitializeLoader()
         {
             yield return null;
+            activeLoader = CreateInstance<XRLoader>();
             isInitializationComplete = true;
         }
 
-        public void DeinitializeLoader() { isInitializationComplete = false; }
+        public void DeinitializeLoader() { activeLoader = null; isInitializationComplete = false; }
         public void StartSubsystems() { }
         public void StopSubsystems() { }
     }
+
+    /// <summary>A started loader: it drives no headset.</summary>
+    public class XRLoader : ScriptableObject { }
 }

@@ -124,15 +124,15 @@ namespace SOLVEREN
         public HashSet<AttachmentReceiver> AttachmentReceivers => attachmentReceivers;
 
         /// <summary>
-        /// GetComponentsInChildren without arguments skips inactive children. Receivers under
-        /// objects that are inactive at the first call, or that are added later, are never
-        /// collected because the flag stays set.
+        /// GetComponentsInChildren is called with includeInactive, so inactive children are
+        /// collected too. Receivers that are added later are never collected because the flag
+        /// stays set.
         /// </summary>
         protected virtual void InitAttachmentReceivers()
         {
             if(!receiversWereInit)
             {
-                AttachmentReceiver[] receivers = GetComponentsInChildren<AttachmentReceiver>();
+                AttachmentReceiver[] receivers = GetComponentsInChildren<AttachmentReceiver>(true);
                 foreach (var r in receivers)
                 {
                     // Linking each receiver back here lets its FullCompatibilityID use this

@@ -412,10 +412,10 @@ namespace SOLVEREN
 							param.OnValueChangedInteractive.AddListener(OnAttachmentParamChangedInteractive);
 							param.OnValueChangedNonInteractive.AddListener(OnAttachmentParamChangedNonInteractive);
 							controllables.Add(param);
-							// Each GUID may appear only once across all receivers and rebuilds. A
-							// repeat makes Dictionary.Add throw.
-							attachmentGUIDToParam.Add(attachmentMetaData.GUID, param);
-							attachmentGUIDToReceiver.Add(attachmentMetaData.GUID, attachmentReceiver);
+							// Each GUID maps to one param and one receiver. A repeat across
+							// receivers or rebuilds replaces the earlier entry.
+							attachmentGUIDToParam[attachmentMetaData.GUID] = param;
+							attachmentGUIDToReceiver[attachmentMetaData.GUID] = attachmentReceiver;
 						}
 					}
 				}

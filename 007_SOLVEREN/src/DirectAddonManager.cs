@@ -186,6 +186,7 @@ namespace SOLVEREN
                 addonToAssetBundles.Clear();
                 GUIDToAssetPath.Clear();
                 GUIDToAddon.Clear();
+                folderAndAssetNameToAssetPath.Clear();
             }
         }
 
@@ -325,6 +326,8 @@ namespace SOLVEREN
             }
 
             // Unlike LoadAddon, the meta is registered even when no bundle loaded.
+            if (!addonToAssetBundles.ContainsKey(folder))
+                addonToAssetBundles.Add(folder, new List<AssetBundle>());
             LoadMetaFile(folder);
         }
 
@@ -601,6 +604,7 @@ namespace SOLVEREN
             addonToAssetBundles.Clear();
             GUIDToAssetPath.Clear();
             GUIDToAddon.Clear();
+            folderAndAssetNameToAssetPath.Clear();
         }
     }
 }

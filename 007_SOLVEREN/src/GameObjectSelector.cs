@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using UnityEngine.Events;
 using TMPro;
 
 namespace SOLVEREN
@@ -315,6 +316,9 @@ namespace SOLVEREN
             CurrentSelectionIndex = defaultSelectionIndex;
         }
 
+        private UnityAction<float> rotationSliderListener;
+        private UnityAction<bool> autoRotateToggleListener;
+
         private GUIStyle _guiStyle = new GUIStyle();
         private GUIStyle marginnedBoxStyle;
         /// <summary>
@@ -344,18 +348,20 @@ namespace SOLVEREN
             {
                 if (rotationSlider != null)
                 {
-                    rotationSlider.onValueChanged.AddListener((float value) =>
+                    rotationSliderListener = (float value) =>
                     {
                         Rotation = value;
-                    });
+                    };
+                    rotationSlider.onValueChanged.AddListener(rotationSliderListener);
                 }
 
                 if(autoRotateToggle != null)
                 {
-                    autoRotateToggle.onValueChanged.AddListener((bool value) =>
+                    autoRotateToggleListener = (bool value) =>
                     {
                         AutoRotate = value;
-                    });
+                    };
+                    autoRotateToggle.onValueChanged.AddListener(autoRotateToggleListener);
                 }
 
                 if (nextSelectionButton != null)
@@ -402,6 +408,33 @@ namespace SOLVEREN
 
         void OnDisable()
         {
+            if (Application.isPlaying)
+            {
+                if (rotationSlider != null && rotationSliderListener != null)
+                {
+                    rotationSlider.onValueChanged.RemoveListener(rotationSliderListener);
+                }
+
+                if (autoRotateToggle != null && autoRotateToggleListener != null)
+                {
+                    autoRotateToggle.onValueChanged.RemoveListener(autoRotateToggleListener);
+                }
+
+                if (nextSelectionButton != null)
+                {
+                    nextSelectionButton.onClick.RemoveListener(NextSelection);
+                }
+
+                if (previousSelectionButton != null)
+                {
+                    previousSelectionButton.onClick.RemoveListener(PreviousSelection);
+                }
+
+                if (resetRotationButton != null)
+                {
+                    resetRotationButton.onClick.RemoveListener(ResetRotation);
+                }
+            }
         }
     }
 }

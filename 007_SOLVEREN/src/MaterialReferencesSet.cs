@@ -27,6 +27,7 @@ namespace SOLVEREN
 		protected bool hasLoaded;
 		protected bool isLoading;
 		protected Coroutine coroutine;
+		private bool loadInterrupted;
 
 		public bool loadOnEnable = true;
 		public bool onlySetMaterialsAfterAllLoaded;
@@ -62,6 +63,9 @@ namespace SOLVEREN
 
 		protected virtual IEnumerator LoadMaterialsFromReferencesCo()
 		{
+			// Never ends within StartCoroutine, so LoadMaterials has stored coroutine before the
+			// end below clears it.
+			yield return null;
 			// When Addressables are unavailable, nothing loads and hasLoaded stays false. Only
 			// coroutine is cleared.
 			if (AddressablesManager.IsAvailable)
@@ -82,7 +86,7 @@ namespace SOLVEREN
 					if (materialReferences[i] != null && !string.IsNullOrEmpty(materialReferences[i].AssetGUID))
 					{
 						var validateAddress = Addressables.LoadResourceLocationsAsync(materialReferences[i], typeof(Material));
-						yield return validateAddress.Task;
+						yield return validateAddress;
 						if (validateAddress.Status == AsyncOperationStatus.Succeeded && validateAddress.Result.Count > 0)
 						{
 							materialLoadHandles[i] = Addressables.LoadAssetAsync<Material>(materialReferences[i]);
@@ -167,8 +171,9 @@ namespace SOLVEREN
 			// Materials load only in play mode, although the component also runs in edit mode.
 			if (Application.isPlaying)
 			{
-				if (loadOnEnable)
+				if (loadOnEnable || loadInterrupted)
 				{
+					loadInterrupted = false;
 					LoadMaterials();
 				}
 			}
@@ -177,6 +182,16 @@ namespace SOLVEREN
 		protected override void OnDisable()
 		{
 			base.OnDisable();
+
+			// A load cut short is dropped and started again at the next enable.
+			if (coroutine != null)
+			{
+				StopCoroutine(coroutine);
+				coroutine = null;
+				isLoading = false;
+				loadInterrupted = true;
+				UnloadMaterials();
+			}
 
 			if (unloadOnDisable)
 			{

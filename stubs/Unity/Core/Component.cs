@@ -62,5 +62,11 @@ namespace UnityEngine
             return EngineLoop.StartCoroutine(this, routine);
         }
 
+        /// <summary>Stops the given coroutine of this behaviour.</summary>
+        public void StopCoroutine(Coroutine routine)
+        {
+            if (routine is not null) EngineLoop.StopCoroutines(this, routine, null);
+        }
+
     }
 }

@@ -120,6 +120,10 @@ namespace SOLVEREN
             for (int i = 0; i < materialsArray.Length; i++)
             {
                 var material = materialsArray[i];
+                if (material == null)
+                {
+                    continue;
+                }
                 if (!materialsDict.ContainsKey(material))
                 {
                     materialsDict[material] = new List<int>();

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -81,17 +82,17 @@ public class ObjFormatTools : MonoBehaviour
                 }
                 else if (items[0] == "v")
                 {
-                    Vector3 vertex = new Vector3(float.Parse(items[1]) * scale, float.Parse(items[2]) * scale, float.Parse(items[3]) * scale);
+                    Vector3 vertex = new Vector3(float.Parse(items[1], CultureInfo.InvariantCulture) * scale, float.Parse(items[2], CultureInfo.InvariantCulture) * scale, float.Parse(items[3], CultureInfo.InvariantCulture) * scale);
                     vertices.Add(vertex);
                 }
                 else if (items[0] == "vt")
                 {
-                    Vector2 uv = new Vector2(float.Parse(items[1]), float.Parse(items[2]));
+                    Vector2 uv = new Vector2(float.Parse(items[1], CultureInfo.InvariantCulture), float.Parse(items[2], CultureInfo.InvariantCulture));
                     uvs.Add(uv);
                 }
                 else if (items[0] == "vn")
                 {
-                    Vector3 normal = new Vector3(float.Parse(items[1]), float.Parse(items[2]), float.Parse(items[3]));
+                    Vector3 normal = new Vector3(float.Parse(items[1], CultureInfo.InvariantCulture), float.Parse(items[2], CultureInfo.InvariantCulture), float.Parse(items[3], CultureInfo.InvariantCulture));
                     normals.Add(normal);
                 }
                 else if (items[0] == "g")
@@ -203,21 +204,21 @@ public class ObjFormatTools : MonoBehaviour
 
                 foreach (Vector3 v in vertices)
                 {
-                    writer.WriteLine("v " + (v.x * scale).ToString() + " " + (v.y * scale).ToString() + " " + (v.z * scale).ToString());
+                    writer.WriteLine("v " + (v.x * scale).ToString(CultureInfo.InvariantCulture) + " " + (v.y * scale).ToString(CultureInfo.InvariantCulture) + " " + (v.z * scale).ToString(CultureInfo.InvariantCulture));
                 }
 
                 foreach (Vector2 vt in uvs)
                 {
                     Vector2 v = vt;
 
-                    writer.WriteLine("vt " + v.x.ToString() + " " + v.y.ToString());
+                    writer.WriteLine("vt " + v.x.ToString(CultureInfo.InvariantCulture) + " " + v.y.ToString(CultureInfo.InvariantCulture));
                 }
 
                 foreach (Vector3 vn in normals)
                 {
                     Vector3 v = vn;
 
-                    writer.WriteLine("vn " + v.x.ToString() + " " + v.y.ToString() + " " + v.z.ToString());
+                    writer.WriteLine("vn " + v.x.ToString(CultureInfo.InvariantCulture) + " " + v.y.ToString(CultureInfo.InvariantCulture) + " " + v.z.ToString(CultureInfo.InvariantCulture));
                 }
 
                 // Within each group all triangles are written before all quads, so the face order

@@ -122,7 +122,7 @@ namespace SOLVEREN
         {
             yield return null;
             var validateAddress = Addressables.LoadResourceLocationsAsync(textureGUID, typeof(Texture2D));
-            yield return validateAddress.Task;
+            yield return validateAddress;
             if (validateAddress.Status == UnityEngine.ResourceManagement.AsyncOperations.AsyncOperationStatus.Succeeded
                 && validateAddress.Result.Count > 0)
             {

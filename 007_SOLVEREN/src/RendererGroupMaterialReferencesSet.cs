@@ -25,12 +25,12 @@ namespace SOLVEREN
 
             /// <summary>
             /// The material is a new copy of the loaded asset, so changes made per instance do not
-            /// alter the shared asset. If the handle is not valid, the slot keeps whatever material
-            /// it already had.
+            /// alter the shared asset. If the handle is not valid or its load did not succeed, the
+            /// slot keeps whatever material it already had.
             /// </summary>
             public void SetMaterialFromLoadHandle()
             {
-                if(materialLoadHandle.IsValid())
+                if(materialLoadHandle.IsValid() && materialLoadHandle.Status == AsyncOperationStatus.Succeeded && materialLoadHandle.Result != null)
                 {
                     material = new UnityEngine.Material(materialLoadHandle.Result);
                 }
@@ -55,6 +55,8 @@ namespace SOLVEREN
         protected bool coroutineCalledFromAttach;
 
         protected Coroutine coroutine;
+
+        private bool loadInterrupted;
 
         protected UnityEvent<RendererGroupMaterialReferencesSet> onMaterialsLoaded = new UnityEvent<RendererGroupMaterialReferencesSet>();
 
@@ -162,6 +164,9 @@ namespace SOLVEREN
         /// </summary>
         protected virtual IEnumerator LoadMaterialsFromReferencesCo()
         {
+            // Never ends within StartCoroutine, so LoadMaterials has stored coroutine before the
+            // end below clears it.
+            yield return null;
             if (AddressablesManager.IsAvailable && overlayMaterials != null)
             {
                 isLoading = true;
@@ -181,7 +186,7 @@ namespace SOLVEREN
                         if (overlayMaterials[i].materialReference != null && !string.IsNullOrEmpty(overlayMaterials[i].materialReference.AssetGUID))
                         {
                             AsyncOperationHandle<System.Collections.Generic.IList<UnityEngine.ResourceManagement.ResourceLocations.IResourceLocation>> validateAddress = UnityEngine.AddressableAssets.Addressables.LoadResourceLocationsAsync(overlayMaterials[i].materialReference, typeof(Material));
-                            yield return validateAddress.Task;
+                            yield return validateAddress;
                             // A lookup can succeed and still find no Material location. In that
                             // case nothing is loaded for this slot.
                             if (validateAddress.Status == AsyncOperationStatus.Succeeded && validateAddress.Result.Count > 0)
@@ -438,9 +443,10 @@ namespace SOLVEREN
         {
             base.OnEnable();
 
-            if (loadOnEnable)
+            if (loadOnEnable || loadInterrupted)
             {
-                LoadMaterials(false);
+                loadInterrupted = false;
+                LoadMaterials(coroutineCalledFromAttach);
             }
         }
 
@@ -450,6 +456,14 @@ namespace SOLVEREN
         protected override void OnDisable()
         {
             base.OnDisable();
+
+            if (coroutine != null)
+            {
+                StopCoroutine(coroutine);
+                coroutine = null;
+                isLoading = false;
+                loadInterrupted = true;
+            }
 
             if (Application.isPlaying)
             { 

@@ -233,7 +233,7 @@ namespace SOLVEREN {
                     var firstIsOverlay = overlayMaterials[0].isOverlay;
                     for(int i = 1; i < overlayMaterials.Length; i++)
                     {
-                        if ( overlayMaterials[i].material.shader != firstShader)
+                        if (overlayMaterials[i].material != null && overlayMaterials[i].material.shader != firstShader)
                         {
                             sameTypes = false;
                             break;
@@ -366,7 +366,8 @@ namespace SOLVEREN {
                         // index.
                         for (int i = 0; i < overlayMaterials.Length; i++) {
                             var om = overlayMaterials[i];
-                            AddControllablesForOverlayMaterial(newControllables, om, om.mapToNames[0], i);
+                            var groupName = om.mapToNames.Length > 0 ? om.mapToNames[0] : (om.material != null ? om.material.name : "");
+                            AddControllablesForOverlayMaterial(newControllables, om, groupName, i);
                         }
                     }
                 }

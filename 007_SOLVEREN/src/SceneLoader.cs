@@ -57,7 +57,7 @@ namespace SOLVEREN
 			}
 		}
 
-		protected virtual IEnumerator UnloadSceneCo(OnSceneUnloaded sceneUnloadedCallback = null)
+		protected virtual IEnumerator UnloadSceneCo(OnSceneUnloaded sceneUnloadedCallback = null, bool keepBusy = false)
 		{
 			// Never ends within StartCoroutine, so UnloadScene has stored coroutine before the end
 			// below clears it.
@@ -93,8 +93,8 @@ namespace SOLVEREN
 			}
 
 			// Cleared even when nothing was loaded, so that LoadScene and UnloadScene can start
-			// again.
-			coroutine = null;
+			// again. A load that runs this first keeps its own coroutine.
+			if (!keepBusy) coroutine = null;
 		}
 
 		protected virtual IEnumerator LoadSceneCo(OnSceneLoaded sceneLoadedCallback = null)
@@ -108,7 +108,7 @@ namespace SOLVEREN
 
 			// Any scene this loader already holds is unloaded first, so it holds at most one
 			// scene.
-			yield return UnloadSceneCo();
+			yield return UnloadSceneCo(null, true);
 
 			float startTime = TimeProfiling.GetElapsedMilliseconds();
 
@@ -116,13 +116,22 @@ namespace SOLVEREN
 			// Unlike the prefab path, this has no type filter: any location found for the key
 			// passes.
 			var validateAddress = Addressables.LoadResourceLocationsAsync(key);
-			yield return validateAddress.Task;
+			yield return validateAddress;
 
 			if (validateAddress.Status == AsyncOperationStatus.Succeeded && validateAddress.Result.Count > 0)
 			{
 				// Loaded additively, so the scenes already open stay loaded.
 				loadHandle = Addressables.LoadSceneAsync(key, LoadSceneMode.Additive);
 				yield return loadHandle;
+
+				if (loadHandle.Status != AsyncOperationStatus.Succeeded)
+				{
+					Debug.LogError("Failed to load scene " + key);
+					Addressables.Release(loadHandle);
+					coroutine = null;
+					if (objectToEnableWhileLoading != null) objectToEnableWhileLoading.SetActive(false);
+					yield break;
+				}
 
 				Instance = loadHandle.Result;
 				loadedScene = Instance.Scene;
@@ -190,9 +199,22 @@ namespace SOLVEREN
 
 		protected virtual void OnDisable()
 		{
+			// Deactivating the object stops its coroutines, so a running load or unload ends here.
+			if (!gameObject.activeInHierarchy) coroutine = null;
+
 			if (unloadOnDisable)
 			{
-				UnloadScene();
+				if (gameObject.activeInHierarchy)
+				{
+					UnloadScene();
+				}
+				else
+				{
+					// Coroutines cannot start on an inactive object, so the unload steps run
+					// directly without waiting for the unload operation.
+					var unload = UnloadSceneCo();
+					while (unload.MoveNext()) { }
+				}
 			}
 		}
 

@@ -71,7 +71,7 @@ namespace SOLVEREN
                         // The original is restored only if the slot still holds this handle's
                         // material. A material that something else put there later is left in
                         // place.
-                        if(_ultimateSkinnedMeshRenderer != null && slotMaterials[i] == materialLoadHandles[i].Result)
+                        if(_ultimateSkinnedMeshRenderer != null && i < slotMaterials.Length && slotMaterials[i] == materialLoadHandles[i].Result)
                         {
                             _ultimateSkinnedMeshRenderer.RestoreOriginalMaterial(i, true);
                         }

@@ -150,7 +150,8 @@ namespace UltimateCore
 		
 		/// <summary>
 		/// Heights are read once from the prefab rects, in Awake. An unassigned prefab leaves its
-		/// height at 0. A prefab resized later needs this method and RebuildData called again.
+		/// height at 0, except that an unassigned draggable prefab takes the height of its normal
+		/// prefab. A prefab resized later needs this method and RebuildData called again.
 		/// </summary>
 		protected virtual void SetPrefabHeights()
 		{
@@ -178,30 +179,30 @@ namespace UltimateCore
 			if (textureParamPrefab != null) textureParamHeight = textureParamPrefab.rect.height;
 			if (textureOverrideParamPrefab != null) textureOverrideParamHeight = textureOverrideParamPrefab.rect.height;
 			if (actionPrefab != null) actionHeight = actionPrefab.rect.height;
-			if (draggableIntParamPrefab != null) draggableIntParamHeight = draggableIntParamPrefab.rect.height;
-			if (draggableIntOverrideParamPrefab != null) draggableIntOverrideParamHeight = draggableIntOverrideParamPrefab.rect.height;
-			if (draggableFloatParamPrefab != null) draggableFloatParamHeight = draggableFloatParamPrefab.rect.height;
-			if (draggableFloatOverrideParamPrefab != null) draggableFloatOverrideParamHeight = draggableFloatOverrideParamPrefab.rect.height;
-			if (draggableFloatAdjusterParamPrefab != null) draggableFloatAdjusterParamHeight = draggableFloatAdjusterParamPrefab.rect.height;
-			if (draggableAngleParamPrefab != null) draggableAngleParamHeight = draggableAngleParamPrefab.rect.height;
-			if (draggableBoolParamPrefab != null) draggableBoolParamHeight = draggableBoolParamPrefab.rect.height;
-			if (draggableBoolOverrideParamPrefab != null) draggableBoolOverrideParamHeight = draggableBoolOverrideParamPrefab.rect.height;
-			if (draggableStringParamPrefab != null) draggableStringParamHeight = draggableStringParamPrefab.rect.height;
-			if (draggableStringOverrideParamPrefab != null) draggableStringOverrideParamHeight = draggableStringOverrideParamPrefab.rect.height;
-			if (draggableStringParamMultiLinePrefab != null) draggableStringParamMultiLineHeight = draggableStringParamMultiLinePrefab.rect.height;
-			if (draggableStringChooserParamPrefab != null) draggableStringChooserParamHeight = draggableStringChooserParamPrefab.rect.height;
-			if (draggableStringChooserOverrideParamPrefab != null) draggableStringChooserOverrideParamHeight = draggableStringChooserOverrideParamPrefab.rect.height;
-			if (draggableVector2ParamPrefab != null) draggableVector2ParamHeight = draggableVector2ParamPrefab.rect.height;
-			if (draggableVector3ParamPrefab != null) draggableVector3ParamHeight = draggableVector3ParamPrefab.rect.height;
-			if (draggableVector3RelativeParamPrefab != null) draggableVector3RelativeParamHeight = draggableVector3RelativeParamPrefab.rect.height;
-			if (draggableVector4ParamPrefab != null) draggableVector4ParamHeight = draggableVector4ParamPrefab.rect.height;
-			if (draggableQuaternionParamPrefab != null) draggableQuaternionParamHeight = draggableQuaternionParamPrefab.rect.height;
-			if (draggableColorParamPrefab != null) draggableColorParamHeight = draggableColorParamPrefab.rect.height;
-			if (draggableColorOverrideParamPrefab != null) draggableColorOverrideParamHeight = draggableColorOverrideParamPrefab.rect.height;
-			if (draggableFilePathParamPrefab != null) draggableFilePathParamHeight = draggableFilePathParamPrefab.rect.height;
-			if (draggableTextureParamPrefab != null) draggableTextureParamHeight = draggableTextureParamPrefab.rect.height;
-			if (draggableTextureOverrideParamPrefab != null) draggableTextureOverrideParamHeight = draggableTextureOverrideParamPrefab.rect.height;
-			if (draggableActionPrefab != null) draggableActionHeight = draggableActionPrefab.rect.height;
+			if (draggableIntParamPrefab != null) draggableIntParamHeight = draggableIntParamPrefab.rect.height; else draggableIntParamHeight = intParamHeight;
+			if (draggableIntOverrideParamPrefab != null) draggableIntOverrideParamHeight = draggableIntOverrideParamPrefab.rect.height; else draggableIntOverrideParamHeight = intOverrideParamHeight;
+			if (draggableFloatParamPrefab != null) draggableFloatParamHeight = draggableFloatParamPrefab.rect.height; else draggableFloatParamHeight = floatParamHeight;
+			if (draggableFloatOverrideParamPrefab != null) draggableFloatOverrideParamHeight = draggableFloatOverrideParamPrefab.rect.height; else draggableFloatOverrideParamHeight = floatOverrideParamHeight;
+			if (draggableFloatAdjusterParamPrefab != null) draggableFloatAdjusterParamHeight = draggableFloatAdjusterParamPrefab.rect.height; else draggableFloatAdjusterParamHeight = floatAdjusterParamHeight;
+			if (draggableAngleParamPrefab != null) draggableAngleParamHeight = draggableAngleParamPrefab.rect.height; else draggableAngleParamHeight = angleParamHeight;
+			if (draggableBoolParamPrefab != null) draggableBoolParamHeight = draggableBoolParamPrefab.rect.height; else draggableBoolParamHeight = boolParamHeight;
+			if (draggableBoolOverrideParamPrefab != null) draggableBoolOverrideParamHeight = draggableBoolOverrideParamPrefab.rect.height; else draggableBoolOverrideParamHeight = boolOverrideParamHeight;
+			if (draggableStringParamPrefab != null) draggableStringParamHeight = draggableStringParamPrefab.rect.height; else draggableStringParamHeight = stringParamHeight;
+			if (draggableStringOverrideParamPrefab != null) draggableStringOverrideParamHeight = draggableStringOverrideParamPrefab.rect.height; else draggableStringOverrideParamHeight = stringOverrideParamHeight;
+			if (draggableStringParamMultiLinePrefab != null) draggableStringParamMultiLineHeight = draggableStringParamMultiLinePrefab.rect.height; else draggableStringParamMultiLineHeight = stringParamMultiLineHeight;
+			if (draggableStringChooserParamPrefab != null) draggableStringChooserParamHeight = draggableStringChooserParamPrefab.rect.height; else draggableStringChooserParamHeight = stringChooserParamHeight;
+			if (draggableStringChooserOverrideParamPrefab != null) draggableStringChooserOverrideParamHeight = draggableStringChooserOverrideParamPrefab.rect.height; else draggableStringChooserOverrideParamHeight = stringChooserOverrideParamHeight;
+			if (draggableVector2ParamPrefab != null) draggableVector2ParamHeight = draggableVector2ParamPrefab.rect.height; else draggableVector2ParamHeight = vector2ParamHeight;
+			if (draggableVector3ParamPrefab != null) draggableVector3ParamHeight = draggableVector3ParamPrefab.rect.height; else draggableVector3ParamHeight = vector3ParamHeight;
+			if (draggableVector3RelativeParamPrefab != null) draggableVector3RelativeParamHeight = draggableVector3RelativeParamPrefab.rect.height; else draggableVector3RelativeParamHeight = vector3ParamRelativeHeight;
+			if (draggableVector4ParamPrefab != null) draggableVector4ParamHeight = draggableVector4ParamPrefab.rect.height; else draggableVector4ParamHeight = vector4ParamHeight;
+			if (draggableQuaternionParamPrefab != null) draggableQuaternionParamHeight = draggableQuaternionParamPrefab.rect.height; else draggableQuaternionParamHeight = quaternionParamHeight;
+			if (draggableColorParamPrefab != null) draggableColorParamHeight = draggableColorParamPrefab.rect.height; else draggableColorParamHeight = colorParamHeight;
+			if (draggableColorOverrideParamPrefab != null) draggableColorOverrideParamHeight = draggableColorOverrideParamPrefab.rect.height; else draggableColorOverrideParamHeight = colorOverrideParamHeight;
+			if (draggableFilePathParamPrefab != null) draggableFilePathParamHeight = draggableFilePathParamPrefab.rect.height; else draggableFilePathParamHeight = filePathParamHeight;
+			if (draggableTextureParamPrefab != null) draggableTextureParamHeight = draggableTextureParamPrefab.rect.height; else draggableTextureParamHeight = textureParamHeight;
+			if (draggableTextureOverrideParamPrefab != null) draggableTextureOverrideParamHeight = draggableTextureOverrideParamPrefab.rect.height; else draggableTextureOverrideParamHeight = textureOverrideParamHeight;
+			if (draggableActionPrefab != null) draggableActionHeight = draggableActionPrefab.rect.height; else draggableActionHeight = actionHeight;
 		}
 
 		/// <summary>
@@ -839,12 +840,15 @@ namespace UltimateCore
 			get { return _controllablesSetContainer; }
 			set
 			{
-				// Only one of container, set or group is held at a time. Assigning one clears the
-				// other two through their own setters.
+				// Only one of container, set or group is held at a time. Assigning a non-null one
+				// clears the other two through their own setters.
 				if (_controllablesSetContainer != value)
 				{
-					ControllablesSet = null;
-					ControllablesSetGroup = null;
+					if (value != null)
+					{
+						ControllablesSet = null;
+						ControllablesSetGroup = null;
+					}
 
 					if (_controllablesSetContainer != null)
 					{
@@ -919,8 +923,11 @@ namespace UltimateCore
 				// Same exclusivity and filter rules as ControllablesSetContainer.
 				if (_controllablesSet != value)
 				{
-					ControllablesSetContainer = null;
-					ControllablesSetGroup = null;
+					if (value != null)
+					{
+						ControllablesSetContainer = null;
+						ControllablesSetGroup = null;
+					}
 					
 					if (_controllablesSet != null)
 					{
@@ -988,8 +995,11 @@ namespace UltimateCore
 				// Same exclusivity and filter rules as ControllablesSetContainer.
 				if (_controllablesSetGroup != value)
 				{
-					ControllablesSetContainer = null;
-					ControllablesSet = null;
+					if (value != null)
+					{
+						ControllablesSetContainer = null;
+						ControllablesSet = null;
+					}
 					
 					if (_controllablesSetGroup != null)
 					{

@@ -75,7 +75,7 @@ namespace UltimateCore
 
                 if (nextPos < position)
                 {
-                    for (; firstLinkableIndex < indexToPosition.Count - 2 && nextPos < position; ++firstLinkableIndex, nextPos = indexToPosition[firstLinkableIndex + 1])
+                    for (; firstLinkableIndex < indexToPosition.Count - 1 && indexToPosition[firstLinkableIndex + 1] < position; ++firstLinkableIndex)
                     {
                     }
                 }

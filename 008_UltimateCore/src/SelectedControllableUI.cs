@@ -280,6 +280,14 @@ namespace UltimateCore
                                 }
                             });
                         }
+
+                        // A dragged instance leaves the container, so it is forgotten rather than
+                        // destroyed by the next selection.
+                        Draggable draggable = selectedControllableInstance.GetComponent<Draggable>();
+                        if (draggable != null)
+                        {
+                            draggable.OnDragBegin.AddListener(RemoveSelectedControllable);
+                        }
                         
                         // Set the controllable
                         ControllableUI instanceControllableUI = selectedControllableInstance.GetComponent<ControllableUI>();

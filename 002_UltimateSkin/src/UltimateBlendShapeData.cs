@@ -6,6 +6,7 @@ using Unity.Jobs;
 using Unity.Burst;
 using UnityEngine.Animations;
 using System.Text;
+using System.Globalization;
 using Unity.Mathematics;
 using UnityEngine.Video;
 
@@ -248,7 +249,7 @@ namespace UltimateSkin
                     hashStr.Append(_controlOtherBlendShapeFormulas[i].blendShapeId);
                     // G9 gives enough digits to round-trip a float, so two multipliers that differ
                     // in any bit hash differently.
-                    hashStr.Append(_controlOtherBlendShapeFormulas[i].multiplier.ToString("G9"));
+                    hashStr.Append(_controlOtherBlendShapeFormulas[i].multiplier.ToString("G9", CultureInfo.InvariantCulture));
                 }
             }
             // A formula with a null or empty blendShapeId is skipped entirely, so its multiplier
@@ -256,12 +257,12 @@ namespace UltimateSkin
             if (_controlledByBlendShapeFormula != null && !string.IsNullOrEmpty(_controlledByBlendShapeFormula.blendShapeId))
             {
                 hashStr.Append(_controlledByBlendShapeFormula.blendShapeId);
-                hashStr.Append(_controlledByBlendShapeFormula.multiplier.ToString("G9"));
+                hashStr.Append(_controlledByBlendShapeFormula.multiplier.ToString("G9", CultureInfo.InvariantCulture));
             }
             if (_controlledBySecondaryBlendShapeFormula != null && !string.IsNullOrEmpty(_controlledBySecondaryBlendShapeFormula.blendShapeId))
             {
                 hashStr.Append(_controlledBySecondaryBlendShapeFormula.blendShapeId);
-                hashStr.Append(_controlledBySecondaryBlendShapeFormula.multiplier.ToString("G9"));
+                hashStr.Append(_controlledBySecondaryBlendShapeFormula.multiplier.ToString("G9", CultureInfo.InvariantCulture));
                 hashStr.Append(_controlledBySecondaryBlendShapeFormula.formulaType.ToString());
             }
             if (!useLongId)

@@ -90,7 +90,7 @@ namespace SOLVEREN
 			// Checking locations first lets an unknown key end with a logged error instead of a
 			// failed load.
 			AsyncOperationHandle<IList<UnityEngine.ResourceManagement.ResourceLocations.IResourceLocation>> validateAddress = Addressables.LoadResourceLocationsAsync(textureGUID, typeof(Texture2D));
-			yield return validateAddress.Task;
+			yield return validateAddress;
 			if(validateAddress.Status == AsyncOperationStatus.Succeeded && validateAddress.Result.Count > 0)
             {
                 textureLoadHandle = Addressables.LoadAssetAsync<Texture2D>(textureGUID);

@@ -39,7 +39,7 @@ namespace SOLVEREN
 			// Resolving locations first means an unknown key only logs an error, rather than being
 			// passed to InstantiateAsync.
 			var validateAddress = Addressables.LoadResourceLocationsAsync(key, typeof(GameObject));
-			yield return validateAddress.Task;
+			yield return validateAddress;
 			if (validateAddress.Status == AsyncOperationStatus.Succeeded && validateAddress.Result.Count > 0)
 			{
 				// The handle is kept so that UnloadPrefab can release this instance.

@@ -99,6 +99,7 @@ namespace UltimateControl
                 overrideVignetteCenterParam.OnValueChanged.AddListener((ParamBool param) =>
                 {
                     centerParameter.overrideState = param.Value;
+                    SyncVignetteVisibility();
                 });
                 controllables.Add(overrideVignetteCenterParam);
 

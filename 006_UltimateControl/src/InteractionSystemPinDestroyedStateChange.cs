@@ -35,7 +35,10 @@ namespace UltimateControl
         {
 			ValidatePin();
 
-			_interactionSystem.DestroyPinNonInteractive(_pin);
+			if (_pin != null)
+			{
+				_interactionSystem.DestroyPinNonInteractive(_pin);
+			}
 
 			if (_physicsRigNodesInstantStateChange != null)
 			{

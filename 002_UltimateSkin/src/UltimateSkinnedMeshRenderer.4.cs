@@ -629,20 +629,28 @@ namespace UltimateSkin
                 forceAdjustBonesFromBlendShapes = true;
 
                 // When jobs are initialized, the NA arrays mirror the managed buffers and must be
-                // reset in the same pass. All arrays must hold at least vertexCount elements.
+                // reset in the same pass. Normals and tangents are reset only when the mesh has them.
                 if (_didInitJobs) {
                     for (int i = 0; i < skinnedMesh.vertexCount; i++) {
                         blendShapePositions[i] = startingPositions[i];
-                        rawBlendShapeNormals[i] = startingNormals[i];
-                        normalizedBlendShapeNormals[i] = startingNormals[i];
-                        rawBlendShapeTangents[i] = startingTangents[i];
-                        normalizedBlendShapeTangents[i] = startingTangents[i];
+                        if (MeshHasNormals) {
+                            rawBlendShapeNormals[i] = startingNormals[i];
+                            normalizedBlendShapeNormals[i] = startingNormals[i];
+                        }
+                        if (MeshHasTangents) {
+                            rawBlendShapeTangents[i] = startingTangents[i];
+                            normalizedBlendShapeTangents[i] = startingTangents[i];
+                        }
 
                         blendShapePositionsNA[i] = startingPositions[i];
-                        rawBlendShapeNormalsNA[i] = startingNormals[i];
-                        normalizedBlendShapeNormalsNA[i] = startingNormals[i];
-                        rawBlendShapeTangentsNA[i] = startingTangents[i];
-                        normalizedBlendShapeTangentsNA[i] = startingTangents[i];
+                        if (MeshHasNormals) {
+                            rawBlendShapeNormalsNA[i] = startingNormals[i];
+                            normalizedBlendShapeNormalsNA[i] = startingNormals[i];
+                        }
+                        if (MeshHasTangents) {
+                            rawBlendShapeTangentsNA[i] = startingTangents[i];
+                            normalizedBlendShapeTangentsNA[i] = startingTangents[i];
+                        }
                     }
 
                     for (int i = 0; i < boneBlendShapePositionDeltas.Length; i++) {
@@ -679,10 +687,14 @@ namespace UltimateSkin
                 } else {
                     for (int i = 0; i < skinnedMesh.vertexCount; i++) {
                         blendShapePositions[i] = startingPositions[i];
-                        rawBlendShapeNormals[i] = startingNormals[i];
-                        normalizedBlendShapeNormals[i] = startingNormals[i];
-                        rawBlendShapeTangents[i] = startingTangents[i];
-                        normalizedBlendShapeTangents[i] = startingTangents[i];
+                        if (MeshHasNormals) {
+                            rawBlendShapeNormals[i] = startingNormals[i];
+                            normalizedBlendShapeNormals[i] = startingNormals[i];
+                        }
+                        if (MeshHasTangents) {
+                            rawBlendShapeTangents[i] = startingTangents[i];
+                            normalizedBlendShapeTangents[i] = startingTangents[i];
+                        }
                     }
 
                     for (int i = 0; i < boneBlendShapePositionDeltas.Length; i++) {

@@ -120,6 +120,24 @@ public class Part001Tests
     }
 
     [Fact]
+    public void ConvertToPoseRemovesTheTempRootControlWhenTheRootIsNotTheFirstNode()
+    {
+        EngineLoop.Reset();
+        Program.BuildScene();
+        PhysicsRig rig = BuildRig();
+        rig.pidCylces = 2;
+        PhysicsRigNode hips = Node(rig, "Hips");
+        rig.nodes.Remove(hips);
+        rig.nodes.AddLast(hips);
+
+        rig.ConvertControlsAndPinsToBonePose();
+        Assert.True(hips.AddControl);
+        EngineLoop.Run(10);
+        Assert.True(rig.CheckReadToConvertToBonePose());
+        Assert.False(hips.AddControl);
+    }
+
+    [Fact]
     public void MouseGrabThroughCameraRayPinsTheBodyUnderThePointer()
     {
         EngineLoop.Reset();
@@ -211,5 +229,34 @@ public class Part001Tests
         undo.RedoAction.Trigger();
         EngineLoop.Run(2);
         Assert.False(interaction.HasPin(hips));
+    }
+
+    [Fact]
+    public void UndoAndRedoOfPinsWhoseFigureIsGoneDoNothing()
+    {
+        EngineLoop.Reset();
+        UndoManager.ClearStateChanges();
+        Program.BuildScene();
+        PhysicsRig rig = BuildRig();
+        InteractionSystem interaction = InteractionSystem.singleton;
+        GameObject hips = Node(rig, "Hips").ConnectedGameObject;
+        interaction.mousePositionActionReference.action.SetValue(new Vector2(Screen.width / 2f, Screen.height / 2f));
+        interaction.mouseButton0ActionReference.action.Raise(InputActionPhase.Performed);
+        EngineLoop.Step();
+        interaction.mouseButton0HoldActionReference.action.Raise(InputActionPhase.Performed);
+        EngineLoop.Step();
+        interaction.mouseButton0ActionReference.action.Raise(InputActionPhase.Canceled);
+        EngineLoop.Step();
+        interaction.destroyPinUnderMouseActionReference.action.Raise(InputActionPhase.Performed);
+        EngineLoop.Step();
+        UndoManager.Undo();
+        Assert.True(interaction.HasPin(hips));
+
+        Object.Destroy(rig.gameObject);
+        EngineLoop.Step();
+        UndoManager.Redo();
+        UndoManager.Undo();
+        UndoManager.Undo();
+        Assert.Null(GameObject.Find("Pin:Hips"));
     }
 }

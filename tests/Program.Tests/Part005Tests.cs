@@ -359,6 +359,41 @@ public class Part005Tests
         Assert.Equal(AsyncOperationStatus.Failed, loader.missing.Status);
     }
 
+    class InitProbe : AddressablesManager
+    {
+        public static void Forget() => addressablesWasInit = false;
+    }
+
+    [Fact]
+    public void AddressablesManager_RunsAQueuedCallbackOnceThoughTheSceneIsBuiltAgain()
+    {
+        InitProbe.Forget();
+        int runs = 0;
+        AddressablesManager.AddCallAfterInit(() => runs++);
+        Program.BuildScene();
+        EngineLoop.Step();
+        EngineLoop.Reset();
+        Program.BuildScene();
+        EngineLoop.Step();
+        Assert.Equal(1, runs);
+    }
+
+    [Fact]
+    public void OptimizedScrollView_HeldStillDragDoesNotFlingOnRelease()
+    {
+        ScrollView(out OptimizedScrollView view);
+        PointerEventData at(float y) => new PointerEventData(null) { position = new Vector2(50f, y) };
+        view.OnInitializePotentialDrag(at(10f));
+        view.OnBeginDrag(at(10f));
+        view.OnDrag(at(20f));
+        EngineLoop.Step();
+        EngineLoop.Run(30);
+        view.OnEndDrag(at(20f));
+        float released = view.ScrollValue;
+        EngineLoop.Run(30);
+        Assert.Equal(released, view.ScrollValue);
+    }
+
     class ProbeLine : LineDrawer
     {
         public ProbeLine(List<Vector3> points) : base(LineType.LineStrip, points, null) { }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -478,5 +479,153 @@ public class Part007Tests : System.IDisposable
         Assert.Same(chair, DirectAddonManager.LoadAsset("Pack", "Chair"));
         Assert.True(DirectAddonManager.UnloadAddon("Pack"));
         Assert.False(DirectAddonManager.CanLoadAsset("g1"));
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void AMaterialLoadCutShortByHidingStartsAgainWhenShown(bool loadOnEnable)
+    {
+        NewApp();
+        Material red = new Material(new Shader("Lit")) { name = "Red" };
+        StandInCatalog.Register("red", red);
+        GameObject lamp = new GameObject("Lamp");
+        MeshRenderer glass = lamp.AddComponent<MeshRenderer>();
+        glass.sharedMaterials = new[] { new Material(new Shader("Lit")) { name = "Plain" } };
+        AttachmentReceiver receiver = lamp.AddComponent<AttachmentReceiver>();
+        receiver.compatibilityID = "Lamp";
+        GameObject paint = new GameObject("Red Paint");
+        paint.SetActive(false);
+        MeshRendererMaterialReferencesSet set = paint.AddComponent<MeshRendererMaterialReferencesSet>();
+        set.loadOnEnable = loadOnEnable;
+        set.attachmentConfigs = new[] { new Attachment.AttachmentConfig { compatibilityID = "Lamp" } };
+        set.materialReferences = new[] { new AssetReferenceMaterial("red") };
+        set.Attach(receiver);
+        lamp.SetActive(false);
+        lamp.SetActive(true);
+        EngineLoop.Run(3);
+        Assert.Same(red, glass.sharedMaterials[0]);
+    }
+
+    [Fact]
+    public void TheSelectorsNextButtonStepsOnceAfterTheSelectorIsHiddenAndShown()
+    {
+        NewApp();
+        GameObjectSelector selector = new GameObject("Selector").AddComponent<GameObjectSelector>();
+        selector.gameObject.SetActive(false);
+        selector.choices = new[] { "A", "B", "C" }.Select(n => new GameObjectSelector.Selection { name = n, gameObject = new GameObject(n) }).ToArray();
+        selector.nextSelectionButton = new GameObject("Next").AddComponent<Button>();
+        selector.gameObject.SetActive(true);
+        selector.gameObject.SetActive(false);
+        selector.gameObject.SetActive(true);
+        selector.nextSelectionButton.OnPointerClick(new PointerEventData(EventSystem.current));
+        Assert.Equal("B", selector.CurrentSelection.name);
+    }
+
+    [Fact]
+    public void AFigureWithTwoReceiversOfOneKindOffersItsAttachments()
+    {
+        AddonManagerControllablesSet manager = NewApp();
+        GameObject doll = Prefab("Doll", typeof(Figure));
+        foreach (string side in new[] { "Left", "Right" })
+        {
+            AttachmentReceiver receiver = new GameObject(side).AddComponent<AttachmentReceiver>();
+            receiver.compatibilityID = "Head";
+            receiver.transform.SetParent(doll.transform);
+        }
+        StandInCatalog.Register("fig", doll);
+        manager.CreateAddonGameObjectAndAutoLoadAttachments("fig");
+        EngineLoop.Run(3);
+        Assert.Contains(Spawned[0].GetComponent<AttachmentsControllablesSet>().GetControllables(), c => c.Id == "hat");
+    }
+
+    [Fact]
+    public void AnObjFileKeepsItsPointsUnderACommaDecimalCulture()
+    {
+        NewDirectory();
+        CultureInfo comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        comma.NumberFormat.NumberDecimalSeparator = ",";
+        comma.NumberFormat.NumberGroupSeparator = ".";
+        CultureInfo before = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = comma;
+        try
+        {
+            File.WriteAllText("in.obj", "o Box\nv 150.5 0 0\nvt 0.5 0.5\nvn 0 0 1\ng side\nf 1/1/1 1/1/1 1/1/1\n");
+            ObjFormatTools tools = new GameObject("Obj").AddComponent<ObjFormatTools>();
+            tools.inputObjFilePath = "in.obj";
+            tools.outputObjFilePath = "out.obj";
+            tools.ImportObjFile();
+            Assert.Equal(1.505f, tools.obj.vertices[0].x, 4);
+            tools.ExportObjFile();
+            Assert.Contains("vt 0.5 0.5", File.ReadAllLines("out.obj"));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = before;
+        }
+    }
+
+    [Fact]
+    public void AnAddonFolderLoadedAsyncWithoutABundleFindsNothing()
+    {
+        NewDirectory();
+        Directory.CreateDirectory("Bare");
+        File.WriteAllText("Bare/meta.json", @"{""assets"":[{""GUID"":""bare1"",""assetName"":""Stool"",""assetPath"":""assets/stool.prefab""}]}");
+        System.Collections.IEnumerator load = DirectAddonManager.LoadAddonAsync("Bare");
+        while (load.MoveNext()) { }
+        Assert.False(DirectAddonManager.CanLoadAsset("bare1"));
+        Assert.Null(DirectAddonManager.LoadAsset("Bare", "Stool"));
+    }
+
+    [Fact]
+    public void AMaterialLoadCutShortByDeactivationStartsAgainOnReactivation()
+    {
+        NewApp();
+        Shader lit = new Shader("Lit");
+        lit.AddProperty("_BaseColor", ShaderPropertyType.Color, new Vector4(1f, 1f, 1f, 1f));
+        Material red = new Material(lit);
+        red.SetColor("_BaseColor", new Color(1f, 0f, 0f, 1f));
+        StandInCatalog.Register("red", red);
+        GameObject body = new GameObject("Body");
+        body.SetActive(false);
+        UltimateMeshShell shell = body.AddComponent<UltimateMeshShell>();
+        Set(shell, "sharedMaterials", new[] { new Material(lit) { name = "Skin" } });
+        UltimateMeshShellGroup group = body.AddComponent<UltimateMeshShellGroup>();
+        Set(group, "ultimateMeshShells", new[] { shell });
+        Set(group, "ultimateMeshShellAndMaterialSlotMaps", new[] { new UltimateMeshShellGroup.UltimateMeshShellAndMaterialSlotMap
+            { ultimateMeshShell = shell, materialSlotMaps = new[] { new RendererGroup.MaterialSlotMap { name = "Skin", slots = new[] { 0 } } } } });
+        AttachmentReceiver receiver = body.AddComponent<AttachmentReceiver>();
+        receiver.compatibilityID = "Body";
+        body.SetActive(true);
+        RendererGroupMaterialReferencesSet skin = new GameObject("Red Skin").AddComponent<RendererGroupMaterialReferencesSet>();
+        skin.attachmentConfigs = new[] { new Attachment.AttachmentConfig { compatibilityID = "Body" } };
+        skin.overlayMaterials = new[] { new RendererGroupMaterialReferencesSet.OverlayMaterialWithReference
+            { mapToNames = new[] { "Skin" }, materialReference = new AssetReferenceMaterial("red") } };
+        skin.Attach(receiver);
+
+        skin.gameObject.SetActive(false);
+        skin.gameObject.SetActive(true);
+        EngineLoop.Run(3);
+        Assert.Equal(new Color(1f, 0f, 0f, 1f), shell.Materials[0].GetColor("_BaseColor"));
+        Assert.True(skin.IsAttached);
+    }
+
+    [Fact]
+    public void ASceneLoaderStaysBusyWhileLoadingAndUnloadsWhenItsObjectIsDeactivated()
+    {
+        NewApp();
+        SceneLoaderFromGUID loader = new GameObject("Loader").AddComponent<SceneLoaderFromGUID>();
+        loader.unloadOnDisable = true;
+        bool busyWhenLoaded = false;
+        loader.onSceneLoaded.AddListener(l => busyWhenLoaded = l.IsLoadingOrUnloading());
+        loader.LoadScene("env");
+        EngineLoop.Run(3);
+        Assert.True(busyWhenLoaded);
+        Assert.False(loader.IsLoadingOrUnloading());
+        GameObject room = Assert.Single(loader.RootGameObjects);
+
+        loader.gameObject.SetActive(false);
+        EngineLoop.Step();
+        Assert.True(room == null);
     }
 }

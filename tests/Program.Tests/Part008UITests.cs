@@ -1,3 +1,4 @@
+using System.Reflection;
 using System.IO;
 using System.Linq;
 using TMPro;
@@ -230,5 +231,39 @@ public class Part008UITests
 
         UndoManager.Undo();
         Assert.Equal(before, light.intensity);
+    }
+
+    [Fact]
+    public void TwoSerializedSourcesCanBeClearedWithoutEndlessRecursion()
+    {
+        TestControllablesSet set = NewScene(out _);
+        ControllablesSetContainer root = GameObject.Find("Root").GetComponent<ControllablesSetContainer>();
+        GameObject panel = new GameObject("Panel");
+        panel.SetActive(false);
+        ControllablesContentsUI contents = panel.AddComponent<ControllablesContentsUI>();
+        typeof(ControllablesContentsUI).GetField("_controllablesSetContainer", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(contents, root);
+        typeof(ControllablesContentsUI).GetField("_controllablesSet", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(contents, set);
+        panel.SetActive(true);
+
+        contents.ControllablesSet = null;
+        Assert.Same(root, contents.ControllablesSetContainer);
+        Object.Destroy(panel);
+        EngineLoop.Step();
+    }
+
+    [Fact]
+    public void ADraggedSelectedRowIsNotDestroyedByTheNextSelection()
+    {
+        TestControllablesSet set = NewScene(out _);
+        SelectedControllableUI selected = GameObject.Find("Selected Controllable").GetComponent<SelectedControllableUI>();
+        selected.boolParamPrefab.gameObject.AddComponent<UltimateUtilities.Draggable>();
+        Param flag = set.GetControllables().OfType<ParamBool>().First();
+        selected.SetSelectedControllable(flag);
+        UltimateUtilities.Draggable row = selected.selectedControllableContainer.GetComponentInChildren<UltimateUtilities.Draggable>();
+        row.OnBeginDrag(new PointerEventData(EventSystem.current) { pointerDrag = row.gameObject });
+
+        selected.SetSelectedControllable(null);
+        EngineLoop.Step();
+        Assert.True(row != null);
     }
 }

@@ -191,7 +191,7 @@ namespace UltimatePhysicsRig {
 				if (bone != null) {
 					Vector3 presentAngles = GetCurrentBoneAnglesClamped();
 					Vector3 proportional = bone.TargetRotationAngles - presentAngles;
-					Vector3 proportionalÖ = PidPresentFactor * proportional;
+					Vector3 proportionalTerm = PidPresentFactor * proportional;
 					integralAlignAngles += PidIntegralFactor * proportional * Time.fixedDeltaTime;
 					Vector3 deriv = presentAngles - lastNodeAngles;
 					
@@ -201,11 +201,11 @@ namespace UltimatePhysicsRig {
 						PidDerivFactor *= Rig.GlobalDriveDamperRatio;
 					}
 
-					Vector3 derivÖ = PidDerivFactor * deriv / Time.fixedDeltaTime; // flip sign of delta below to change overshoot
+					Vector3 derivativeTerm = PidDerivFactor * deriv / Time.fixedDeltaTime; // flip sign of delta below to change overshoot
 					
 					lastNodeAngles = presentAngles;
-					Vector3 sumÖ = proportionalÖ + integralAlignAngles - derivÖ;
-					boneAnglesToSet += sumÖ;
+					Vector3 pidCorrection = proportionalTerm + integralAlignAngles - derivativeTerm;
+					boneAnglesToSet += pidCorrection;
 					boneAnglesToSet = bone.ClampAngles(boneAnglesToSet);
 					bone.SetLocalRotationAngles(boneAnglesToSet);
 				}

@@ -10,7 +10,6 @@ using UnityEngine.InputSystem;
 using System.Runtime.CompilerServices;
 using System;
 using TMPro;
-using Ultra = UnityEngine.Rendering.HighDefinition;
 using Action = UltimateCore.Action;
 
 namespace UltimateControl
@@ -25,7 +24,7 @@ namespace UltimateControl
         {
             // When the profile has no ChromaticAberration, no controllables are created and the
             // fields stay unassigned.
-            if (volumeProfile.TryGet(out Ultra.ChromaticAberration chromaticAberration))
+            if (volumeProfile.TryGet(out ChromaticAberration chromaticAberration))
             {
                 chromaticAberrationActiveParam = new ParamBool(this, $"chromaticAberrationActive", $"Volume", "Active", chromaticAberration.active, $"Post Process/Chromatic Aberration");
                 chromaticAberrationActiveParam.OnValueChanged.AddListener(param =>
@@ -76,11 +75,11 @@ namespace UltimateControl
                 });
                 controllables.Add(chromaticAberrationIntensityParam);
 
-                Ultra.ScalableSettingLevelParameter qualityParameter = chromaticAberration.quality;
+                ScalableSettingLevelParameter qualityParameter = chromaticAberration.quality;
                 List<string> options = new List<string>();
                 // Enum.GetValues returns levels in ascending order of their underlying values, so
                 // the options follow that order.
-                foreach (Ultra.ScalableSettingLevelParameter.Level level in Enum.GetValues(typeof(Ultra.ScalableSettingLevelParameter.Level)))
+                foreach (ScalableSettingLevelParameter.Level level in Enum.GetValues(typeof(ScalableSettingLevelParameter.Level)))
                 {
                     options.Add(level.ToString());
                 }
@@ -93,7 +92,7 @@ namespace UltimateControl
                 bool custom = qualityParameter.levelAndOverride.Item2;
                 // The chooser is matched by name, not index, so the starting option is the enum
                 // name of the level or the literal "Custom".
-                string qualityOption = custom ? "Custom" : ((Ultra.ScalableSettingLevelParameter.Level)levelValueIndex).ToString();
+                string qualityOption = custom ? "Custom" : ((ScalableSettingLevelParameter.Level)levelValueIndex).ToString();
                 chromaticAberrationQualityParam = new ParamStringChooserOverride(this, $"chromaticAberrationQuality", $"Volume", "Quality", qualityOption, options, $"Post Process/Chromatic Aberration");
                 chromaticAberrationQualityParam.DefaultOverrideEnabled = qualityParameter.overrideState;
                 chromaticAberrationQualityParam.OverrideEnabled = qualityParameter.overrideState;
@@ -113,7 +112,7 @@ namespace UltimateControl
                 // "m_MaxSamples" by reflection, because its override state, min and max are needed
                 // here. If that field is renamed, GetField returns null and the GetValue call
                 // below throws.
-                var maxSamplesField = typeof(Ultra.ChromaticAberration).GetField("m_MaxSamples", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                var maxSamplesField = typeof(ChromaticAberration).GetField("m_MaxSamples", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
                 ClampedIntParameter maxSamplesParameter = (ClampedIntParameter)maxSamplesField.GetValue(chromaticAberration);
                 // The starting value comes from the public maxSamples property, while the override
                 // flag and limits come from the reflected parameter object.
@@ -163,7 +162,7 @@ namespace UltimateControl
         {
             // This reads volume.profile rather than a passed-in profile. The fields it sets exist
             // only if CreateColorAdjustmentsControllables found the effect.
-            if (volume.profile.TryGet(out Ultra.ColorAdjustments colorAdjustments))
+            if (volume.profile.TryGet(out ColorAdjustments colorAdjustments))
             {
                 // The Active toggle is not in this list, so it stays visible and the effect can
                 // always be turned back on.
@@ -180,7 +179,7 @@ namespace UltimateControl
         {
             // When the profile has no ColorAdjustments, none of these controllables or the reset
             // action are created, so the reset handler cannot be triggered.
-            if (volumeProfile.TryGet(out Ultra.ColorAdjustments colorAdjustments))
+            if (volumeProfile.TryGet(out ColorAdjustments colorAdjustments))
             {
                 colorAdjustmentsActiveParam = new ParamBool(this, $"colorAdjustmentsActive", $"Volume", "Active", colorAdjustments.active, $"Post Process/Color Adjustments");
                 colorAdjustmentsActiveParam.OnValueChanged.AddListener(param =>
@@ -312,7 +311,7 @@ namespace UltimateControl
 
         protected virtual void SyncDepthOfFieldVisibility()
         {
-            if (volume.profile.TryGet(out Ultra.DepthOfField depthOfField))
+            if (volume.profile.TryGet(out DepthOfField depthOfField))
             {
                 // Every control here is hidden whenever the effect is inactive, whatever the focus
                 // mode is.
@@ -346,7 +345,7 @@ namespace UltimateControl
         /// </summary>
         protected virtual void SyncDepthOfFieldInteractivity()
         {
-            if (volume.profile.TryGet(out Ultra.DepthOfField depthOfField))
+            if (volume.profile.TryGet(out DepthOfField depthOfField))
             {
                 // Item2 is true when the quality is Custom, and only then can the sample, blur,
                 // resolution and filtering settings be edited.

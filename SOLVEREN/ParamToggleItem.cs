@@ -194,18 +194,18 @@ namespace SOLVEREN
         /// Constructors that take a texture pass no GUID, so that texture is never loaded or
         /// released through Addressables.
         /// </summary>
-        protected void Init(string auxText1, string auxText2, string auxTest3, string textureGUID = null, Texture2D texture = null)
+        protected void Init(string auxText1, string auxText2, string auxText3, string textureGUID = null, Texture2D texture = null)
         {
             this._auxText1 = auxText1;
             this._auxText2 = auxText2;
-            this._auxText3 = auxTest3;
+            this._auxText3 = auxText3;
             this._textureGUID = textureGUID;
             this._texture = texture;
         }
 
-        public ParamToggleItem(ControllablesSet set, string id, string type, string displayName, bool value, string auxText1, string auxText2, string auxTest3, string textureGUID, string groupName = "", Controllable.LevelOption level = Controllable.LevelOption.Simple) : base(set, id, type, displayName, value, groupName, level)
+        public ParamToggleItem(ControllablesSet set, string id, string type, string displayName, bool value, string auxText1, string auxText2, string auxText3, string textureGUID, string groupName = "", Controllable.LevelOption level = Controllable.LevelOption.Simple) : base(set, id, type, displayName, value, groupName, level)
         {
-            Init(auxText1, auxText2, auxTest3, textureGUID);
+            Init(auxText1, auxText2, auxText3, textureGUID);
         }
 
         public ParamToggleItem(ControllablesSet set, string id, string type, string displayName, bool value, string auxText1, string auxText2, string auxText3, string textureGUID, string groupName, List<string> altGroupNames, bool alsoAddToSet = true, Controllable.LevelOption level = Controllable.LevelOption.Simple) : base(set, id, type, displayName, value, groupName, altGroupNames, alsoAddToSet, level)
@@ -213,14 +213,14 @@ namespace SOLVEREN
             Init(auxText1, auxText2, auxText3, textureGUID);
         }
 
-        public ParamToggleItem(ControllablesSet set, string id, string type, string displayName, bool value, string auxText1, string auxText2, string auxTest3, Texture2D texture, string groupName = "", Controllable.LevelOption level = Controllable.LevelOption.Simple) : base(set, id, type, displayName, value, groupName, level)
+        public ParamToggleItem(ControllablesSet set, string id, string type, string displayName, bool value, string auxText1, string auxText2, string auxText3, Texture2D texture, string groupName = "", Controllable.LevelOption level = Controllable.LevelOption.Simple) : base(set, id, type, displayName, value, groupName, level)
         {
-            Init(auxText1, auxText2, auxTest3, null, texture);
+            Init(auxText1, auxText2, auxText3, null, texture);
         }
 
-        public ParamToggleItem(string id, string type, string displayName, bool value, string auxText1, string auxText2, string auxTest3, Texture2D texture, Controllable.LevelOption level = Controllable.LevelOption.Simple) : base(id, type, displayName, value, level)
+        public ParamToggleItem(string id, string type, string displayName, bool value, string auxText1, string auxText2, string auxText3, Texture2D texture, Controllable.LevelOption level = Controllable.LevelOption.Simple) : base(id, type, displayName, value, level)
         {
-            Init(auxText1, auxText2, auxTest3, null, texture);
+            Init(auxText1, auxText2, auxText3, null, texture);
         }
 
         /// <summary>

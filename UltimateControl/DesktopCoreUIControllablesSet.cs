@@ -24,7 +24,7 @@ namespace UltimateControl
             get { return desktopUIHiddenParam; }
         }
         protected Action desktopUIHideAction;
-        public Action DestkopUIHideAction
+        public Action DesktopUIHideAction
         {
             get { return desktopUIHideAction; }
         }

@@ -31,7 +31,7 @@ namespace UltimateControl
             }
             if(desktopUIHideButton != null)
             {
-                _desktopCoreUIControllablesSet.DestkopUIHideAction.RegisterTriggerButton(desktopUIHideButton);
+                _desktopCoreUIControllablesSet.DesktopUIHideAction.RegisterTriggerButton(desktopUIHideButton);
             }
             if (desktopUIShowButton != null)
             {
@@ -55,7 +55,7 @@ namespace UltimateControl
             }
             if (desktopUIHideButton != null)
             {
-                _desktopCoreUIControllablesSet.DestkopUIHideAction.DeregisterTriggerButton(desktopUIHideButton);
+                _desktopCoreUIControllablesSet.DesktopUIHideAction.DeregisterTriggerButton(desktopUIHideButton);
             }
             if (desktopUIShowButton != null)
             {

@@ -41,7 +41,7 @@ namespace UltimateControl
             }
         }
 
-        public UndoManagerControllablesSet UndoManagerontrollablesSet
+        public UndoManagerControllablesSet UndoManagerControllablesSet
         {
             get => _undoManagerControllablesSet;
             set

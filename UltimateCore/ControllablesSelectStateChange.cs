@@ -61,7 +61,7 @@ namespace UltimateCore
 			// and whose target is found is selected while the rest are skipped. If both the
 			// controllable and the set changed and the controllable is found, only the
 			// controllable is selected.
-			bool selecteSomething = false;
+			bool selectedSomething = false;
 			if (_endSelectedControllablePath != _beginSelectedControllablePath)
 			{
 				// When the path no longer resolves, the current global selection of this kind is
@@ -70,38 +70,38 @@ namespace UltimateCore
 				if (finalControllable != null)
 				{
 					finalControllable.GlobalSelect();
-					selecteSomething = true;
+					selectedSomething = true;
 				}
 				else if (Controllable.GlobalSelectedControllable != null) Controllable.GlobalSelectedControllable.GlobalSelected = false;
 			}
 			// A kind whose path did not change is never touched.
-			if (!selecteSomething && _endSelectedSetGroupPath != _beginSelectedSetGroupPath)
+			if (!selectedSomething && _endSelectedSetGroupPath != _beginSelectedSetGroupPath)
 			{
 				var finalControllablesSetGroup = ControllablesSetContainer.FindControllablesSetGroupAtPath(_endSelectedSetGroupPath);
 				if (finalControllablesSetGroup != null)
 				{
 					finalControllablesSetGroup.GlobalSelect();
-					selecteSomething = true;
+					selectedSomething = true;
 				}
 				else if (ControllablesSetGroup.GlobalSelectedControllablesSetGroup != null) ControllablesSetGroup.GlobalSelectedControllablesSetGroup.GlobalSelected = false;
 			}
-			if (!selecteSomething && _endSelectedSetPath != _beginSelectedSetPath)
+			if (!selectedSomething && _endSelectedSetPath != _beginSelectedSetPath)
 			{
 				var finalControllablesSet = ControllablesSetContainer.FindControllablesSetAtPath(_endSelectedSetPath);
 				if (finalControllablesSet != null)
 				{
 					finalControllablesSet.GlobalSelect();
-					selecteSomething = true;
+					selectedSomething = true;
 				}
 				else if (ControllablesSet.GlobalSelectedControllablesSet != null) ControllablesSet.GlobalSelectedControllablesSet.GlobalSelected = false;
 			}
-			if (!selecteSomething && _endSelectedSetContainerPath != _beginSelectedSetContainerPath)
+			if (!selectedSomething && _endSelectedSetContainerPath != _beginSelectedSetContainerPath)
 			{
 				var finalControllablesSetContainer = ControllablesSetContainer.FindControllablesSetContainerAtPath(_endSelectedSetContainerPath);
 				if (finalControllablesSetContainer != null)
 				{
 					finalControllablesSetContainer.GlobalSelect();
-					selecteSomething = true;
+					selectedSomething = true;
 				}
 				else if (ControllablesSetContainer.GlobalSelectedControllablesSetContainer != null) ControllablesSetContainer.GlobalSelectedControllablesSetContainer.GlobalSelected = false;
 			}
@@ -112,44 +112,44 @@ namespace UltimateCore
 		/// </summary>
 		protected override void UndoInternal()
 		{
-			bool selecteSomething = false;
+			bool selectedSomething = false;
 			if (_beginSelectedControllablePath != _endSelectedControllablePath)
 			{
 				var beginControllable = ControllablesSetContainer.FindControllableAtPath(_beginSelectedControllablePath);
 				if (beginControllable != null)
 				{
 					beginControllable.GlobalSelect();
-					selecteSomething = true;
+					selectedSomething = true;
 				}
 				else if (Controllable.GlobalSelectedControllable != null) Controllable.GlobalSelectedControllable.GlobalSelected = false;
 			}
-			if (!selecteSomething && _beginSelectedSetGroupPath != _endSelectedSetGroupPath)
+			if (!selectedSomething && _beginSelectedSetGroupPath != _endSelectedSetGroupPath)
 			{
 				var beginControllablesSetGroup = ControllablesSetContainer.FindControllablesSetGroupAtPath(_beginSelectedSetGroupPath);
 				if (beginControllablesSetGroup != null)
 				{
 					beginControllablesSetGroup.GlobalSelect();
-					selecteSomething = true;
+					selectedSomething = true;
 				}
 				else if (ControllablesSetGroup.GlobalSelectedControllablesSetGroup != null) ControllablesSetGroup.GlobalSelectedControllablesSetGroup.GlobalSelected = false;
 			}
-			if (!selecteSomething && _beginSelectedSetPath != _endSelectedSetPath)
+			if (!selectedSomething && _beginSelectedSetPath != _endSelectedSetPath)
 			{
 				var beginControllablesSet = ControllablesSetContainer.FindControllablesSetAtPath(_beginSelectedSetPath);
 				if (beginControllablesSet != null)
 				{
 					beginControllablesSet.GlobalSelect();
-					selecteSomething = true;
+					selectedSomething = true;
 				}
 				else if (ControllablesSet.GlobalSelectedControllablesSet != null) ControllablesSet.GlobalSelectedControllablesSet.GlobalSelected = false;
 			}
-			if (!selecteSomething && _beginSelectedSetContainerPath != _endSelectedSetContainerPath)
+			if (!selectedSomething && _beginSelectedSetContainerPath != _endSelectedSetContainerPath)
 			{
 				var beginControllablesSetContainer = ControllablesSetContainer.FindControllablesSetContainerAtPath(_beginSelectedSetContainerPath);
 				if (beginControllablesSetContainer != null)
 				{
 					beginControllablesSetContainer.GlobalSelect();
-					selecteSomething = true;
+					selectedSomething = true;
 				}
 				else if (ControllablesSetContainer.GlobalSelectedControllablesSetContainer != null) ControllablesSetContainer.GlobalSelectedControllablesSetContainer.GlobalSelected = false;
 			}

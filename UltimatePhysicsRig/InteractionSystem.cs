@@ -456,9 +456,9 @@ namespace UltimatePhysicsRig
 
         if (moveBackwardForwardXRActionReference != null)
         {
-          float upDowm = moveBackwardForwardXRActionReference.action.ReadValue<float>();
+          float upDown = moveBackwardForwardXRActionReference.action.ReadValue<float>();
           // Stick values of 0.05 or less are treated as rest.
-          if (Mathf.Abs(upDowm) > 0.05f)
+          if (Mathf.Abs(upDown) > 0.05f)
           {
             Vector3 forward = xrCamera.transform.forward;
             forward.y = 0;
@@ -466,7 +466,7 @@ namespace UltimatePhysicsRig
             // rig. Looking straight up or down leaves a vector that normalizes to zero, giving no
             // forward motion.
             forward.Normalize();
-            movement += forward * upDowm * Time.deltaTime;
+            movement += forward * upDown * Time.deltaTime;
             didMove = true;
           }
         }

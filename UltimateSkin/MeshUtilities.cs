@@ -200,11 +200,11 @@ namespace UltimateSkin
         /// follows dictionary enumeration, and bases with empty lists add nothing. An empty
         /// dictionary gives an empty array.
         /// </summary>
-        static public VertexMap[] ConvertBaseToUVVertexMap(Dictionary<int, List<int>> bsaeVertexToUVVertexMap)
+        static public VertexMap[] ConvertBaseToUVVertexMap(Dictionary<int, List<int>> baseVertexToUVVertexMap)
         {
             List<VertexMap> vertexMapList = new List<VertexMap>();
 
-            foreach (KeyValuePair<int, List<int>> baseVert in bsaeVertexToUVVertexMap)
+            foreach (KeyValuePair<int, List<int>> baseVert in baseVertexToUVVertexMap)
             {
                 int fromVert = baseVert.Key;
                 List<int> toVerts = baseVert.Value;
@@ -465,10 +465,10 @@ namespace UltimateSkin
         /// </summary>
         static public void CreateVertTrianglesArrays(int[] inputTriangles, int numVertices, out int[] vertTriangles, out int[] vertTrianglesStartIndices, out int[] vertTriangleCounts)
         {
-            int numTriuangles = inputTriangles.Length / 3;
+            int numTriangles = inputTriangles.Length / 3;
             vertTriangleCounts = new int[numVertices];
             List<int>[] vertInfo = new List<int>[numVertices];
-            for (int i = 0; i < numTriuangles; i++)
+            for (int i = 0; i < numTriangles; i++)
             {
                 int startI = i * 3;
                 int v = inputTriangles[startI];
@@ -493,7 +493,7 @@ namespace UltimateSkin
                 }
                 vertInfo[v].Add(i);
             }
-            vertTriangles = new int[numTriuangles * 3];
+            vertTriangles = new int[numTriangles * 3];
             vertTrianglesStartIndices = new int[numVertices];
             int vertTrianglesNextStartIndex = 0;
             for (int v = 0; v < numVertices; v++)

@@ -1177,7 +1177,7 @@ namespace UltimateSkin
 
                             if (_hasTriangles)
                             {
-                                var processTrianlesInnerLoops = new CalculateSurfaceTangentDirsTrianglesJobs
+                                var processTrianglesInnerLoops = new CalculateSurfaceTangentDirsTrianglesJobs
                                 {
                                     triangleTangentDirsOut = _triangleTangentDirsNA,
                                     triangles = _trianglesNA,
@@ -1187,7 +1187,7 @@ namespace UltimateSkin
 
                                 // The quad and triangle passes write separate buffers. Both
                                 // complete before any vertex pass reads them.
-                                jobHandle = processTrianlesInnerLoops.Schedule(_triangleTangentDirsNA.Length, innerLoopBatchCount);
+                                jobHandle = processTrianglesInnerLoops.Schedule(_triangleTangentDirsNA.Length, innerLoopBatchCount);
                                 jobHandle.Complete();
                             }
 
@@ -1319,7 +1319,7 @@ namespace UltimateSkin
 
                             if (_hasTriangles)
                             {
-                                var processTrianlesInnerLoops = new CalculateSurfaceTangentDirsTrianglesJobsVertexDataPositionNormalTangent
+                                var processTrianglesInnerLoops = new CalculateSurfaceTangentDirsTrianglesJobsVertexDataPositionNormalTangent
                                 {
                                     triangleTangentDirsOut = _triangleTangentDirsNA,
                                     triangles = _trianglesNA,
@@ -1327,7 +1327,7 @@ namespace UltimateSkin
                                     vertexData = vertexData
                                 };
 
-                                jobHandle = processTrianlesInnerLoops.Schedule(_triangleTangentDirsNA.Length, innerLoopBatchCount);
+                                jobHandle = processTrianglesInnerLoops.Schedule(_triangleTangentDirsNA.Length, innerLoopBatchCount);
                                 jobHandle.Complete();
                             }
 

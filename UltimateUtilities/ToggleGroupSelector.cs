@@ -123,19 +123,19 @@ namespace UltimateUtilities
         /// <summary>
         /// Called when an option name is changed by an <see cref="InputField"/>
         /// </summary>
-        /// <param name="oldOptionNAme"></param>
+        /// <param name="oldOptionName"></param>
         /// <param name="newOptionName"></param>
-        protected void RenameOptionFromInputField(string oldOptionNAme, string newOptionName)
+        protected void RenameOptionFromInputField(string oldOptionName, string newOptionName)
         {
             if (useExternalRenameOptionHandler && renameOptionHandler != null)
             {
                 // The external handler replaces the built-in rename. It must call RenameOption
                 // itself if the option should change.
-                renameOptionHandler.Invoke(this, oldOptionNAme, newOptionName);
+                renameOptionHandler.Invoke(this, oldOptionName, newOptionName);
             }
             else
             {
-                RenameOption(oldOptionNAme, newOptionName);
+                RenameOption(oldOptionName, newOptionName);
             }
         }
 

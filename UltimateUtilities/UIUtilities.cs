@@ -14,9 +14,9 @@ namespace UltimateUtilities
         /// </summary>
         public static bool IsInputFieldActive()
         {
-            var currentEventSystemDttributes = EventSystem.current;
+            var currentEventSystem = EventSystem.current;
             // we cant retrieve any selected object if there is not any event system setup
-            var selectedObject = currentEventSystemDttributes?.currentSelectedGameObject;
+            var selectedObject = currentEventSystem?.currentSelectedGameObject;
 
             // check if there is anything selected by user on screen
             if (selectedObject == null)

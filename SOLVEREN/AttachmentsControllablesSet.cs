@@ -53,7 +53,7 @@ namespace SOLVEREN
 		/// The dictionary entry is kept, so a later attach reuses this instance rather than
 		/// creating a new one.
 		/// </summary>
-		protected void DetatchAttachmentInstance(string attachmentGUID, AttachmentReceiver attachmentReceiver)
+		protected void DetachAttachmentInstance(string attachmentGUID, AttachmentReceiver attachmentReceiver)
 		{
 			string attachmentPairKey = attachmentGUID + ":" + attachmentReceiver.GetHashCode();
 			GameObject go;
@@ -62,7 +62,7 @@ namespace SOLVEREN
 				PrefabLoaderFromGUID prefabLoaderFromGUID = go.GetComponent<PrefabLoaderFromGUID>();
 				if (prefabLoaderFromGUID != null)
 				{
-					AddonManagerControllablesSet.singleton.prefabLoaderMaster.DetatchAttachment(prefabLoaderFromGUID.Instance, attachmentReceiver);
+					AddonManagerControllablesSet.singleton.prefabLoaderMaster.DetachAttachment(prefabLoaderFromGUID.Instance, attachmentReceiver);
 				}
 			}
 		}
@@ -156,7 +156,7 @@ namespace SOLVEREN
 			}
 			else
 			{
-				DetatchAttachmentInstance(attachmentParam.Id, attachmentGUIDToReceiver[attachmentParam.Id]);
+				DetachAttachmentInstance(attachmentParam.Id, attachmentGUIDToReceiver[attachmentParam.Id]);
 			}
 		}
 
@@ -185,7 +185,7 @@ namespace SOLVEREN
 				// detach records (true, false).
 				ParamBoolStateChange attachmentDetachedStateChange = new ParamBoolStateChange(attachmentParam, !attachmentParam.Value, attachmentParam.Value);
 				UndoManager.RegisterStateChange(attachmentDetachedStateChange);
-				DetatchAttachmentInstance(attachmentParam.Id, attachmentGUIDToReceiver[attachmentParam.Id]);
+				DetachAttachmentInstance(attachmentParam.Id, attachmentGUIDToReceiver[attachmentParam.Id]);
 			}
 		}
 

@@ -92,7 +92,7 @@ namespace SOLVEREN
         /// <summary>
         /// Returns null for every value type this class does not add.
         /// </summary>
-        protected override RectTransform GetParamPrefabExtention(Param param)
+        protected override RectTransform GetParamPrefabExtension(Param param)
         {
             const int ValueType = 1000;
             if (param.ValueType == ValueType)
@@ -117,7 +117,7 @@ namespace SOLVEREN
             }
         }
 
-        protected override RectTransform GetParamDraggablePrefabExtention(Param param)
+        protected override RectTransform GetParamDraggablePrefabExtension(Param param)
         {
             const int ValueType = 1000;
             if (param.ValueType == ValueType)

@@ -23,7 +23,7 @@ namespace SOLVEREN {
         /// mode. It requires lightComponent, lightData and all parameter fields to be set, and must
         /// run again after any change to the type or to either useOverride flag.
         /// </summary>
-        protected void SyncParamsVisibilty() {
+        protected void SyncParamsVisibility() {
             // Radius applies to point and spot lights. Width and height apply only to the area and
             // box shapes listed below.
             shapeRadiusParam.Visible = lightComponent.type == LightType.Point || lightComponent.type == LightType.Spot || lightComponent.type == LightType.Pyramid;
@@ -115,7 +115,7 @@ namespace SOLVEREN {
             lightComponent.type = lightType;
             // Changing the type changes which shape, spot, shadow and volumetric parameters apply,
             // so visibility must be recomputed straight away.
-            SyncParamsVisibilty();
+            SyncParamsVisibility();
         }
 
         protected void ShapeRadiusChanged(ParamFloat param) {
@@ -236,7 +236,7 @@ namespace SOLVEREN {
             }
             // customShadowResolutionParam is visible only while useOverride is set, so every
             // change here has to resync visibility.
-            SyncParamsVisibilty();
+            SyncParamsVisibility();
         }
 
         protected void CustomShadowResolutionChanged(ParamStringChooser param) {
@@ -351,7 +351,7 @@ namespace SOLVEREN {
             }
             // customContactShadowsParam is shown only while useOverride is set, so visibility has
             // to follow every level change.
-            SyncParamsVisibilty();
+            SyncParamsVisibility();
         }
 
         protected void CustomContactShadowsChanged(ParamBool param) {
@@ -798,9 +798,9 @@ namespace SOLVEREN {
             customContactShadowsParam.OnValueChanged.AddListener(CustomContactShadowsChanged);
             controllablesList.Add(customContactShadowsParam);
 
-            // This must run after every parameter field is assigned, because SyncParamsVisibilty
+            // This must run after every parameter field is assigned, because SyncParamsVisibility
             // reads all of them. Calling it earlier would dereference fields that are still null.
-            SyncParamsVisibilty();
+            SyncParamsVisibility();
 
             return controllablesList;
         }

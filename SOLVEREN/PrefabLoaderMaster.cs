@@ -111,7 +111,7 @@ namespace SOLVEREN
             }
         }
 
-        public void DetatchAttachment(GameObject go, AttachmentReceiver attachmentReceiver)
+        public void DetachAttachment(GameObject go, AttachmentReceiver attachmentReceiver)
         {
             Attachment a = go.GetComponent<Attachment>();
             if (a != null)

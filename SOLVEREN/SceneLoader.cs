@@ -184,9 +184,9 @@ namespace SOLVEREN
 			if (coroutine == null) coroutine = StartCoroutine(LoadSceneCo(sceneLoadedCallback));
 		}
 
-		public virtual void UnloadScene(OnSceneUnloaded scenUnloadedCallback = null)
+		public virtual void UnloadScene(OnSceneUnloaded sceneUnloadedCallback = null)
 		{
-			if (coroutine == null) coroutine = StartCoroutine(UnloadSceneCo(scenUnloadedCallback));
+			if (coroutine == null) coroutine = StartCoroutine(UnloadSceneCo(sceneUnloadedCallback));
 		}
 
 		protected virtual void OnEnable()

@@ -20,11 +20,11 @@ namespace SOLVEREN
 			LoadScene(sceneLoadedCallback);
 		}
 
-		public override void UnloadScene(OnSceneUnloaded scenUnloadedCallback = null)
+		public override void UnloadScene(OnSceneUnloaded sceneUnloadedCallback = null)
 		{
 			// Clears the guid, so this loader no longer names the unloaded scene.
 			guid = null;
-			base.UnloadScene(scenUnloadedCallback);
+			base.UnloadScene(sceneUnloadedCallback);
 		}
 
 		protected override object GetKey()

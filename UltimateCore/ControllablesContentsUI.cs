@@ -489,7 +489,7 @@ namespace UltimateCore
 		/// Hook for value types not handled by the switch. A null result means GetItemPrefab
 		/// returns null for that row.
 		/// </summary>
-		protected virtual RectTransform GetParamPrefabExtention(Param param)
+		protected virtual RectTransform GetParamPrefabExtension(Param param)
 		{
 			return null;
 		}
@@ -530,7 +530,7 @@ namespace UltimateCore
 					case ParamValueType.FilePath: return filePathParamPrefab;
 					case ParamValueType.Texture: return textureParamPrefab;
 					case ParamValueType.TextureOverride: return textureOverrideParamPrefab;
-					default: return GetParamPrefabExtention(param);
+					default: return GetParamPrefabExtension(param);
 				}
 			}
 			else if (controllable is Action action)
@@ -541,7 +541,7 @@ namespace UltimateCore
 			return null;
 		}
 
-		protected virtual RectTransform GetParamDraggablePrefabExtention(Param param)
+		protected virtual RectTransform GetParamDraggablePrefabExtension(Param param)
 		{
 			return null;
 		}
@@ -640,7 +640,7 @@ namespace UltimateCore
 					case ParamValueType.TextureOverride:
 						if (draggableTextureOverrideParamPrefab != null) return draggableTextureOverrideParamPrefab;
 						return textureOverrideParamPrefab;
-					default: return GetParamDraggablePrefabExtention(param);
+					default: return GetParamDraggablePrefabExtension(param);
 				}
 			}
 			else if (controllable is Action action)

@@ -106,7 +106,7 @@ namespace UltimateCore
 			{
 				if( _controllablesSetContainerToFilter != null) _controllablesSetContainerToFilter.OnDisposed.RemoveListener(OnControllablesSetContainerDisposed);
 				// Cleared silently so the whole switch raises at most one notification.
-				SetControlablesSetToFilter(null, false);
+				SetControllablesSetToFilter(null, false);
 				SetControllablesSetGroupToFilter(null, false);
 				_controllablesSetContainerToFilter = controllablesSetContainer;
 				if( _controllablesSetContainerToFilter != null) _controllablesSetContainerToFilter.OnDisposed.AddListener(OnControllablesSetContainerDisposed);
@@ -147,7 +147,7 @@ namespace UltimateCore
 			_onFilteredControllablesChanged.Invoke(this);
 		}
 
-		protected virtual void SetControlablesSetToFilter(ControllablesSet controllablesSet, bool doCallback = true)
+		protected virtual void SetControllablesSetToFilter(ControllablesSet controllablesSet, bool doCallback = true)
 		{
 			if (_controllablesSetToFilter != controllablesSet)
 			{
@@ -174,19 +174,19 @@ namespace UltimateCore
 		public virtual ControllablesSet ControllablesSetToFilter
 		{
 			get => _controllablesSetToFilter;
-			set => SetControlablesSetToFilter(value, true);
+			set => SetControllablesSetToFilter(value, true);
 		}
 
 		public virtual ControllablesSet ControllablesSetToFilterNoCallback
 		{
 			get => _controllablesSetToFilter;
-			set => SetControlablesSetToFilter(value, false);
+			set => SetControllablesSetToFilter(value, false);
 		}
 
 		// -----------------------------------------------------------------------
 		// ControllablesSetGroup
 
-		protected virtual void OnControllablesSetGroupDisposed(ControllablesSetGroup controllablesSetGruop)
+		protected virtual void OnControllablesSetGroupDisposed(ControllablesSetGroup controllablesSetGroup)
 		{
 			_controllablesSetGroupToFilter = null;
 			_dirty = true;
@@ -206,7 +206,7 @@ namespace UltimateCore
 			if (_controllablesSetGroupToFilter != controllablesSetGroup)
 			{
 				SetControllablesSetContainerToFilter(null, false);
-				SetControlablesSetToFilter(null, false);
+				SetControllablesSetToFilter(null, false);
 
 				if (_controllablesSetGroupToFilter != null)
 				{
@@ -340,7 +340,7 @@ namespace UltimateCore
 			// Detached silently so no listener stays on a source after disposal and the disposing
 			// filter raises no event.
 			SetControllablesSetContainerToFilter(null, false);
-			SetControlablesSetToFilter(null, false);
+			SetControllablesSetToFilter(null, false);
 			SetControllablesSetGroupToFilter(null, false);
 			base.Dispose();
 		}

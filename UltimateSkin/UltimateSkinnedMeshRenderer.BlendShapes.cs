@@ -476,7 +476,7 @@ namespace UltimateSkin
         /// nothing changed this frame the step is skipped and the normalized array keeps its
         /// previous contents. Vector3.normalized yields a zero vector for near-zero input.
         /// </summary>
-        protected void NormlizeBlendShapeNormals()
+        protected void NormalizeBlendShapeNormals()
         {
             if (blendShapesChanged == true)
             {
@@ -487,7 +487,7 @@ namespace UltimateSkin
             }
         }
 
-        protected void NormlizeBlendShapeNormalsTangents()
+        protected void NormalizeBlendShapeNormalsTangents()
         {
             if (blendShapesChanged == true)
             {
@@ -857,13 +857,13 @@ namespace UltimateSkin
                                 {
                                     CalculateBlendShapeChangesPositionNormalTangent();
                                     ApplyBlendShapesPositionNormalTangent();
-                                    NormlizeBlendShapeNormalsTangents();
+                                    NormalizeBlendShapeNormalsTangents();
                                 }
                                 else
                                 {
                                     CalculateBlendShapeChangesPositionNormal();
                                     ApplyBlendShapesPositionNormal();
-                                    NormlizeBlendShapeNormals();
+                                    NormalizeBlendShapeNormals();
                                 }
                             }
                             else

@@ -46,10 +46,7 @@ namespace SOLVEREN
 
         protected override float GetParamHeightExtension(Param param)
         {
-            // Must equal ParamToggleItem.ValueType, or toggle items get neither a height nor a
-            // prefab from this class.
-            const int ValueType = 1000;
-            if (param.ValueType == ValueType)
+            if (param.ValueType == ParamValueTypeConsts.ValueTypeToggleItem)
             {
                 if (_isActiveGroup)
                 {
@@ -94,8 +91,7 @@ namespace SOLVEREN
         /// </summary>
         protected override RectTransform GetParamPrefabExtension(Param param)
         {
-            const int ValueType = 1000;
-            if (param.ValueType == ValueType)
+            if (param.ValueType == ParamValueTypeConsts.ValueTypeToggleItem)
             {
                 return toggleItemPrefab;
             }
@@ -119,8 +115,7 @@ namespace SOLVEREN
 
         protected override RectTransform GetParamDraggablePrefabExtension(Param param)
         {
-            const int ValueType = 1000;
-            if (param.ValueType == ValueType)
+            if (param.ValueType == ParamValueTypeConsts.ValueTypeToggleItem)
             {
                 return draggableToggleItemPrefab;
             }

@@ -14,9 +14,7 @@ namespace SOLVEREN
 
         protected override RectTransform GetParamPrefabExtension(Param param)
         {
-            // Must equal ParamToggleItem.ValueType.
-            const int ValueType = 1000;
-            if (param.ValueType == ValueType)
+            if (param.ValueType == ParamValueTypeConsts.ValueTypeToggleItem)
             {
                 return toggleItemPrefab;
             }

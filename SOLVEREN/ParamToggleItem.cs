@@ -32,15 +32,13 @@ namespace SOLVEREN
         protected HashSet<RawImage> _textureRawImages;
 
         /// <summary>
-        /// The UI classes use 1000 to pick toggle-item prefabs, so the value must stay in step with
-        /// their constants.
+        /// The UI classes pick toggle-item prefabs by this value.
         /// </summary>
         public override int ValueType
         {
             get
             {
-                const int valueType = 1000;
-                return valueType;
+                return ParamValueTypeConsts.ValueTypeToggleItem;
             }
         }
 

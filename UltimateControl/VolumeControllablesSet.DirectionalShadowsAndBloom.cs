@@ -18,7 +18,7 @@ namespace UltimateControl
 		{
 			if ( volumeProfile.TryGet<HDShadowSettings>( out var hdShadowSettings ) )
 			{
-				directionalShadowsActiveParam = new ParamBool( this as ControllablesSet, "directionalShadowsActive",
+				directionalShadowsActiveParam = new ParamBool( this, "directionalShadowsActive",
 					"Volume", "Active", hdShadowSettings.active, "Shadowing/Directional Shadows",
 					Controllable.LevelOption.Advanced );
 				directionalShadowsActiveParam.OnValueChanged.AddListener( ( param ) =>
@@ -32,14 +32,14 @@ namespace UltimateControl
 
 				// Action here is a controllable button built from the set and its labels, not a
 				// System delegate.
-				setAllDirectionalShadowsParamsToDefault = new Action( this as ControllablesSet,
+				setAllDirectionalShadowsParamsToDefault = new Action( this,
 					"setAllDirectionalShadowsParamsToDefault", "Volume", "Set All To Default",
 					"Shadowing/Directional Shadows", Controllable.LevelOption.Advanced );
 				setAllDirectionalShadowsParamsToDefault.OnTriggered.AddListener( SetAllDirectionalShadowsParamsToDefault );
 				controllables.Add( setAllDirectionalShadowsParamsToDefault );
 
 				var directionalShadowsMaxDistanceParameter = hdShadowSettings.maxShadowDistance;
-				directionalShadowsMaxDistanceParam = new ParamFloatOverride( this as ControllablesSet, "directionalShadowsMaxDistance",
+				directionalShadowsMaxDistanceParam = new ParamFloatOverride( this, "directionalShadowsMaxDistance",
 					"Volume", "Max Distance", directionalShadowsMaxDistanceParameter.value, 2,
 					"Shadowing/Directional Shadows", Controllable.LevelOption.Advanced );
 				// Both the default and the current override flag are seeded from the profile, so a
@@ -64,7 +64,7 @@ namespace UltimateControl
 				controllables.Add( directionalShadowsMaxDistanceParam );
 
 				var p = hdShadowSettings.directionalTransmissionMultiplier;
-				directionalShadowsTransmissionMultiplierParam = new ParamFloatOverride( this as ControllablesSet,
+				directionalShadowsTransmissionMultiplierParam = new ParamFloatOverride( this,
 					"directionalShadowsTransmissionMultiplier", "Volume", "Transmission Multiplier",
 					p.value, 2, "Shadowing/Directional Shadows", Controllable.LevelOption.Advanced );
 				// Both ends of the range come from the HDRP parameter, unlike max distance, which
@@ -82,7 +82,7 @@ namespace UltimateControl
 				controllables.Add( directionalShadowsTransmissionMultiplierParam );
 
 				var directionalShadowsCascadeCountParameter = hdShadowSettings.cascadeShadowSplitCount;
-				directionalShadowsCascadeCountParam = new ParamIntOverride( this as ControllablesSet,
+				directionalShadowsCascadeCountParam = new ParamIntOverride( this,
 					"directionalShadowsCascadeCount", "Volume", "Cascade Count", directionalShadowsCascadeCountParameter.value,
 					"Shadowing/Directional Shadows", Controllable.LevelOption.Advanced );
 				directionalShadowsCascadeCountParam.DefaultOverrideEnabled = directionalShadowsCascadeCountParameter.overrideState;
@@ -105,7 +105,7 @@ namespace UltimateControl
 				// Labels count from 1 while the HDRP fields count from 0. "Cascade Split 1" drives
 				// cascadeShadowSplit0, and the other splits and borders are offset the same way.
 				var directionalShadowsCascadeSplit1Parameter = hdShadowSettings.cascadeShadowSplit0;
-				directionalShadowsCascadeSplit1Param = new ParamFloatOverride( this as ControllablesSet, "directionalShadowsCascadeSplit1",
+				directionalShadowsCascadeSplit1Param = new ParamFloatOverride( this, "directionalShadowsCascadeSplit1",
 					"Volume", "Cascade Split 1", directionalShadowsCascadeSplit1Parameter.value, 2,
 					"Shadowing/Directional Shadows", Controllable.LevelOption.Advanced );
 				directionalShadowsCascadeSplit1Param.DefaultOverrideEnabled = directionalShadowsCascadeSplit1Parameter.overrideState;
@@ -122,7 +122,7 @@ namespace UltimateControl
 				controllables.Add( directionalShadowsCascadeSplit1Param );
 
 				var directionalShadowsCascadeSplit2Parameter = hdShadowSettings.cascadeShadowSplit1;
-				directionalShadowsCascadeSplit2Param = new ParamFloatOverride(this as ControllablesSet,"directionalShadowsCascadeSplit2",
+				directionalShadowsCascadeSplit2Param = new ParamFloatOverride(this,"directionalShadowsCascadeSplit2",
 					"Volume", "Cascade Split 2",directionalShadowsCascadeSplit2Parameter.value, 2,
 					"Shadowing/Directional Shadows", Controllable.LevelOption.Advanced );
 				directionalShadowsCascadeSplit2Param.DefaultOverrideEnabled = directionalShadowsCascadeSplit2Parameter.overrideState;
@@ -139,7 +139,7 @@ namespace UltimateControl
 				controllables.Add(directionalShadowsCascadeSplit2Param );
 
 				var directionalShadowsCascadeSplit3Parameter = hdShadowSettings.cascadeShadowSplit2;
-				directionalShadowsCascadeSplit3Param = new ParamFloatOverride(this as ControllablesSet,"directionalShadowsCascadeSplit3",
+				directionalShadowsCascadeSplit3Param = new ParamFloatOverride(this,"directionalShadowsCascadeSplit3",
 					"Volume","Cascade Split 3",directionalShadowsCascadeSplit3Parameter.value, 2,
 					"Shadowing/Directional Shadows", Controllable.LevelOption.Advanced );
 				directionalShadowsCascadeSplit3Param.DefaultOverrideEnabled = directionalShadowsCascadeSplit3Parameter.overrideState;
@@ -156,7 +156,7 @@ namespace UltimateControl
 				controllables.Add(directionalShadowsCascadeSplit3Param );
 
 				var directionalShadowsCascadeBorder1Parameter = hdShadowSettings.cascadeShadowBorder0;
-				directionalShadowsCascadeBorder1Param = new ParamFloatOverride( this as ControllablesSet,
+				directionalShadowsCascadeBorder1Param = new ParamFloatOverride( this,
 				"directionalShadowsCascadeBorder1","Volume","Cascade Border 1",directionalShadowsCascadeBorder1Parameter.value, 2,
 				"Shadowing/Directional Shadows", Controllable.LevelOption.Advanced );
 				directionalShadowsCascadeBorder1Param.DefaultOverrideEnabled = directionalShadowsCascadeBorder1Parameter.overrideState;
@@ -173,7 +173,7 @@ namespace UltimateControl
 				controllables.Add(directionalShadowsCascadeBorder1Param );
 
 				var directionalShadowsCascadeBorder2Parameter = hdShadowSettings.cascadeShadowBorder1;
-				directionalShadowsCascadeBorder2Param = new ParamFloatOverride(this as ControllablesSet,
+				directionalShadowsCascadeBorder2Param = new ParamFloatOverride(this,
 					"directionalShadowsCascadeBorder2","Volume","Cascade Border 2",
 					directionalShadowsCascadeBorder2Parameter.value, 2,
 					"Shadowing/Directional Shadows", Controllable.LevelOption.Advanced );
@@ -191,7 +191,7 @@ namespace UltimateControl
 				controllables.Add(directionalShadowsCascadeBorder2Param );
 
 				var directionalShadowsCascadeBorder3Parameter = hdShadowSettings.cascadeShadowBorder2;
-				directionalShadowsCascadeBorder3Param = new ParamFloatOverride( this as ControllablesSet,
+				directionalShadowsCascadeBorder3Param = new ParamFloatOverride( this,
 				"directionalShadowsCascadeBorder3","Volume","Cascade Border 3",directionalShadowsCascadeBorder3Parameter.value, 2,
 				"Shadowing/Directional Shadows", Controllable.LevelOption.Advanced );
 				directionalShadowsCascadeBorder3Param.DefaultOverrideEnabled = directionalShadowsCascadeBorder3Parameter.overrideState;
@@ -208,7 +208,7 @@ namespace UltimateControl
 				controllables.Add(directionalShadowsCascadeBorder3Param);
 
 				var directionalShadowsCascadeBorder4Parameter = hdShadowSettings.cascadeShadowBorder3;
-				directionalShadowsCascadeBorder4Param = new ParamFloatOverride(this as ControllablesSet,"directionalShadowsCascadeBorder4",
+				directionalShadowsCascadeBorder4Param = new ParamFloatOverride(this,"directionalShadowsCascadeBorder4",
 					"Volume","Cascade Border 4",directionalShadowsCascadeBorder4Parameter.value, 2,
 					"Shadowing/Directional Shadows", Controllable.LevelOption.Advanced);
 				directionalShadowsCascadeBorder4Param.DefaultOverrideEnabled = directionalShadowsCascadeBorder4Parameter.overrideState;
@@ -269,7 +269,7 @@ namespace UltimateControl
 		{
 			if ( volumeProfile.TryGet<Bloom>( out var bloom ) )
 			{
-				bloomActiveParam = new ParamBool( this as ControllablesSet, "bloomActive", "Volume", "Active", bloom.active,
+				bloomActiveParam = new ParamBool( this, "bloomActive", "Volume", "Active", bloom.active,
 					"Post Process/Bloom", Controllable.LevelOption.Advanced );
 				bloomActiveParam.OnValueChanged.AddListener( ( param ) =>
 				{
@@ -280,7 +280,7 @@ namespace UltimateControl
 				} );
 				controllables.Add( bloomActiveParam );
 
-				setAllBloomParamsToDefault = new Action( this as ControllablesSet, "setAllBloomParamsToDefault", "Volume",
+				setAllBloomParamsToDefault = new Action( this, "setAllBloomParamsToDefault", "Volume",
 					"Set All To Default",
 					"Post Process/Bloom", Controllable.LevelOption.Advanced );
 				// Resetting through the controls fires their OnValueChanged listeners, so the
@@ -289,7 +289,7 @@ namespace UltimateControl
 				controllables.Add( setAllBloomParamsToDefault );
 
 				var thresholdParameter = bloom.threshold;
-				bloomThresholdParam = new ParamFloatOverride( this as ControllablesSet, "bloomThreshold", "Volume", "Threshold",
+				bloomThresholdParam = new ParamFloatOverride( this, "bloomThreshold", "Volume", "Threshold",
 					thresholdParameter.value, 2, "Post Process/Bloom", Controllable.LevelOption.Advanced );
 				bloomThresholdParam.DefaultOverrideEnabled = thresholdParameter.overrideState;
 				bloomThresholdParam.OverrideEnabled = thresholdParameter.overrideState;
@@ -308,7 +308,7 @@ namespace UltimateControl
 				controllables.Add( bloomThresholdParam );
 
 				var intensityParameter = bloom.intensity;
-				bloomIntensityParam = new ParamFloatOverride( this as ControllablesSet, "bloomIntensity", "Volume", "Intensity",
+				bloomIntensityParam = new ParamFloatOverride( this, "bloomIntensity", "Volume", "Intensity",
 					intensityParameter.value, 2, "Post Process/Bloom", Controllable.LevelOption.Advanced );
 				bloomIntensityParam.DefaultOverrideEnabled = intensityParameter.overrideState;
 				bloomIntensityParam.OverrideEnabled = intensityParameter.overrideState;
@@ -327,7 +327,7 @@ namespace UltimateControl
 				controllables.Add( bloomIntensityParam );
 
 				var scatterParameter = bloom.scatter;	
-				bloomScatterParam = new ParamFloatOverride( this as ControllablesSet, "bloomScatter", "Volume", "Scatter",
+				bloomScatterParam = new ParamFloatOverride( this, "bloomScatter", "Volume", "Scatter",
 					scatterParameter.value, 2, "Post Process/Bloom", Controllable.LevelOption.Advanced );
 				bloomScatterParam.DefaultOverrideEnabled = scatterParameter.overrideState;
 				bloomScatterParam.OverrideEnabled = scatterParameter.overrideState;
@@ -347,7 +347,7 @@ namespace UltimateControl
 				var tintParameter = bloom.tint;
 				// The colour control gets no range or precision; only the value and the override
 				// flag are kept in sync.
-				bloomTintParam = new ParamColorOverride( this as ControllablesSet, "bloomTint", "Volume", "Tint", 
+				bloomTintParam = new ParamColorOverride( this, "bloomTint", "Volume", "Tint", 
 					tintParameter.value, "Post Process/Bloom", Controllable.LevelOption.Advanced );
 				bloomTintParam.DefaultOverrideEnabled = tintParameter.overrideState;
 				bloomTintParam.OverrideEnabled = tintParameter.overrideState;

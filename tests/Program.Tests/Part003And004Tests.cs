@@ -11,7 +11,7 @@ using Xunit;
 /// </summary>
 public class Part003And004Tests
 {
-    const float Half = 0.70710678f;
+    const float Cos45 = 0.70710678f;
 
     public Part003And004Tests() => EngineLoop.Reset();
 
@@ -53,7 +53,7 @@ public class Part003And004Tests
         SkinningLibrary.CalculateSkinLBSCPUJobsDirect(p2, n2, t2, NA(RestPositions), NA(RestNormals), NA(RestTangents), BonesPerVertex(), Weights(), WeightStarts(), NA(BoneChanges), true, true, true, true, 32);
 
         // ½(1,0,0) + ½(0,1,2); the normals (0,1,0) and (-1,0,0) average to the diagonal
-        AllNear(new Vector3(0.5f, 0.5f, 1f), new Vector3(-Half, Half, 0f), RestTangents[0], (positions[0], normals[0], tangents[0]), (p1[0], n1[0], t1[0]), (p2[0], n2[0], t2[0]));
+        AllNear(new Vector3(0.5f, 0.5f, 1f), new Vector3(-Cos45, Cos45, 0f), RestTangents[0], (positions[0], normals[0], tangents[0]), (p1[0], n1[0], t1[0]), (p2[0], n2[0], t2[0]));
         Near(new Vector3(0.5f, 0.5f, 1f), bounds.center);
     }
 
@@ -63,7 +63,7 @@ public class Part003And004Tests
         NativeArray<Structs.VertexDataPositionNormalTangent> data = NA(new Structs.VertexDataPositionNormalTangent[1]);
         SkinningLibrary.CalculateSkinLBSCPUJobVertexBufferPositionNormalTangent(NA(RestPositions), NA(RestNormals), NA(RestTangents), BonesPerVertex(), Weights(), WeightStarts(), NA(BoneChanges), true, false, data);
 
-        Near(new Vector3(-Half, Half, 0f), data[0].normal);
+        Near(new Vector3(-Cos45, Cos45, 0f), data[0].normal);
         Near(RestTangents[0], data[0].tangent);
     }
 
@@ -82,15 +82,15 @@ public class Part003And004Tests
         SkinningLibrary.CalculateSkinDQSCPUJobsVertexBufferPositionNormalTangent(NA(RestPositions), NA(RestNormals), NA(RestTangents), BonesPerVertex(), Weights(), WeightStarts(), NA(dqs), 1f, true, true, data, 32);
 
         // half of the screw: 45 degrees about z and 1 along z, so the point stays on the unit circle
-        AllNear(new Vector3(Half, Half, 1f), new Vector3(-Half, Half, 0f), RestTangents[0],
+        AllNear(new Vector3(Cos45, Cos45, 1f), new Vector3(-Cos45, Cos45, 0f), RestTangents[0],
             (positions[0], normals[0], tangents[0]), (p1[0], n1[0], t1[0]), (p2[0], n2[0], t2[0]), (data[0].position, data[0].normal, data[0].tangent));
-        Near(new Vector3(Half, Half, 1f), bounds.center);
+        Near(new Vector3(Cos45, Cos45, 1f), bounds.center);
     }
 
     // Two unit quads folded along the z axis: quad 0 lies in y = 0 facing up, quad 1 in x = 0
     // facing -x. Vertex 6 is a seam copy of vertex 0 that belongs to no face.
     static readonly Vector3[] FoldPositions = { new Vector3(0, 0, 0), new Vector3(0, 0, 1), new Vector3(1, 0, 1), new Vector3(1, 0, 0), new Vector3(0, -1, 0), new Vector3(0, -1, 1), new Vector3(0, 0, 0) };
-    static readonly Vector3[] FoldNormals = { new Vector3(-Half, Half, 0), new Vector3(-Half, Half, 0), Vector3.up, Vector3.up, Vector3.left, Vector3.left, new Vector3(-Half, Half, 0) };
+    static readonly Vector3[] FoldNormals = { new Vector3(-Cos45, Cos45, 0), new Vector3(-Cos45, Cos45, 0), Vector3.up, Vector3.up, Vector3.left, Vector3.left, new Vector3(-Cos45, Cos45, 0) };
 
     static RecalculateNormals FoldNormalsCalculator(Structs.ProcessOption option) => new RecalculateNormals(
         new[] { 0, 1, 2, 3, 4, 5, 1, 0 }, new[] { 0, 1, 0, 1, 0, 0, 1, 1 }, new[] { 0, 3, 1, 2, 2, 3, 0, 1 }, new[] { 0, 2, 4, 5, 6, 7, 8 }, new[] { 2, 2, 1, 1, 1, 1, 0 },

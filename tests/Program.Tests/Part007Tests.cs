@@ -265,10 +265,12 @@ public class Part007Tests : System.IDisposable
         Assert.Equal("Room", Assert.Single(byGuidScene.RootGameObjects).name);
     }
 
-    [Fact]
-    public void AMaterialReferencesSetAppliesItsMaterialAndRestoresTheOriginal()
+    /// <summary>
+    /// A Body whose shell sits in a group (its slot 0 mapped as "Skin") with a "Body" receiver, and
+    /// "red" in the catalog: a Lit material whose _BaseColor is red (white by default).
+    /// </summary>
+    static AttachmentReceiver ABodyAndRedInTheCatalog(out UltimateMeshShell shell)
     {
-        NewApp();
         Shader lit = new Shader("Lit");
         lit.AddProperty("_BaseColor", ShaderPropertyType.Color, new Vector4(1f, 1f, 1f, 1f));
         Material red = new Material(lit);
@@ -277,7 +279,7 @@ public class Part007Tests : System.IDisposable
 
         GameObject body = new GameObject("Body");
         body.SetActive(false);
-        UltimateMeshShell shell = body.AddComponent<UltimateMeshShell>();
+        shell = body.AddComponent<UltimateMeshShell>();
         Set(shell, "sharedMaterials", new[] { new Material(lit) { name = "Skin" } });
         UltimateMeshShellGroup group = body.AddComponent<UltimateMeshShellGroup>();
         Set(group, "ultimateMeshShells", new[] { shell });
@@ -286,13 +288,26 @@ public class Part007Tests : System.IDisposable
         AttachmentReceiver receiver = body.AddComponent<AttachmentReceiver>();
         receiver.compatibilityID = "Body";
         body.SetActive(true);
+        return receiver;
+    }
+
+    static void PointAtRed(RendererGroupMaterialReferencesSet skin)
+    {
+        skin.attachmentConfigs = new[] { new Attachment.AttachmentConfig { compatibilityID = "Body" } };
+        skin.overlayMaterials = new[] { new RendererGroupMaterialReferencesSet.OverlayMaterialWithReference
+            { mapToNames = new[] { "Skin" }, materialReference = new AssetReferenceMaterial("red") } };
+    }
+
+    [Fact]
+    public void AMaterialReferencesSetAppliesItsMaterialAndRestoresTheOriginal()
+    {
+        NewApp();
+        AttachmentReceiver receiver = ABodyAndRedInTheCatalog(out UltimateMeshShell shell);
 
         GameObject skinObject = new GameObject("Red Skin");
         skinObject.SetActive(false);
         RendererGroupMaterialReferencesSet skin = skinObject.AddComponent<RendererGroupMaterialReferencesSet>();
-        skin.attachmentConfigs = new[] { new Attachment.AttachmentConfig { compatibilityID = "Body" } };
-        skin.overlayMaterials = new[] { new RendererGroupMaterialReferencesSet.OverlayMaterialWithReference
-            { mapToNames = new[] { "Skin" }, materialReference = new AssetReferenceMaterial("red") } };
+        PointAtRed(skin);
         skinObject.SetActive(true);
         skin.Attach(receiver);
         EngineLoop.Run(3);
@@ -581,26 +596,9 @@ public class Part007Tests : System.IDisposable
     public void AMaterialLoadCutShortByDeactivationStartsAgainOnReactivation()
     {
         NewApp();
-        Shader lit = new Shader("Lit");
-        lit.AddProperty("_BaseColor", ShaderPropertyType.Color, new Vector4(1f, 1f, 1f, 1f));
-        Material red = new Material(lit);
-        red.SetColor("_BaseColor", new Color(1f, 0f, 0f, 1f));
-        StandInCatalog.Register("red", red);
-        GameObject body = new GameObject("Body");
-        body.SetActive(false);
-        UltimateMeshShell shell = body.AddComponent<UltimateMeshShell>();
-        Set(shell, "sharedMaterials", new[] { new Material(lit) { name = "Skin" } });
-        UltimateMeshShellGroup group = body.AddComponent<UltimateMeshShellGroup>();
-        Set(group, "ultimateMeshShells", new[] { shell });
-        Set(group, "ultimateMeshShellAndMaterialSlotMaps", new[] { new UltimateMeshShellGroup.UltimateMeshShellAndMaterialSlotMap
-            { ultimateMeshShell = shell, materialSlotMaps = new[] { new RendererGroup.MaterialSlotMap { name = "Skin", slots = new[] { 0 } } } } });
-        AttachmentReceiver receiver = body.AddComponent<AttachmentReceiver>();
-        receiver.compatibilityID = "Body";
-        body.SetActive(true);
+        AttachmentReceiver receiver = ABodyAndRedInTheCatalog(out UltimateMeshShell shell);
         RendererGroupMaterialReferencesSet skin = new GameObject("Red Skin").AddComponent<RendererGroupMaterialReferencesSet>();
-        skin.attachmentConfigs = new[] { new Attachment.AttachmentConfig { compatibilityID = "Body" } };
-        skin.overlayMaterials = new[] { new RendererGroupMaterialReferencesSet.OverlayMaterialWithReference
-            { mapToNames = new[] { "Skin" }, materialReference = new AssetReferenceMaterial("red") } };
+        PointAtRed(skin);
         skin.Attach(receiver);
 
         skin.gameObject.SetActive(false);

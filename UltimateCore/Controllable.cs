@@ -314,6 +314,8 @@ namespace UltimateCore
         public void DeregisterDisplayNameText(TMP_Text text) => _ui.Deregister("DisplayNameText", text);
         public void RegisterLevelText(TMP_Text text) => _ui.Text("LevelText", text, () => LevelNames[(int)Level]);
         public void DeregisterLevelText(TMP_Text text) => _ui.Deregister("LevelText", text);
+        public void RegisterGroupNameText(TMP_Text text) => _ui.Text("GroupNameText", text, () => GroupName);
+        public void DeregisterGroupNameText(TMP_Text text) => _ui.Deregister("GroupNameText", text);
 
         public void RegisterDirectLockToggle(Toggle toggle) => _ui.Toggle("DirectLockToggle", toggle, () => Locked, v => { _locked = v; RefreshUI(); }, () => !_alwaysLocked);
         public void DeregisterDirectLockToggle(Toggle toggle) => _ui.Deregister("DirectLockToggle", toggle);

@@ -139,6 +139,10 @@ namespace UltimateCore
             {
                 _controllable.RegisterLevelText(levelText);
             }
+            if (groupNameText != null)
+            {
+                _controllable.RegisterGroupNameText(groupNameText);
+            }
             if (directLockToggle != null)
             {
                 _controllable.RegisterDirectLockToggle(directLockToggle);
@@ -236,6 +240,10 @@ namespace UltimateCore
             if (levelText != null)
             {
                 _controllable.DeregisterLevelText(levelText);
+            }
+            if (groupNameText != null)
+            {
+                _controllable.DeregisterGroupNameText(groupNameText);
             }
             if (directLockToggle != null)
             {

@@ -98,6 +98,11 @@ public class Part008UITests
         action.OnTriggered.AddListener(a => triggered++);
         Click(Row<ActionUI>(list, "go").triggerButton);
         Assert.Equal(1, triggered);
+
+        ControllableUI plain = new GameObject("Plain").AddComponent<ControllableUI>();
+        plain.groupNameText = plain.gameObject.AddComponent<TextMeshProUGUI>();
+        plain.Controllable = new Action(set, "tool", "Test", "Tool", "Tools", null, true);
+        Assert.Equal("Tools", plain.groupNameText.text);
     }
 
     [Fact]

@@ -1211,6 +1211,7 @@ namespace UltimateSkin
             {
                 BonePoseBlendShapePositionOffset = Vector3.zero;
                 BonePoseBlendShapePositionSet = false;
+                SetLocalTranslation();
             }
             if (BonePoseBlendShapeRotationOffset != Vector3.zero)
             {
@@ -1374,7 +1375,9 @@ namespace UltimateSkin
 
                 if (didEdit)
                 {
-                    SetLocalRotationAngles(clampedAngles);
+                    // The current angles include the pose rotation offset, which
+                    // SetLocalRotationAngles adds again, so it is taken off first.
+                    SetLocalRotationAngles(clampedAngles - BonePoseBlendShapeRotationOffset);
                     // The bone is recalculated so CurrentAnglesDegrees reflects the corrected pose
                     // before the caller reads it.
                     InternalPrepCalculate();

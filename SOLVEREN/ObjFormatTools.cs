@@ -120,6 +120,17 @@ public class ObjFormatTools : MonoBehaviour
                 }
                 else if (items[0] == "f")
                 {
+                    // A face of five or more vertices is fanned from its first vertex into
+                    // triangles, so the triangle lists stay in whole triples.
+                    if (items.Length > 5)
+                    {
+                        List<string> fan = new List<string> { "f" };
+                        for (int i = 3; i < items.Length; i++)
+                        {
+                            fan.AddRange(new[] { items[1], items[i - 1], items[i] });
+                        }
+                        items = fan.ToArray();
+                    }
                     for (int i = 1; i < items.Length; i++)
                     {
                         // Each face vertex must carry all three indices as v/vt/vn.

@@ -206,7 +206,9 @@ namespace SOLVEREN
 			{
 				if (gameObject.activeInHierarchy)
 				{
-					UnloadScene();
+					// Started directly rather than through UnloadScene, whose overrides may forget
+					// the key that the next enable loads again.
+					if (coroutine == null) coroutine = StartCoroutine(UnloadSceneCo());
 				}
 				else
 				{

@@ -461,7 +461,7 @@ public class Part007Tests : System.IDisposable
     public void AnObjMeshIsExportedAndImportedBack()
     {
         NewDirectory();
-        File.WriteAllText("in.obj", "o Box\nv 100 0 0\nv 0 100 0\nv 0 0 100\nv 100 100 100\nvt 0.5 0.5\nvn 0 0 1\ng side\nf 1/1/1 2/1/1 3/1/1\nf 1/1/1 2/1/1 4/1/1 3/1/1\n");
+        File.WriteAllText("in.obj", "o Box\nv 100 0 0\nv 0 100 0\nv 0 0 100\nv 100 100 100\nv 50 50 50\nvt 0.5 0.5\nvn 0 0 1\ng side\nf 1/1/1 2/1/1 3/1/1\nf 1/1/1 2/1/1 4/1/1 3/1/1\nf 1/1/1 2/1/1 5/1/1 4/1/1 3/1/1\n");
         ObjFormatTools tools = new GameObject("Obj").AddComponent<ObjFormatTools>();
         tools.inputObjFilePath = "in.obj";
         tools.outputObjFilePath = "out.obj";
@@ -469,6 +469,8 @@ public class Part007Tests : System.IDisposable
         Mesh mesh = tools.GetComponent<MeshFilter>().mesh;
         Assert.Equal(new Vector3(1f, 0f, 0f), mesh.vertices[0]);
         Assert.Equal((MeshTopology.Triangles, MeshTopology.Quads), (mesh.GetTopology(0), mesh.GetTopology(1)));
+        // The pentagon is fanned from its first vertex.
+        Assert.Equal(new[] { 0, 1, 2, 0, 1, 4, 0, 4, 3, 0, 3, 2 }, tools.obj.groups[0].triangles);
         ObjFormatTools.Obj first = tools.obj;
 
         tools.ExportObjFile();
@@ -625,5 +627,16 @@ public class Part007Tests : System.IDisposable
         loader.gameObject.SetActive(false);
         EngineLoop.Step();
         Assert.True(room == null);
+
+        // Disabled and enabled again, a loader that loads on enable loads its scene again.
+        loader.loadOnEnable = true;
+        loader.gameObject.SetActive(true);
+        EngineLoop.Run(3);
+        loader.enabled = false;
+        EngineLoop.Run(3);
+        Assert.Null(loader.RootGameObjects);
+        loader.enabled = true;
+        EngineLoop.Run(3);
+        Assert.Equal("Room", Assert.Single(loader.RootGameObjects).name);
     }
 }
